@@ -1,0 +1,209 @@
+using Aspose.Pdf;
+using Aspose.Pdf.Text;
+using ValdeLia.Helper;
+using ValdeLia.Utility.General;
+using PDFConvert.Common.Enums;
+using PDFConvert.Common.Models;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+
+
+namespace PDFConvert.Common.Converters
+{
+    /// <summary>
+    /// Merges PDFs and pictures, in list order, into one PDF named after the first item.
+    /// </summary>
+    public class PdfMerge : PDFBase
+    {
+        public override int GetPageCount(ItemInfomation itemInfo)
+        {
+            // A picture counts as a single page for progress.
+            if (CheckFileExt(Path.GetExtension(itemInfo.SourceFilePath), ConvertFormat.Img2Pdf))
+            {
+                return 1;
+            }
+            return base.GetPageCount(itemInfo);
+        }
+
+        /// <summary>
+        /// Single items are not merged alone; all work happens in the array overload.
+        /// </summary>
+        protected override void Convert(ItemInfomation itemInfo)
+        {
+            //DoNothing
+        }
+
+        protected override void Convert(ItemInfomation[] itemInfos)
+        {
+            Merge(itemInfos);
+        }
+        /// <summary>
+        /// 合并
+        /// </summary>
+        /// <param name="path">指定绝对地址</param>
+        public bool Merge(ItemInfomation[] itemInfoList, string path = "")
+        {
+            var tmpImg = new List<string>();
+            var filename = GetFilePath(itemInfoList[0]);
+            // With an explicit path, a stale file at the default name is removed first.
+            if (path != "")
+            {
+                if (File.Exists(filename))
+                {
+                    File.Delete(filename);
+                }
+                filename = path;
+            }
+            if (!Directory.Exists(Path.GetDirectoryName(filename)))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(filename));
+            }
+
+            string tmpPdfFile;
+            var pdf = new Aspose.Pdf.Document();
+            foreach (var itemInfo in itemInfoList)
+            {
+                try
+                {
+                    var path1 = itemInfo.IsUsedTempPath ? itemInfo.TempPath : itemInfo.SourceFilePath;
+                    var ext = Path.GetExtension(path1);
+                    var isImg = this.CheckFileExt(ext, ConvertFormat.Img2Pdf);
+
+                    if (isImg)
+                    {
+                        tmpPdfFile = GeneralUtility.GetFilePathOfTimeStamp(".pdf");
+                        Img2Pdf img2Pdf = new Img2Pdf();
+                        img2Pdf.Img2PDFNest(path1, tmpPdfFile);
+                        // Retried with the third argument set when the first attempt produced no
+                        // file.
+                        if (!File.Exists(tmpPdfFile))
+                        {
+                            img2Pdf.Img2PDFNest(path1, tmpPdfFile, true);
+                        }
+                        path1 = tmpPdfFile;
+                        tmpImg.Add(tmpPdfFile);
+                    }
+                    var pdf2 = new Aspose.Pdf.Document(path1, itemInfo.Password);
+
+                    InitPageList(itemInfo);
+
+                    // Rasterises each PDF to images and rebuilds it, so the merged pages hold only
+                    // pictures.
+                    if (SystemInfos.Singleton.IsImagesPDF && !isImg)
+                    {
+                        tmpPdfFile = GeneralUtility.GetFilePathOfTimeStamp(".pdf");
+                        var tmpImgFilePath = Path.Combine(Path.GetDirectoryName(tmpPdfFile), Path.GetFileNameWithoutExtension(tmpPdfFile));
+
+                        var imgPaths = GetAllImage(pdf2, tmpImgFilePath);
+                        Img2Pdf img2Pdf = new Img2Pdf();
+                        img2Pdf.Img2PDFNest(imgPaths.ToArray(), tmpPdfFile, () =>
+                        {
+                            return itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop;
+                        });
+                        if (!File.Exists(tmpPdfFile))
+                        {
+                            img2Pdf.Img2PDFNest(path1, tmpPdfFile, true);
+                        }
+
+                        if (Directory.Exists(tmpImgFilePath))
+                        {
+                            Directory.Delete(tmpImgFilePath, true);
+                        }
+
+                        pdf2 = new Aspose.Pdf.Document(tmpPdfFile, itemInfo.Password);
+                        tmpImg.Add(tmpPdfFile);
+                    }
+
+
+                    for (int j = 0; j < itemInfo.Pagelist.Count; j++)
+                    {
+                        if (itemInfo.Status == StatusType.Pause)
+                        {
+                            j--;
+                            Thread.Sleep(50);
+                            continue;
+                        }
+                        // Pagelist values are 1-based page numbers of the source document.
+                        pdf.Pages.Add(pdf2.Pages[itemInfo.Pagelist[j]]);
+                        // The last page of each item does not advance progress.
+                        if (j != itemInfo.Pagelist.Count - 1)
+                        {
+                            itemInfo.PersentValue++;
+                        }
+
+                        if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
+                        {
+                            pdf2.FreeMemory();
+                            pdf2.Dispose();
+                            break;
+                        }
+                    }
+                    itemInfo.FileConvertPath = filename;
+
+                }
+                catch (Exception ex)
+                {
+                    itemInfo.Status = StatusType.Error;
+                    itemInfo.Error = ex;
+                    LogHelper.WriteLog(ex.ToString(), false);
+                }
+            }
+
+            // Page widths are unified in memory, then written to a temp file that is reloaded.
+            if (SystemInfos.Singleton.IsUniformPageSize)
+            {
+                MemoryStream stream = new MemoryStream();
+
+                UniformPageWidth(pdf, ref stream);
+
+                tmpPdfFile = GeneralUtility.GetFilePathOfTimeStamp(".pdf");
+                var temp = new Aspose.Pdf.Document(stream);
+
+                temp.Save(tmpPdfFile);
+                temp.FreeMemory();
+                temp.Dispose();
+
+                if (File.Exists(tmpPdfFile))
+                {
+                    pdf.FreeMemory();
+                    pdf.Dispose();
+
+                    pdf = new Aspose.Pdf.Document(tmpPdfFile);
+
+                    tmpImg.Add(tmpPdfFile);
+                }
+
+
+                stream.Dispose();
+            }
+
+            AddStamp(pdf);
+            pdf.Save(filename);
+            pdf.FreeMemory();
+            pdf.Dispose();
+            try
+            {
+                // Temp files are deleted only after the merged file is saved, as pages may still
+                // refer to them.
+                foreach (var item in tmpImg)
+                {
+                    if (File.Exists(item))
+                    {
+                        File.Delete(item);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+            FlushMemory();
+            return true;
+        }
+
+
+
+    }
+}

@@ -1,0 +1,179 @@
+using Aspose.Pdf;
+using ValdeLia.Utility.General;
+using PDFConvert.Common.BllConvert;
+using PDFConvert.Common.Enums;
+using PDFConvert.Common.Models;
+using System;
+using System.IO;
+using System.Linq;
+
+namespace PDFConvert.Common.Converters
+{
+    /// <summary>
+    /// Splits a PDF into files either every N pages or by custom comma-separated ranges.
+    /// </summary>
+    public class PdfSplit : PDFBase
+    {
+        protected override void Convert(ItemInfomation itemInfo)
+        {
+            var document = new Aspose.Pdf.Document(itemInfo.SourceFilePath, itemInfo.Password);
+            Init(itemInfo, document);
+
+
+            // Output goes into a unique folder named after the source file.
+            itemInfo.FileConvertPath = GeneralUtility.GetUniqueFolderPath(itemInfo.FileConvertPath, Path.GetFileNameWithoutExtension(itemInfo.SourceFilePath));
+
+
+            if (!Directory.Exists(itemInfo.FileConvertPath))
+            {
+                Directory.CreateDirectory(itemInfo.FileConvertPath);
+            }
+
+            var rang = FPageNum.StrRemoveTrim(itemInfo.PageRangeSave);
+
+            if (itemInfo.Pattern == ConvertPattern.PdfSplitByPage)
+            {
+                ConvertByPage(document, itemInfo, rang);
+            }
+            else
+            {
+                ConvertByCustom(document, itemInfo, rang);
+            }
+
+            document.FreeMemory();
+            document.Dispose();
+            itemInfo.PersentValue = itemInfo.MaxConvertPages;
+        }
+        protected void ConvertByCustom(Document document, ItemInfomation itemInfo, string rang)
+        {
+            var pagesRangs = rang.Split(',');
+            foreach (var item in pagesRangs)
+            {
+                var page = FPageNum.GetPage(item);
+
+                // An invalid range falls back to splitting one page per file.
+                if (page.Count <= 0)
+                {
+                    ConvertByPage(document, itemInfo, "");
+                    return;
+                }
+                this.SplitPage(document, itemInfo, page.ToArray());
+            }
+        }
+
+        protected void ConvertByPage(Document document, ItemInfomation itemInfo, string rang)
+        {
+            int topage;
+            int start = 1;
+            itemInfo.MaxConvertPages = itemInfo.TotalPages;
+
+            if (rang == "")
+            {
+                // An empty range means one page per file.
+                topage = 1;
+            }
+            else
+            {
+                // Only the first comma-separated number counts; if it fails to parse, topage
+                // becomes 0.
+                int.TryParse(rang.Split(',')[0], out topage);
+            }
+            var matches = string.Empty;
+            do
+            {
+                matches = FPageNum.AnalyzeInterval(start, itemInfo.MaxConvertPages, topage);
+                var page = FPageNum.GetPage(matches);
+                if (page.Count <= 0)
+                {
+                    throw new Exception("分割模式设置出错");
+                }
+                SplitPage(document, itemInfo, page.ToArray());
+                // The next chunk starts after the last page written, e.g. chunks of 3 over 7 pages
+                // give 1-3, 4-6, 7.
+                start = (int)page.Last() + 1;
+
+            } while (start <= itemInfo.MaxConvertPages && matches != "");
+
+        }
+
+        protected override void Convert(ItemInfomation[] itemInfos)
+        {
+            foreach (var itemInfo in itemInfos)
+            {
+                Convert(itemInfo);
+            }
+        }
+
+        public void SplitPage(Document document, ItemInfomation itemInfo, params int[] pageList)
+        {
+            // Ranges that start past the end of the document produce no file.
+            if (pageList[0] > document.Pages.Count)
+            {
+                return;
+            }
+
+            var pathSaveFileFolder = itemInfo.FileConvertPath;
+
+            if (!Directory.Exists(pathSaveFileFolder))
+            {
+                Directory.CreateDirectory(pathSaveFileFolder);
+            }
+
+            var fileName = Path.GetFileNameWithoutExtension(itemInfo.SourceFilePath);
+            var outPutFile = "";
+            // Multi-page files get a "_first-last" suffix, single pages "_page".
+            if (pageList.Length > 1)
+            {
+
+                outPutFile = GeneralUtility.GetUniquePath(pathSaveFileFolder, fileName, ".pdf",
+                    "_" + pageList[0].ToString() + "-" + pageList[pageList.Length - 1].ToString());
+            }
+            else
+            {
+                outPutFile = GeneralUtility.GetUniquePath(pathSaveFileFolder, fileName, ".pdf",
+                    "_" + pageList[0].ToString());
+            }
+            var toPdf = new Aspose.Pdf.Document();
+
+            for (int i = 0; i < pageList.Length; i++)
+            {
+                if (itemInfo.Status == StatusType.Pause)
+                {
+                    // While paused this retries the same page without sleeping.
+                    i--;
+                    continue;
+                }
+                toPdf.Pages.Add(document.Pages[pageList[i]]);
+
+                itemInfo.PersentValue++;
+
+                if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
+                {
+                    toPdf.FreeMemory();
+                    toPdf.Dispose();
+                    document.FreeMemory();
+                    document.Dispose();
+                    return;
+                }
+            }
+
+            AddStamp(toPdf);
+            toPdf.Save(outPutFile);
+            toPdf.FreeMemory();
+            toPdf.Dispose();
+            // When the last page is written the result points at that file, otherwise at the
+            // folder with a trailing backslash.
+            if (document.Pages.Count == pageList.LastOrDefault())
+            {
+                itemInfo.FileConvertPath = outPutFile;
+                return;
+            }
+
+            itemInfo.FileConvertPath = Path.GetDirectoryName(outPutFile);
+            if (itemInfo.FileConvertPath != null && !itemInfo.FileConvertPath.EndsWith(@"\"))
+            {
+                itemInfo.FileConvertPath += "\\";
+            }
+        }
+    }
+}

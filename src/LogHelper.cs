@@ -1,0 +1,45 @@
+using System;
+using System.Text;
+using System.IO;
+using System.Runtime.CompilerServices;
+using PDFConvert.Common.Models;
+
+namespace PDFConvert.Common
+{
+    /// <summary>
+    /// The logging methods in this build write nothing and report success.
+    /// </summary>
+    public class LogHelper
+    {
+        /// <summary>
+        /// UTF-16 encoding, for log files written through the private overload.
+        /// </summary>
+        private static Encoding encoder = Encoding.Unicode;
+        private static object m_LockObject = new object();
+        /// <summary>
+        /// Evaluated when the type first initializes, so SystemInfos.Singleton must be ready before
+        /// any LogHelper call.
+        /// </summary>
+        private static string tempPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), SystemInfos.Singleton.TempDirName);
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void WritePlayLog(string msg)
+        {
+            return;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool LoadExceptLog(object msg)
+        {
+            return true;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void WriteLog(string msg, bool isload = false)
+        {
+            return;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool WriteLog(string msg, string filePath, bool IsAppend, Encoding code)
+        {
+            return true;
+        }
+    }
+}
