@@ -1,10 +1,9 @@
 using Aspose.Pdf.Annotations;
 using Aspose.Pdf.Forms;
-using JiangXiaTech.Helper;
+using ValdeLia.Helper;
 using JiangXiaTech.Model;
-using JiangXiaTech.Service;
-using JiangXiaTech.Utility.General;
-using JiangXiaTech.Utility.SoftUtility;
+using ValdeLia.Utility.General;
+using ValdeLia.Utility.SoftUtility;
 using PDFConvert.Common.BllConvert;
 using PDFConvert.Common.Converters;
 using PDFConvert.Common.Enums;

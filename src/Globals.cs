@@ -1,6 +1,5 @@
 using JiangXiaTech.Model;
-using JiangXiaTech.Utility.Config;
-using JiangXiaTech.Utility.SoftUtility;
+using ValdeLia.Utility.SoftUtility;
 using PDFConvert.Common.BllConvert;
 using PDFConvert.Common.Enums;
 using PDFConvert.Common.Models;

@@ -1,5 +1,5 @@
-using JiangXiaTech.Helper;
-using JiangXiaTech.Utility.General;
+using ValdeLia.Helper;
+using ValdeLia.Utility.General;
 using System.Diagnostics;
 using System.IO;
 

@@ -565,7 +565,7 @@ namespace PDFConvert.Common.BllConvert
                     {
                         // The order check only compares neighbours, so "5;1" fails even across
                         // semicolon groups.
-                        if (Convert.ToInt32(matches1[i + 1]) < Convert.ToInt32(matches1[i]))
+                        if (Convert.ToInt32(matches1[i + 1].Value) < Convert.ToInt32(matches1[i].Value))
                         {
                             err = "所输入的数字必须是从小到大排列的，请重新输入！" + Environment.NewLine + accessibleName;
                             return false;

@@ -2,7 +2,6 @@ using System;
 using Aspose.Cells;
 using Aspose.Slides;
 using Aspose.Words;
-using Spire.Pdf.Exporting.XPS.Schema;
 using Path = System.IO.Path;
 
 namespace PDFConvert.Common.Converters

@@ -353,7 +353,7 @@ namespace PDFConvert.Common.Converters
                         // others continue.
                         itemInfo.Status = StatusType.Error;
                         itemInfo.Error = ex;
-                        ValdeLia.Helper.LogHelper.WriteLog(ex.ToString(), false);
+                        LogHelper.WriteLog(ex.ToString(), false);
                     }
                     finally
                     {

@@ -20,5 +20,13 @@ namespace PDFConvert.Common.Converters
             return;
             
         }
+
+        protected override void Convert(ItemInfomation[] itemInfos)
+        {
+            foreach (var itemInfo in itemInfos)
+            {
+                Convert(itemInfo);
+            }
+        }
     }
 }

@@ -47,7 +47,7 @@ namespace PDFConvert.Common.Converters
             }
             catch (Exception ex)
             {
-                ValdeLia.Helper.LogHelper.WriteLog(Path.GetFileName(itemInfo.SourceFilePath) + "读取页数出错:" + ex.ToString(), false);
+                LogHelper.WriteLog(Path.GetFileName(itemInfo.SourceFilePath) + "读取页数出错:" + ex.ToString(), false);
                 // A password error is told apart only by the word "password" in the exception
                 // message, so a message with other wording comes back as -2.
                 if (ex.Message.ToLower().Contains("password"))
@@ -114,7 +114,7 @@ namespace PDFConvert.Common.Converters
             }
             catch (Exception ex)
             {
-                ValdeLia.Helper.LogHelper.WriteLog("打开失败!" + ex.ToString(), false);
+                LogHelper.WriteLog("打开失败!" + ex.ToString(), false);
                 throw;
             }
         }
@@ -341,7 +341,7 @@ namespace PDFConvert.Common.Converters
             }
             catch (Exception ex)
             {
-                ValdeLia.Helper.LogHelper.WriteLog(Path.GetFileName(itemInfo.SourceFilePath) + ex.ToString(), false);
+                LogHelper.WriteLog(Path.GetFileName(itemInfo.SourceFilePath) + ex.ToString(), false);
                 // On failure, the lowercased exception message is returned in place of the last
                 // file path, which is empty when no page was rendered.
                 return ex.Message.ToLower();

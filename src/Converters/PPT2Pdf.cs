@@ -1,8 +1,6 @@
 using Aspose.Pdf;
 using Aspose.Slides;
 using Aspose.Slides.Export;
-using Excep;
-using SolnoLiaTechUtility;
 using PDFConvert.Common.Models;
 using System;
 using System.IO;

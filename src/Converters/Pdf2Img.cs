@@ -1,8 +1,8 @@
 using Aspose.Pdf;
 using Aspose.Pdf.Devices;
 
-using JiangXiaTech.Utility.General;
-using JiangXiaTech.Utility.SoftUtility;
+using ValdeLia.Utility.General;
+using ValdeLia.Utility.SoftUtility;
 
 using PDFConvert.Common.Enums;
 using PDFConvert.Common.Models;
@@ -95,7 +95,7 @@ namespace PDFConvert.Common.Converters
             }
 
             //若为试用模式
-            if (!JiangXiaTech.Utility.SoftUtility.SoftUtility.SoftInfo.AllPermissions)
+            if (!ValdeLia.Utility.SoftUtility.SoftUtility.SoftInfo.AllPermissions)
             {
                 //加水印
                 PdfStamp pdfStamp = new PdfStamp(Globals.WaterContent)

@@ -186,7 +186,7 @@ namespace PDFConvert.Common.Converters
                 }
                 catch (Exception ex)
                 {
-                    ValdeLia.Helper.LogHelper.WriteLog("压缩失败,当前质量:" + quality + "-失败原因:" + ex.Message, false);
+                    LogHelper.WriteLog("压缩失败,当前质量:" + quality + "-失败原因:" + ex.Message, false);
                     quality += 10;
                     continue;
                 }

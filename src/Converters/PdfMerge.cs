@@ -101,7 +101,7 @@ namespace PDFConvert.Common.Converters
                         img2Pdf.Img2PDFNest(imgPaths.ToArray(), tmpPdfFile, () =>
                         {
                             return itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop;
-                        });
+                        }, false);
                         if (!File.Exists(tmpPdfFile))
                         {
                             img2Pdf.Img2PDFNest(path1, tmpPdfFile, true);

@@ -1,6 +1,5 @@
 using Aspose.Words;
 using Aspose.Words.Saving;
-using Excep;
 using PDFConvert.Common.Models;
 using System;
 using System.IO;

@@ -24,7 +24,7 @@ namespace PDFConvert.Common.Models
         /// <summary>
         /// word压缩级别
         /// </summary>
-        public CompressionLevelEnum WordCompressionLevel { get; set; } = CompressionLevelEnum.Middle;
+        public CompressionLevelEnum WordCompressionLevel { get; set; } = CompressionLevelEnum.StandardCompression;
 
         /// <summary>
         /// JPEG quality for Excel pictures; values outside 1 to 100 are replaced with 50 where the
@@ -42,7 +42,7 @@ namespace PDFConvert.Common.Models
         /// <summary>
         /// ppt压缩级别
         /// </summary>
-        public CompressionLevelEnum PPTCompressionLevel { get; set; } = CompressionLevelEnum.Middle;
+        public CompressionLevelEnum PPTCompressionLevel { get; set; } = CompressionLevelEnum.StandardCompression;
 
         /// <summary>
         /// JPEG quality for slide images; it also sets the scale factor and resolution cap for the
@@ -60,7 +60,7 @@ namespace PDFConvert.Common.Models
         /// <summary>
         /// excel压缩级别
         /// </summary>
-        public CompressionLevelEnum ExcelCompressionLevel { get; set; } = CompressionLevelEnum.Middle;
+        public CompressionLevelEnum ExcelCompressionLevel { get; set; } = CompressionLevelEnum.StandardCompression;
          
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace PDFConvert.Common.Models
         /// <summary>
         /// pdf压缩级别
         /// </summary>
-        public CompressionLevelEnum PDFCompressionLevel { get; set; } = CompressionLevelEnum.Middle;
+        public CompressionLevelEnum PDFCompressionLevel { get; set; } = CompressionLevelEnum.StandardCompression;
           
         /// <summary>
         /// The converters shown here never read this value.

@@ -1,0 +1,127 @@
+// Runs one conversion of the library as the converter's window does:
+// ConvertFile <converter> <output folder> <input file>... [options] [Name=Value]...
+using PDFConvert.Common;
+using PDFConvert.Common.Converters;
+using PDFConvert.Common.Enums;
+using PDFConvert.Common.Models;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using ValdeLia.Utility.SoftUtility;
+
+namespace ConvertFile
+{
+    internal static class Program
+    {
+        private const string Usage =
+@"usage: ConvertFile <converter> <output folder> <input file>... [options] [Name=Value]...
+  <converter>            a ConvertFormat name (Pdf2Word, PdfMerge, Word2Pdf, ...) or WordCompress, ExcelCompress, PPTCompress
+  --pages <range>        page range, such as 1-3,5
+  --password <text>      the input's open password
+  --new-password <text>  the password PdfEncrypt sets
+  --stamp <text>         the text PdfStamp stamps
+  --stamp-image <file>   the picture PdfStamp stamps
+  Name=Value             a SystemInfos setting (IsImagesPDF=true, ImagesOutputFormat=JPG, ...),
+                         else a converter property (Location=Tiled, RotateAngle=45, ...),
+                         else an item property (Pattern=PdfSplitByPage, ...)";
+
+        private static int Main(string[] args)
+        {
+            var files = new List<string>();
+            var settings = new List<string[]>();
+            string pages = null, password = null, newPassword = null, stampText = null, stampImage = null;
+            for (int i = 0; i < args.Length; i++)
+            {
+                switch (args[i])
+                {
+                    case "--pages": pages = args[++i]; break;
+                    case "--password": password = args[++i]; break;
+                    case "--new-password": newPassword = args[++i]; break;
+                    case "--stamp": stampText = args[++i]; break;
+                    case "--stamp-image": stampImage = args[++i]; break;
+                    default:
+                        if (args[i].Contains("=") && !File.Exists(args[i]))
+                            settings.Add(args[i].Split(new[] { '=' }, 2));
+                        else
+                            files.Add(args[i]);
+                        break;
+                }
+            }
+            if (files.Count < 3)
+            {
+                Console.WriteLine(Usage);
+                return 2;
+            }
+
+            AbstractConvert converter;
+            switch (files[0])
+            {
+                case "WordCompress": converter = new WordCompress(); break;
+                case "ExcelCompress": converter = new ExcelCompress(); break;
+                case "PPTCompress": converter = new PPTCompress(); break;
+                default:
+                    if (!Enum.TryParse(files[0], out ConvertFormat format))
+                    {
+                        Console.WriteLine($"unknown converter: {files[0]}\n{Usage}");
+                        return 2;
+                    }
+                    SystemInfos.Singleton.CurrentConverter = format;
+                    converter = ConvertFactory.CreateConvert(format);
+                    break;
+            }
+            if (converter is PdfStamp stamp)
+            {
+                stamp.TextStampValue = stampText ?? "";
+                if (stampImage != null)
+                    stamp.ImageStampValue = new Bitmap(stampImage);
+            }
+
+            string outputFolder = Path.GetFullPath(files[1]);
+            Directory.CreateDirectory(outputFolder);
+            var items = files.Skip(2).Select((file, index) => new ItemInfomation
+            {
+                SourceFilePath = Path.GetFullPath(file),
+                FileConvertPath = outputFolder,
+                FileIndex = index,
+                PageRangeSave = pages,
+                Password = password,
+                OwnPassword = newPassword,
+                Converter = converter,
+            }).ToArray();
+
+            foreach (var setting in settings)
+            {
+                object[] targets = new object[] { SystemInfos.Singleton, converter }.Concat(items).ToArray();
+                var target = targets.FirstOrDefault(t => t.GetType().GetProperty(setting[0]) != null);
+                if (target == null)
+                {
+                    Console.WriteLine($"unknown setting: {setting[0]}");
+                    return 2;
+                }
+                foreach (var t in target is ItemInfomation ? items : new[] { target })
+                {
+                    var property = t.GetType().GetProperty(setting[0]);
+                    property.SetValue(t, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(setting[1]));
+                }
+            }
+
+            converter.IsNeedToAddStamp = !SoftUtility.SoftInfo.AllPermissions;
+            foreach (var item in items)
+            {
+                item.TotalPages = converter.GetPageCount(item);
+                Console.WriteLine($"{Path.GetFileName(item.SourceFilePath)}: {item.TotalPages} pages");
+            }
+
+            string err = "";
+            bool result = items.Length == 1 ? converter.Convert(items[0], ref err) : converter.Convert(items, ref err);
+            Console.WriteLine($"result: {result}");
+            Console.WriteLine($"error: {err}");
+            foreach (var item in items)
+                Console.WriteLine($"{Path.GetFileName(item.SourceFilePath)}: {item.Status} {item.FileConvertPath} {item.FileEstimateSize}");
+            return result ? 0 : 1;
+        }
+    }
+}
