@@ -1,7 +1,6 @@
 using System;
 using Aspose.Cells;
 using Aspose.Pdf;
-using Aspose.Pdf.Operators;
 using Aspose.Pdf.Text;
 using Aspose.Words;
 using Aspose.Words.Saving;

@@ -1,5 +1,4 @@
 using Aspose.Cells;
-using Aspose.Cells.Saving;
 
 using PDFConvert.Common.Enums;
 using PDFConvert.Common.Models;

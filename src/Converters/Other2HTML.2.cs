@@ -3,7 +3,6 @@ using PDFConvert.Common.Models;
 using Aspose.Cells;
 using Aspose.Words;
 using Aspose.Slides;
-using Aspose.Words.Loading;
 using System.Runtime.CompilerServices;
 
 namespace PDFConvert.Common.Converters

@@ -225,5 +225,28 @@ namespace PDFConvert.Common.Converters
                 pdf.Dispose();
             }
         }
+
+        /// <summary>
+        /// 合并失败时，将所选页面一次转换为PPT
+        /// </summary>
+        void SpecConvertToPPT(Document pdf, ItemInfomation itemInfo)
+        {
+            var convert_file = GetFilePath(itemInfo);
+            string pptxFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".pptx");
+            Document a_doc = new Document();
+            foreach (var pageIndex in itemInfo.Pagelist)
+            {
+                a_doc.Pages.Add(pdf.Pages[pageIndex]);
+            }
+            a_doc.Save(pptxFile, Aspose.Pdf.SaveFormat.Pptx);
+            a_doc.FreeMemory();
+            a_doc.Dispose();
+            using (var presentation = new Presentation(pptxFile))
+            {
+                presentation.Save(convert_file, SystemInfos.Singleton.IsOutNewDocument ? saveFormat.Pptx : saveFormat.Ppt);
+            }
+            File.Delete(pptxFile);
+            itemInfo.FileConvertPath = convert_file;
+        }
     }
 }

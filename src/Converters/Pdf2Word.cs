@@ -22,7 +22,7 @@ namespace PDFConvert.Common.Converters
 {
     public class Pdf2Word : PDFBase
     {
-        public DocSaveOptions DocumentSaveOptions { get; set; }
+        public DocSaveOptions DocumentSaveOptions { get; set; } = new DocSaveOptions();
 
         internal void FileToWord(Aspose.Pdf.Document pdf, ItemInfomation itemInfo)
         {

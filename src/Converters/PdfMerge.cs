@@ -96,7 +96,7 @@ namespace PDFConvert.Common.Converters
                         tmpPdfFile = GeneralUtility.GetFilePathOfTimeStamp(".pdf");
                         var tmpImgFilePath = Path.Combine(Path.GetDirectoryName(tmpPdfFile), Path.GetFileNameWithoutExtension(tmpPdfFile));
 
-                        var imgPaths = GetAllImage(pdf2, tmpImgFilePath);
+                        var imgPaths = GetAllImage(pdf2, tmpImgFilePath, PicFormat.PNG);
                         Img2Pdf img2Pdf = new Img2Pdf();
                         img2Pdf.Img2PDFNest(imgPaths.ToArray(), tmpPdfFile, () =>
                         {

@@ -1,6 +1,4 @@
 using Aspose.Words;
-using Aspose.Words.Layout;
-using Aspose.Words.Settings;
 using PDFConvert.Common.Models;
 
 namespace PDFConvert.Common.Converters

@@ -65,7 +65,7 @@ namespace PDFConvert.Common.Models
         /// <summary>
         /// 已完成的步数
         /// </summary>
-        public int PersentValue { get; set; }
+        public double PersentValue { get; set; }
 
         public StatusType Status { get; set; } = StatusType.Ready;
 

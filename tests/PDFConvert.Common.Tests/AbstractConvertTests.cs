@@ -112,7 +112,7 @@ namespace PDFConvert.Common.Tests
             {
                 Assert.False(converter.Convert(item, ref err));
                 Assert.Equal(StatusType.Ready, item.Status);
-                Assert.Equal(0, item.PersentValue);
+                Assert.Equal(0.0, item.PersentValue);
                 Assert.Equal("", err);
             }
             finally
