@@ -117,6 +117,8 @@ namespace PDFConvert.Common
             }
             catch (Exception ex)
             {
+                err = ex.Message;
+                itemInfo.Error = ex;
                 // Only for PDF converters: the source is reopened to look for signature fields,
                 // which turns a generic failure into the more specific "file may not be edited"
                 // message.
@@ -127,8 +129,8 @@ namespace PDFConvert.Common
                         using (Aspose.Pdf.Document pdfDocument = new Aspose.Pdf.Document(itemInfo.SourceFilePath))
                         {
                             // Every signature field found overwrites err and Error with the same
-                            // message; with no signature field, err and Error keep whatever value
-                            // they had before the catch.
+                            // message; with no signature field, err and Error keep the original
+                            // exception.
                             foreach (WidgetAnnotation annotation in pdfDocument.Form)
                             {
                                 if (annotation is SignatureField)

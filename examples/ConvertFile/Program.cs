@@ -116,7 +116,9 @@ namespace ConvertFile
             }
 
             string err = "";
-            bool result = items.Length == 1 ? converter.Convert(items[0], ref err) : converter.Convert(items, ref err);
+            // PdfMerge and PdfExtract work on the whole list, as the window hands it to them.
+            bool isListJob = items.Length > 1 || converter is PdfMerge || converter is PdfExtract;
+            bool result = isListJob ? converter.Convert(items, ref err) : converter.Convert(items[0], ref err);
             Console.WriteLine($"result: {result}");
             Console.WriteLine($"error: {err}");
             foreach (var item in items)

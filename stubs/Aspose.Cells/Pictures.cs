@@ -45,8 +45,10 @@ namespace Aspose.Cells.Drawing
                 var fromOffset = from == null ? default : old.GetOffset(XLMarkerPosition.TopLeft);
                 IXLCell to = placement == XLPicturePlacement.MoveAndSize ? old.BottomRightCell : null;
                 var toOffset = to == null ? default : old.GetOffset(XLMarkerPosition.BottomRight);
+                // Added before the old one goes, so data ClosedXML cannot read leaves the sheet as it was.
+                picture = sheet.Pictures.Add(new MemoryStream(value));
                 sheet.Pictures.Delete(old);
-                picture = sheet.Pictures.Add(new MemoryStream(value), name);
+                picture.Name = name;
                 if (to != null)
                     picture.MoveTo(from, fromOffset, to, toOffset);
                 else

@@ -186,7 +186,7 @@ namespace Aspose.Cells
                     whole = options.OnePagePerSheet && visible.Any(w => w.CellsUsed().Any() || w.Pictures.Count > 0);
                     if (whole)
                     {
-                        foreach (var cell in visible.SelectMany(w => w.CellsUsed(c => c.HasFormula)))
+                        foreach (var cell in visible.SelectMany(w => w.CellsUsed(c => c.HasFormula)).ToList())
                             cell.Value = FormulaValue(cell);
                         // The page ends at the last used column: widen it to hold text running over it.
                         foreach (var column in visible.Select(w => w.LastColumnUsed()).Where(c => c != null))

@@ -1,4 +1,4 @@
-// Stand-in for Aspose.Words (Document, nodes, sections, page setup, styles, ConvertUtil).
+// Stand-in for Aspose.Words (Document, nodes, sections, page setup, styles, DocumentBuilder, ConvertUtil).
 // Backed by DocumentFormat.OpenXml on a DOCX package held in memory; soffice (LibreOffice) converts
 // other inputs (.doc, .rtf, .txt, ...) to DOCX on load, and DOCX to PDF/.doc on save and for PageCount.
 using System;

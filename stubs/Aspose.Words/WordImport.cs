@@ -112,7 +112,7 @@ namespace Aspose.Words
                 return map;
             var dPart = dMain.StyleDefinitionsPart ?? dMain.AddNewPart<StyleDefinitionsPart>();
             if (dPart.Styles == null)
-                dPart.Styles = new Wp.Styles(sStyles.DocDefaults?.CloneNode(true));
+                dPart.Styles = sStyles.DocDefaults == null ? new Wp.Styles() : new Wp.Styles(sStyles.DocDefaults.CloneNode(true));
             var dStyles = dPart.Styles;
             bool defaultsDiffer = (sStyles.DocDefaults?.OuterXml ?? "") != (dStyles.DocDefaults?.OuterXml ?? "");
             var dById = dStyles.Elements<Wp.Style>().Where(s => s.StyleId != null).GroupBy(s => s.StyleId.Value).ToDictionary(g => g.Key, g => g.First());
