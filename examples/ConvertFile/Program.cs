@@ -91,6 +91,11 @@ namespace ConvertFile
                 OwnPassword = newPassword,
                 Converter = converter,
             }).ToArray();
+            // The Office compress jobs have no ConvertFormat to name their output by, so the
+            // output path is given as the window gives it: the source name with "_压缩".
+            if (converter is WordCompress || converter is ExcelCompress || converter is PPTCompress)
+                foreach (var item in items)
+                    item.FileConvertOutputPath = Path.Combine(outputFolder, Path.GetFileNameWithoutExtension(item.SourceFilePath) + "_压缩" + Path.GetExtension(item.SourceFilePath));
 
             foreach (var setting in settings)
             {
