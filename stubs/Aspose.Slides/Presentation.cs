@@ -1,9 +1,11 @@
 // Stand-in for Aspose.Slides (Presentation, LoadOptions, LoadFormat) and Aspose.Slides.Export (SaveFormat).
 // Backed by DocumentFormat.OpenXml on the PPTX package (kept in memory); soffice turns .ppt into .pptx on load,
-// .pptx into .ppt on save and renders PDF; PDFsharp picks the PDF pages of the requested slides.
+// .pptx into .ppt on save and renders PDF; PDFsharp picks the PDF pages of the requested slides; a saved PPTX is
+// zipped anew with System.IO.Compression.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using DocumentFormat.OpenXml.Packaging;
 using PdfSharp.Pdf;
@@ -169,6 +171,24 @@ namespace Aspose.Slides
                 using (var copy = Document.Clone(ms, true))
                     if (copy.DocumentType != DocumentFormat.OpenXml.PresentationDocumentType.Presentation)
                         copy.ChangeDocumentType(DocumentFormat.OpenXml.PresentationDocumentType.Presentation); // from .ppsx/.pptm
+                return Rezip(ms.ToArray());
+            }
+        }
+
+        /// <summary>
+        /// Mono's package writer stores the relationship parts uncompressed; the entries deflated anew make the package
+        /// about 5 KB smaller, so a deck whose pictures shrink a little does not grow from the packaging.
+        /// </summary>
+        private static byte[] Rezip(byte[] package)
+        {
+            using (var input = new ZipArchive(new MemoryStream(package), ZipArchiveMode.Read))
+            using (var ms = new MemoryStream())
+            {
+                using (var output = new ZipArchive(ms, ZipArchiveMode.Create, true))
+                    foreach (var entry in input.Entries)
+                        using (var from = entry.Open())
+                        using (var to = output.CreateEntry(entry.FullName, CompressionLevel.Optimal).Open())
+                            from.CopyTo(to);
                 return ms.ToArray();
             }
         }
