@@ -413,10 +413,11 @@ namespace Aspose.Pdf
             switch (options)
             {
                 case DocSaveOptions doc:
-                    if (doc.Format == DocSaveOptions.DocFormat.DocX)
-                        SaveWithSoffice(outputFileName, "docx:MS Word 2007 XML", "writer_pdf_import");
+                    string wordTarget = doc.Format == DocSaveOptions.DocFormat.DocX ? "docx:MS Word 2007 XML" : "doc:MS Word 97";
+                    if (doc.Mode == DocSaveOptions.RecognitionMode.Flow)
+                        SaveFlowWithSoffice(outputFileName, wordTarget);
                     else
-                        SaveWithSoffice(outputFileName, "doc:MS Word 97", "writer_pdf_import");
+                        SaveWithSoffice(outputFileName, wordTarget, "writer_pdf_import");
                     break;
                 case ExcelSaveOptions excel:
                     ExcelWriter.Write(this, excel, outputFileName);
@@ -485,6 +486,38 @@ namespace Aspose.Pdf
                 File.WriteAllBytes(input, Data);
                 string result = ExternalTools.Soffice(input, target, dir, infilter);
                 File.Copy(result, outputFileName, true);
+            }
+            finally
+            {
+                try { Directory.Delete(dir, true); } catch { }
+            }
+        }
+
+        /// <summary>
+        /// Flowing text: pdftohtml writes the text lines in reading order and the pictures in place (simple HTML),
+        /// soffice's Writer HTML import makes paragraphs of it. Pictures go in as data URIs so they are embedded;
+        /// pages are split by page breaks instead of rules; page anchors, the title (a temp path) and the grey page background are dropped.
+        /// </summary>
+        void SaveFlowWithSoffice(string outputFileName, string target)
+        {
+            string dir = ExternalTools.NewTempDir();
+            try
+            {
+                string html = Path.Combine(dir, "document.html");
+                ExternalTools.Run("pdftohtml", "-noframes", "-q", "-enc", "UTF-8", SnapshotFile, html);
+                string text = File.ReadAllText(html, Encoding.UTF8).Replace(" bgcolor=\"#A0A0A0\"", "");
+                text = Regex.Replace(text, @"<img src=""([^""]+)""", m =>
+                {
+                    string file = Path.Combine(dir, m.Groups[1].Value);
+                    string type = Path.GetExtension(file).TrimStart('.').ToLowerInvariant().Replace("jpg", "jpeg");
+                    return File.Exists(file) ? "<img src=\"data:image/" + type + ";base64," + Convert.ToBase64String(File.ReadAllBytes(file)) + "\"" : m.Value;
+                });
+                text = Regex.Replace(text, @"<hr/>\s*(?=<a name=)", "<p style=\"page-break-before: always\"></p>").Replace("<hr/>", "");
+                text = Regex.Replace(Regex.Replace(text, @"<a name=\d+></a>", ""), @"<title>[^<]*</title>", "<title></title>");
+                // pdftohtml writes every space as &#160;: the last of a run becomes a plain space, so lines can wrap.
+                text = Regex.Replace(text, "&#160;(?!&#160;)", " ");
+                File.WriteAllText(html, text, Encoding.UTF8);
+                File.Copy(ExternalTools.Soffice(html, target, dir, "HTML (StarWriter)"), outputFileName, true);
             }
             finally
             {
