@@ -1,7 +1,8 @@
 // Stand-in for Aspose.Pdf.Document (Aspose.PDF for .NET) and its save options.
 // Backed by PDFsharp 6 (open, pages, import of pages between documents, encryption AES-128 and decryption);
 // poppler-utils (pdftotext, pdftohtml, pdffonts) for text, HTML and fonts; ghostscript for OptimizeResources;
-// soffice for DOCX/DOC (writer_pdf_import) and PPTX (impress_pdf_import); ClosedXML for Excel output.
+// soffice for DOCX/DOC (writer_pdf_import; flowing text through its HTML import of pdftohtml output) and PPTX
+// (impress_pdf_import); ClosedXML for Excel output.
 using System;
 using System.Collections.Generic;
 using System.IO;
