@@ -158,8 +158,7 @@ namespace PDFConvert.Common
                     itemInfo.Error = ex;
                     LogHelper.WriteLog(ex.ToString(), false);
                 }
-                // Set on every failure path, so the caller sees Error status even when err was
-                // left unchanged.
+                // Set on every failure path, so the caller sees Error status.
                 itemInfo.Status = StatusType.Error;
                 return false;
             }
