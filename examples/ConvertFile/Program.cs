@@ -28,6 +28,8 @@ namespace ConvertFile
                          else a converter property (Location=Tiled, RotateAngle=45, ...),
                          else an item property (Pattern=PdfSplitByPage, ...)";
 
+        private static readonly string[] TrialSettings = { "MaxPage", "IsNeedToAddStamp", "IsNeedToCheck", "IsContinueWhenReturnFalse" };
+
         private static int Main(string[] args)
         {
             var files = new List<string>();
@@ -101,7 +103,8 @@ namespace ConvertFile
             {
                 object[] targets = new object[] { SystemInfos.Singleton, converter }.Concat(items).ToArray();
                 var target = targets.FirstOrDefault(t => t.GetType().GetProperty(setting[0]) != null);
-                if (target == null)
+                // The trial limits are not settings of the example.
+                if (target == null || TrialSettings.Contains(setting[0]))
                 {
                     Console.WriteLine($"unknown setting: {setting[0]}");
                     return 2;
