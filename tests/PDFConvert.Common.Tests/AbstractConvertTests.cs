@@ -9,7 +9,7 @@ using Xunit;
 
 namespace PDFConvert.Common.Tests
 {
-    public class AbstractConvertTests
+    public class AbstractConvertTests : JobTests
     {
         private class PathProbe : Pdf2Txt
         {

@@ -9,7 +9,7 @@ using static PDFConvert.Common.Tests.TestFiles;
 
 namespace PDFConvert.Common.Tests
 {
-    public class CrossFormatJobsTests : IDisposable
+    public class CrossFormatJobsTests : JobTests
     {
         private static readonly Lazy<string> docx = new Lazy<string>(() => FromText("word.txt", 3, ".docx"));
         private static readonly Lazy<string> pptx = new Lazy<string>(() =>
@@ -30,11 +30,6 @@ namespace PDFConvert.Common.Tests
             }
             return path;
         });
-
-        public void Dispose()
-        {
-            SystemInfos.Singleton.CurrentConverter = ConvertFormat.Pdf2Word;
-        }
 
         [Theory]
         [InlineData(ConvertFormat.Other2Word, "xlsx")]

@@ -13,22 +13,8 @@ using static PDFConvert.Common.Tests.TestFiles;
 
 namespace PDFConvert.Common.Tests
 {
-    public class ExcelJobsTests : IDisposable
+    public class ExcelJobsTests : JobTests
     {
-        public ExcelJobsTests()
-        {
-            SoftUtility.SoftInfo.AllPermissions = false;
-            SystemInfos.Singleton.MaxPage = 5;
-        }
-
-        public void Dispose()
-        {
-            var fresh = new SystemInfos();
-            foreach (var property in typeof(SystemInfos).GetProperties().Where(p => p.CanWrite))
-                property.SetValue(SystemInfos.Singleton, property.GetValue(fresh));
-            SoftUtility.SoftInfo.AllPermissions = false;
-        }
-
         [Theory]
         [InlineData(".xlsx")]
         [InlineData(".xls")]

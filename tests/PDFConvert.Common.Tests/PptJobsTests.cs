@@ -13,24 +13,11 @@ using static PDFConvert.Common.Tests.TestFiles;
 
 namespace PDFConvert.Common.Tests
 {
-    public class PptJobsTests : IDisposable
+    public class PptJobsTests : JobTests
     {
         private static readonly Lazy<string> textDeck = new Lazy<string>(() => Deck(7, ".pptx"));
         private static readonly Lazy<string> photoDeck = new Lazy<string>(() => Deck(3, ".pptx", true));
 
-        public PptJobsTests()
-        {
-            SoftUtility.SoftInfo.AllPermissions = false;
-            SystemInfos.Singleton.MaxPage = 5;
-        }
-
-        public void Dispose()
-        {
-            var fresh = new SystemInfos();
-            foreach (var property in typeof(SystemInfos).GetProperties().Where(p => p.CanWrite))
-                property.SetValue(SystemInfos.Singleton, property.GetValue(fresh));
-            SoftUtility.SoftInfo.AllPermissions = false;
-        }
 
         [Theory]
         [InlineData(".pptx", "2-3,1", true, new[] { 2, 3, 1 })]

@@ -9,9 +9,28 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text;
+using ValdeLia.Utility.SoftUtility;
 
 namespace PDFConvert.Common.Tests
 {
+    /// <summary>Jobs run in trial mode, and each test gets the default settings back afterwards.</summary>
+    public abstract class JobTests : IDisposable
+    {
+        protected JobTests()
+        {
+            SoftUtility.SoftInfo.AllPermissions = false;
+            SystemInfos.Singleton.MaxPage = 5;
+        }
+
+        public void Dispose()
+        {
+            var fresh = new SystemInfos();
+            foreach (var property in typeof(SystemInfos).GetProperties().Where(p => p.CanWrite))
+                property.SetValue(SystemInfos.Singleton, property.GetValue(fresh));
+            SoftUtility.SoftInfo.AllPermissions = false;
+        }
+    }
+
     /// <summary>Makes the input files the tests convert, runs jobs as the window does, and reads outputs with poppler.</summary>
     internal static class TestFiles
     {

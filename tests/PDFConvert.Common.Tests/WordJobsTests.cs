@@ -13,24 +13,11 @@ using static PDFConvert.Common.Tests.TestFiles;
 
 namespace PDFConvert.Common.Tests
 {
-    public class WordJobsTests : IDisposable
+    public class WordJobsTests : JobTests
     {
         private static readonly Lazy<string> docx = new Lazy<string>(() => FromText("word.txt", 7, ".docx"));
         private static readonly Lazy<string> doc = new Lazy<string>(() => FromText("word.txt", 7, ".doc"));
 
-        public WordJobsTests()
-        {
-            SoftUtility.SoftInfo.AllPermissions = false;
-            SystemInfos.Singleton.MaxPage = 5;
-        }
-
-        public void Dispose()
-        {
-            var fresh = new SystemInfos();
-            foreach (var property in typeof(SystemInfos).GetProperties().Where(p => p.CanWrite))
-                property.SetValue(SystemInfos.Singleton, property.GetValue(fresh));
-            SoftUtility.SoftInfo.AllPermissions = false;
-        }
 
         [Theory]
         [InlineData(".docx")]
