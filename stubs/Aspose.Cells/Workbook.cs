@@ -30,7 +30,6 @@ namespace Aspose.Cells
         internal Font(XLWorkbook book) { this.book = book; }
         public string Name
         {
-            get => book.Style.Font.FontName;
             set => book.Style.Font.FontName = value;
         }
     }
@@ -74,17 +73,7 @@ namespace Aspose.Cells
             data.Position = 0;
             // An OLE compound file (D0 CF 11 E0) is an old .xls: soffice turns it into .xlsx first.
             if (head.SequenceEqual(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }))
-            {
-                string dir = ExternalTools.NewTempDir();
-                try
-                {
-                    string xls = Path.Combine(dir, "book.xls");
-                    File.WriteAllBytes(xls, data.ToArray());
-                    string xlsx = ExternalTools.Soffice(xls, "xlsx:Calc MS Excel 2007 XML", dir, "MS Excel 97");
-                    data = new MemoryStream(File.ReadAllBytes(xlsx));
-                }
-                finally { try { Directory.Delete(dir, true); } catch { } }
-            }
+                data = new MemoryStream(ExternalTools.Soffice(data.ToArray(), "book.xls", "xlsx:Calc MS Excel 2007 XML", "MS Excel 97"));
             return new XLWorkbook(data);
         }
 
@@ -95,8 +84,7 @@ namespace Aspose.Cells
         /// <summary>Auto picks the format from the path's extension: .xls through soffice, otherwise .xlsx.</summary>
         public void Save(string fileName, SaveFormat saveFormat)
         {
-            byte[] data = saveFormat == SaveFormat.Pdf ? ToPdf(new PdfSaveOptions(saveFormat))
-                : Path.GetExtension(fileName).Equals(".xls", StringComparison.OrdinalIgnoreCase) ? ToXls() : ToXlsx();
+            byte[] data = Path.GetExtension(fileName).Equals(".xls", StringComparison.OrdinalIgnoreCase) ? ToXls() : ToXlsx();
             File.WriteAllBytes(fileName, data);
         }
 
@@ -104,22 +92,12 @@ namespace Aspose.Cells
         public void Save(Stream stream, SaveFormat saveFormat)
         {
             bool xls = (stream as FileStream)?.Name.EndsWith(".xls", StringComparison.OrdinalIgnoreCase) == true;
-            Write(stream, saveFormat == SaveFormat.Pdf ? ToPdf(new PdfSaveOptions(saveFormat)) : xls ? ToXls() : ToXlsx());
+            ExternalTools.WriteAndRewind(stream, xls ? ToXls() : ToXlsx());
         }
 
         public void Save(Stream stream, PdfSaveOptions saveOptions)
         {
-            Write(stream, ToPdf(saveOptions));
-        }
-
-        /// <summary>Writes at the stream's position and moves back there, so the result can be read next.</summary>
-        private static void Write(Stream stream, byte[] data)
-        {
-            long start = stream.CanSeek ? stream.Position : 0;
-            stream.Write(data, 0, data.Length);
-            stream.Flush();
-            if (stream.CanSeek)
-                stream.Position = start;
+            ExternalTools.WriteAndRewind(stream, ToPdf(saveOptions));
         }
 
         private byte[] ToXlsx()
@@ -147,17 +125,7 @@ namespace Aspose.Cells
             return fixedUp.ToArray();
         }
 
-        private byte[] ToXls()
-        {
-            string dir = ExternalTools.NewTempDir();
-            try
-            {
-                string xlsx = Path.Combine(dir, "book.xlsx");
-                File.WriteAllBytes(xlsx, ToXlsx());
-                return File.ReadAllBytes(ExternalTools.Soffice(xlsx, "xls:MS Excel 97", dir));
-            }
-            finally { try { Directory.Delete(dir, true); } catch { } }
-        }
+        private byte[] ToXls() => ExternalTools.Soffice(ToXlsx(), "book.xlsx", "xls:MS Excel 97");
 
         /// <summary>
         /// Prints the visible sheets with soffice from a copy of the workbook. OnePagePerSheet uses
@@ -168,47 +136,42 @@ namespace Aspose.Cells
         /// </summary>
         private byte[] ToPdf(PdfSaveOptions options)
         {
-            string dir = ExternalTools.NewTempDir();
-            try
+            var xlsx = new MemoryStream();
+            bool whole;
+            using (var copy = new XLWorkbook(new MemoryStream(ToXlsx())))
             {
-                string xlsx = Path.Combine(dir, "book.xlsx");
-                bool whole;
-                using (var copy = new XLWorkbook(new MemoryStream(ToXlsx())))
+                var visible = copy.Worksheets.Where(w => w.Visibility == XLWorksheetVisibility.Visible).ToList();
+                if (visible.Count == 0)
+                    visible.Add(copy.Worksheets.Add());
+                foreach (var sheet in copy.Worksheets)
+                    sheet.TabSelected = sheet.TabActive = false;
+                visible[0].TabSelected = visible[0].TabActive = true;
+                // Empty sheets print nothing (calc skips them); when nothing at all is left,
+                // a blank page comes out, as Aspose does by default.
+                whole = options.OnePagePerSheet && visible.Any(w => w.CellsUsed().Any() || w.Pictures.Count > 0);
+                if (whole)
                 {
-                    var visible = copy.Worksheets.Where(w => w.Visibility == XLWorksheetVisibility.Visible).ToList();
-                    if (visible.Count == 0)
-                        visible.Add(copy.Worksheets.Add());
-                    foreach (var sheet in copy.Worksheets)
-                        sheet.TabSelected = sheet.TabActive = false;
-                    visible[0].TabSelected = visible[0].TabActive = true;
-                    // Empty sheets print nothing (calc skips them); when nothing at all is left,
-                    // a blank page comes out, as Aspose does by default.
-                    whole = options.OnePagePerSheet && visible.Any(w => w.CellsUsed().Any() || w.Pictures.Count > 0);
-                    if (whole)
+                    foreach (var cell in visible.SelectMany(w => w.CellsUsed(c => c.HasFormula)).ToList())
+                        cell.Value = FormulaValue(cell);
+                    // The page ends at the last used column: widen it to hold text running over it.
+                    foreach (var column in visible.Select(w => w.LastColumnUsed()).Where(c => c != null))
                     {
-                        foreach (var cell in visible.SelectMany(w => w.CellsUsed(c => c.HasFormula)).ToList())
-                            cell.Value = FormulaValue(cell);
-                        // The page ends at the last used column: widen it to hold text running over it.
-                        foreach (var column in visible.Select(w => w.LastColumnUsed()).Where(c => c != null))
-                        {
-                            double width = column.Width;
-                            if (column.AdjustToContents().Width < width)
-                                column.Width = width;
-                        }
-                        foreach (var sheet in copy.Worksheets.Where(w => !visible.Contains(w) || !w.CellsUsed().Any() && w.Pictures.Count == 0).ToList())
-                            sheet.Delete();
+                        double width = column.Width;
+                        if (column.AdjustToContents().Width < width)
+                            column.Width = width;
                     }
-                    else if (options.AllColumnsInOnePagePerSheet)
-                        foreach (var sheet in visible)
-                            sheet.PageSetup.FitToPages(1, 0);
-                    copy.SaveAs(xlsx);
+                    foreach (var sheet in copy.Worksheets.Where(w => !visible.Contains(w) || !w.CellsUsed().Any() && w.Pictures.Count == 0).ToList())
+                        sheet.Delete();
                 }
-                string target = whole
-                    ? "pdf:calc_pdf_Export:{\"SinglePageSheets\":{\"type\":\"boolean\",\"value\":\"true\"}}"
-                    : "pdf:calc_pdf_Export";
-                return File.ReadAllBytes(ExternalTools.Soffice(xlsx, target, dir));
+                else if (options.AllColumnsInOnePagePerSheet)
+                    foreach (var sheet in visible)
+                        sheet.PageSetup.FitToPages(1, 0);
+                copy.SaveAs(xlsx);
             }
-            finally { try { Directory.Delete(dir, true); } catch { } }
+            string target = whole
+                ? "pdf:calc_pdf_Export:{\"SinglePageSheets\":{\"type\":\"boolean\",\"value\":\"true\"}}"
+                : "pdf:calc_pdf_Export";
+            return ExternalTools.Soffice(xlsx.ToArray(), "book.xlsx", target);
         }
 
         private static XLCellValue FormulaValue(IXLCell cell)

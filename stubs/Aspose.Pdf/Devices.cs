@@ -25,7 +25,7 @@ namespace Aspose.Pdf.Devices
 
         protected ImageDevice(Resolution resolution)
         {
-            Resolution = resolution ?? new Resolution(150);
+            Resolution = resolution;
         }
 
         /// <summary>Writes the image of the page into a file.</summary>
@@ -65,7 +65,7 @@ namespace Aspose.Pdf.Devices
         internal string RenderPng(Page page, string dir)
         {
             string file = Path.Combine(dir, "page.png");
-            Poppler.RenderPage(page.Document.SnapshotFile, page.Number, Resolution.X, "png", 100, true, file);
+            Poppler.RenderPage(page.Document.SnapshotFile, page.Number, Resolution.X, "png", 100, file);
             return file;
         }
 
@@ -100,7 +100,7 @@ namespace Aspose.Pdf.Devices
         internal override string Render(Page page, string dir)
         {
             string file = Path.Combine(dir, "page.jpg");
-            Poppler.RenderPage(page.Document.SnapshotFile, page.Number, Resolution.X, "jpeg", quality, true, file);
+            Poppler.RenderPage(page.Document.SnapshotFile, page.Number, Resolution.X, "jpeg", quality, file);
             return file;
         }
     }

@@ -87,7 +87,6 @@ namespace Aspose.Pdf
         bool dirty;
         PdfDocument importSource;
         string snapshotFile;
-        readonly string openedPath;
         readonly Stream openedStream;
         bool encrypt;
         string userPassword, ownerPassword;
@@ -109,7 +108,6 @@ namespace Aspose.Pdf
 
         public Document(string filename, string password)
         {
-            openedPath = filename;
             Pages = new PageCollection(this);
             Load(File.ReadAllBytes(filename), password);
         }
@@ -342,17 +340,12 @@ namespace Aspose.Pdf
 
         public Forms.Form Form => form ?? (form = new Forms.Form(this));
 
-        public IDocumentFontUtilities FontUtilities => new FontUtilitiesImpl(this);
+        public DocumentFontUtilities FontUtilities => new DocumentFontUtilities(this);
 
-        public interface IDocumentFontUtilities
-        {
-            Text.Font[] GetAllFonts();
-        }
-
-        sealed class FontUtilitiesImpl : IDocumentFontUtilities
+        public sealed class DocumentFontUtilities
         {
             readonly Document document;
-            public FontUtilitiesImpl(Document document) { this.document = document; }
+            internal DocumentFontUtilities(Document document) { this.document = document; }
 
             public Text.Font[] GetAllFonts()
             {
@@ -362,22 +355,12 @@ namespace Aspose.Pdf
             }
         }
 
-        /// <summary>Saves to the file or stream the document was opened from.</summary>
+        /// <summary>Saves over the stream the document was opened from.</summary>
         public void Save()
         {
-            if (openedPath != null)
-                Save(openedPath);
-            else if (openedStream != null)
-            {
-                if (openedStream.CanSeek)
-                {
-                    openedStream.Position = 0;
-                    openedStream.SetLength(0);
-                }
-                Save(openedStream);
-            }
-            else
-                throw new InvalidOperationException("The document was not opened from a file or stream.");
+            openedStream.Position = 0;
+            openedStream.SetLength(0);
+            Save(openedStream);
         }
 
         public void Save(string outputFileName)
@@ -423,9 +406,6 @@ namespace Aspose.Pdf
                 case ExcelSaveOptions excel:
                     ExcelWriter.Write(this, excel, outputFileName);
                     break;
-                case PptxSaveOptions _:
-                    Save(outputFileName, SaveFormat.Pptx);
-                    break;
                 default:
                     Save(outputFileName);
                     break;
@@ -434,17 +414,10 @@ namespace Aspose.Pdf
 
         public void Save(Stream outputStream, SaveOptions options)
         {
-            if (options is PdfSaveOptions || options == null)
-            {
-                Save(outputStream);
-                return;
-            }
             string dir = ExternalTools.NewTempDir();
             try
             {
-                string ext = options is ExcelSaveOptions ? ".xlsx" : options is PptxSaveOptions ? ".pptx"
-                    : ((DocSaveOptions)options).Format == DocSaveOptions.DocFormat.DocX ? ".docx" : ".doc";
-                string file = Path.Combine(dir, "output" + ext);
+                string file = Path.Combine(dir, "output");
                 Save(file, options);
                 byte[] bytes = File.ReadAllBytes(file);
                 outputStream.Write(bytes, 0, bytes.Length);
@@ -480,18 +453,7 @@ namespace Aspose.Pdf
 
         void SaveWithSoffice(string outputFileName, string target, string infilter)
         {
-            string dir = ExternalTools.NewTempDir();
-            try
-            {
-                string input = Path.Combine(dir, "document.pdf");
-                File.WriteAllBytes(input, Data);
-                string result = ExternalTools.Soffice(input, target, dir, infilter);
-                File.Copy(result, outputFileName, true);
-            }
-            finally
-            {
-                try { Directory.Delete(dir, true); } catch { }
-            }
+            File.WriteAllBytes(outputFileName, ExternalTools.Soffice(Data, "document.pdf", target, infilter));
         }
 
         /// <summary>

@@ -63,12 +63,9 @@ namespace Aspose.Pdf.Facades
 
         public void DoConvert()
         {
-            if (document == null)
-                throw new InvalidOperationException("No document is bound.");
-            nextPage = 1;
         }
 
-        public bool HasNextImage() => document != null && nextPage <= document.Pages.Count;
+        public bool HasNextImage() => nextPage <= document.Pages.Count;
 
         public void GetNextImage(string outputFile, ImageFormat format, int quality)
         {
@@ -83,15 +80,13 @@ namespace Aspose.Pdf.Facades
 
         void WriteNext(Stream output, ImageFormat format, int quality)
         {
-            if (!HasNextImage())
-                throw new InvalidOperationException("There is no next page.");
             int page = nextPage++;
             string dir = ExternalTools.NewTempDir();
             try
             {
                 bool jpeg = format.Guid == ImageFormat.Jpeg.Guid;
                 string file = Path.Combine(dir, jpeg ? "page.jpg" : "page.png");
-                Poppler.RenderPage(document.SnapshotFile, page, 150, jpeg ? "jpeg" : "png", quality, true, file);
+                Poppler.RenderPage(document.SnapshotFile, page, 150, jpeg ? "jpeg" : "png", quality, file);
                 if (jpeg || format.Guid == ImageFormat.Png.Guid)
                 {
                     byte[] bytes = File.ReadAllBytes(file);
@@ -113,7 +108,7 @@ namespace Aspose.Pdf.Facades
         public void Close()
         {
             if (ownsDocument)
-                document?.Dispose();
+                document.Dispose();
             document = null;
         }
     }

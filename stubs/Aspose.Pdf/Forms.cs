@@ -9,12 +9,9 @@ namespace Aspose.Pdf.Annotations
     /// <summary>A widget annotation (the visible part of a form field) on a page.</summary>
     public class WidgetAnnotation
     {
-        internal WidgetAnnotation(string fullName)
+        internal WidgetAnnotation()
         {
-            FullName = fullName;
         }
-
-        internal string FullName { get; }
     }
 }
 
@@ -23,7 +20,7 @@ namespace Aspose.Pdf.Forms
     /// <summary>A signature field.</summary>
     public sealed class SignatureField : Annotations.WidgetAnnotation
     {
-        internal SignatureField(string fullName) : base(fullName)
+        internal SignatureField()
         {
         }
     }
@@ -45,16 +42,14 @@ namespace Aspose.Pdf.Forms
                     var annot = annots.Elements.GetDictionary(i);
                     if (annot == null || annot.Elements.GetName("/Subtype") != "/Widget")
                         continue;
-                    string type = null, name = null;
+                    string type = null;
                     int depth = 0;
-                    for (var d = annot; d != null && depth < 32; d = d.Elements.GetDictionary("/Parent"), depth++)
+                    for (var d = annot; d != null && type == null && depth < 32; d = d.Elements.GetDictionary("/Parent"), depth++)
                     {
-                        if (type == null && d.Elements.ContainsKey("/FT"))
+                        if (d.Elements.ContainsKey("/FT"))
                             type = d.Elements.GetName("/FT");
-                        if (d.Elements.ContainsKey("/T"))
-                            name = name == null ? d.Elements.GetString("/T") : d.Elements.GetString("/T") + "." + name;
                     }
-                    widgets.Add(type == "/Sig" ? new SignatureField(name) : new Annotations.WidgetAnnotation(name));
+                    widgets.Add(type == "/Sig" ? new SignatureField() : new Annotations.WidgetAnnotation());
                 }
             }
         }

@@ -157,7 +157,6 @@ namespace Aspose.Pdf
 
         public Rectangle CropBox
         {
-            get => new Rectangle(VisibleBox(PdfPage));
             set
             {
                 PdfPage.CropBox = value.ToPdf();

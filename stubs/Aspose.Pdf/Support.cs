@@ -14,15 +14,13 @@ namespace Stubs.AsposePdf
         /// <summary>A caller's path with Windows separators, as the file system here needs it.</summary>
         public static string NativePath(string path) => Path.DirectorySeparatorChar == '/' ? path.Replace('\\', '/') : path;
 
-        /// <summary>Renders one page (1-based) of a PDF file to outFile: "png" or "jpeg" (with quality).</summary>
-        public static void RenderPage(string pdf, int page, int dpi, string format, int quality, bool cropBox, string outFile)
+        /// <summary>Renders the crop box of one page (1-based) of a PDF file to outFile: "png" or "jpeg" (with quality).</summary>
+        public static void RenderPage(string pdf, int page, int dpi, string format, int quality, string outFile)
         {
             string dir = ExternalTools.NewTempDir();
             try
             {
-                var args = new List<string> { "-f", page.ToString(), "-l", page.ToString(), "-r", dpi.ToString(), "-singlefile" };
-                if (cropBox)
-                    args.Add("-cropbox");
+                var args = new List<string> { "-f", page.ToString(), "-l", page.ToString(), "-r", dpi.ToString(), "-singlefile", "-cropbox" };
                 if (format == "jpeg")
                 {
                     args.Add("-jpeg");

@@ -16,7 +16,6 @@ namespace Aspose.Pdf.Text
     /// <summary>Named by a using alias in the callers (Pdf2Img) but not otherwise used.</summary>
     public enum FontStyle
     {
-        Regular = 0,
     }
 
     public enum FontStyles

@@ -78,8 +78,6 @@ namespace Aspose.Slides
         /// <summary>Replaces the picture's data everywhere it is shown; the data may be of another image format.</summary>
         public void ReplaceImage(byte[] newImageData)
         {
-            if (newImageData == null)
-                throw new ArgumentNullException(nameof(newImageData));
             string contentType = ContentTypeOf(newImageData)
                 ?? throw new ArgumentException("The data is not a PNG, JPEG, GIF, BMP or TIFF image.", nameof(newImageData));
             if (contentType == _part.ContentType)
@@ -104,7 +102,6 @@ namespace Aspose.Slides
                         use.Key.CreateRelationshipToPart(replacement, use.Value);
                 }
                 _part = replacement;
-                _presentation.ForgetDeletedParts();
             }
             _presentation.Changed();
         }

@@ -101,8 +101,6 @@ namespace Aspose.Slides
         /// <summary>Saves only the given slides (1-based numbers), in the given order.</summary>
         public void Save(Stream stream, int[] slides, SaveFormat format)
         {
-            if (slides == null)
-                throw new ArgumentNullException(nameof(slides));
             byte[] data = Export(format, slides);
             stream.Write(data, 0, data.Length);
         }
@@ -118,26 +116,10 @@ namespace Aspose.Slides
         /// <summary>Marks the presentation as changed, so the next PDF is rendered anew.</summary>
         internal void Changed() => _version++;
 
-        /// <summary>Drops the copies of other presentations' parts that have since been deleted here.</summary>
-        internal void ForgetDeletedParts()
-        {
-            if (Imported.Count == 0)
-                return;
-            var live = new HashSet<OpenXmlPart>();
-            var queue = new Queue<OpenXmlPartContainer>();
-            queue.Enqueue(Part);
-            while (queue.Count > 0)
-                foreach (var pair in queue.Dequeue().Parts)
-                    if (live.Add(pair.OpenXmlPart))
-                        queue.Enqueue(pair.OpenXmlPart);
-            foreach (var source in Imported.Where(kv => !live.Contains(kv.Value)).Select(kv => kv.Key).ToList())
-                Imported.Remove(source);
-        }
-
         private void Open(byte[] data)
         {
             if (data.Length >= 4 && data[0] == 0xD0 && data[1] == 0xCF && data[2] == 0x11 && data[3] == 0xE0)
-                data = ConvertWithSoffice(data, "ppt", "pptx");
+                data = ExternalTools.Soffice(data, "presentation.ppt", "pptx");
             else if (data.Length < 4 || data[0] != (byte)'P' || data[1] != (byte)'K')
                 throw new InvalidDataException("The file is not a PowerPoint presentation.");
             _stream = new MemoryStream();
@@ -146,21 +128,6 @@ namespace Aspose.Slides
             Document = PresentationDocument.Open(_stream, true);
             if (Part?.Presentation == null)
                 throw new InvalidDataException("The package holds no presentation.");
-        }
-
-        private static byte[] ConvertWithSoffice(byte[] data, string fromExt, string target)
-        {
-            string dir = ExternalTools.NewTempDir();
-            try
-            {
-                string input = Path.Combine(dir, "presentation." + fromExt);
-                File.WriteAllBytes(input, data);
-                return File.ReadAllBytes(ExternalTools.Soffice(input, target, dir));
-            }
-            finally
-            {
-                try { Directory.Delete(dir, true); } catch { }
-            }
         }
 
         /// <summary>The presentation as a PPTX package.</summary>
@@ -195,32 +162,22 @@ namespace Aspose.Slides
 
         private byte[] Export(SaveFormat format, int[] slides)
         {
-            if (Document == null)
-                throw new ObjectDisposedException(nameof(Presentation));
-            if (slides != null && format != SaveFormat.Pdf)
-                throw new NotSupportedException("Saving chosen slides is supported for PDF only.");
-            switch (format)
+            if (format == SaveFormat.Pptx)
+                return ToPptx();
+            if (format == SaveFormat.Ppt)
+                return ExternalTools.Soffice(ToPptx(), "presentation.pptx", "ppt:MS PowerPoint 97");
+            var all = Slides.Items;
+            IEnumerable<int> pages;
+            if (slides == null)
+                pages = Enumerable.Range(0, all.Count).Where(i => !all[i].Hidden); // hidden slides are not shown
+            else
             {
-                case SaveFormat.Pptx:
-                    return ToPptx();
-                case SaveFormat.Ppt:
-                    return ConvertWithSoffice(ToPptx(), "pptx", "ppt:MS PowerPoint 97");
-                case SaveFormat.Pdf:
-                    var all = Slides.Items;
-                    IEnumerable<int> pages;
-                    if (slides == null)
-                        pages = Enumerable.Range(0, all.Count).Where(i => !all[i].Hidden); // hidden slides are not shown
-                    else
-                    {
-                        foreach (int n in slides)
-                            if (n < 1 || n > all.Count)
-                                throw new ArgumentOutOfRangeException(nameof(slides), $"There is no slide {n}.");
-                        pages = slides.Select(n => n - 1);
-                    }
-                    return PickPages(RenderPdf(all.Count), pages.ToList());
-                default:
-                    throw new NotSupportedException(format.ToString());
+                foreach (int n in slides)
+                    if (n < 1 || n > all.Count)
+                        throw new ArgumentOutOfRangeException(nameof(slides), $"There is no slide {n}.");
+                pages = slides.Select(n => n - 1);
             }
+            return PickPages(RenderPdf(all.Count), pages.ToList());
         }
 
         /// <summary>Renders every slide, hidden ones included, one page each, with soffice.</summary>
@@ -230,7 +187,7 @@ namespace Aspose.Slides
                 return _pdf;
             if (slideCount == 0)
                 throw new InvalidOperationException("The presentation has no slides.");
-            byte[] pdf = ConvertWithSoffice(ToPptx(), "pptx",
+            byte[] pdf = ExternalTools.Soffice(ToPptx(), "presentation.pptx",
                 "pdf:impress_pdf_Export:{\"ExportHiddenSlides\":{\"type\":\"boolean\",\"value\":\"true\"}}");
             using (var doc = PdfReader.Open(new MemoryStream(pdf), PdfDocumentOpenMode.Import))
                 if (doc.PageCount != slideCount)

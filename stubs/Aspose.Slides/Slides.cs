@@ -18,13 +18,11 @@ namespace Aspose.Slides
 
     internal class Slide : ISlide
     {
-        internal Slide(Presentation presentation, SlidePart part)
+        internal Slide(SlidePart part)
         {
-            Presentation = presentation;
             Part = part;
         }
 
-        internal Presentation Presentation { get; }
         internal SlidePart Part { get; }
         internal bool Hidden => Part.Slide.Show?.Value == false;
     }
@@ -59,13 +57,6 @@ namespace Aspose.Slides
                 throw new ArgumentOutOfRangeException(width <= 0 ? nameof(width) : nameof(height));
             var pres = _presentation.Part.Presentation;
             var size = pres.SlideSize;
-            if (size == null)
-            {
-                size = new DocumentFormat.OpenXml.Presentation.SlideSize();
-                OpenXmlElement after = (OpenXmlElement)pres.SlideIdList ?? (OpenXmlElement)pres.HandoutMasterIdList
-                    ?? (OpenXmlElement)pres.NotesMasterIdList ?? pres.SlideMasterIdList;
-                if (after != null) pres.InsertAfter(size, after); else pres.PrependChild(size);
-            }
             size.Cx = (int)Math.Round(width * EmuPerPoint);
             size.Cy = (int)Math.Round(height * EmuPerPoint);
             size.Type = null; // custom
@@ -88,7 +79,7 @@ namespace Aspose.Slides
             Part.Presentation.SlideIdList?.Elements<SlideId>() ?? Enumerable.Empty<SlideId>();
 
         internal List<Slide> Items =>
-            Ids.Select(id => new Slide(_presentation, (SlidePart)Part.GetPartById(id.RelationshipId))).ToList();
+            Ids.Select(id => new Slide((SlidePart)Part.GetPartById(id.RelationshipId))).ToList();
 
         public int Count => Ids.Count();
 
@@ -105,33 +96,25 @@ namespace Aspose.Slides
             id.Remove();
             Part.Presentation.Save();
             Part.DeletePart(id.RelationshipId);
-            _presentation.ForgetDeletedParts();
             _presentation.Changed();
         }
 
         /// <summary>
-        /// Adds a copy of the slide at the end. A slide of another presentation brings its layout, master and
-        /// theme along (once per presentation); notes and comments are not copied.
+        /// Adds a copy of a slide of another presentation at the end. It brings its layout, master and theme along
+        /// (once per presentation); notes and comments are not copied.
         /// </summary>
         public ISlide AddClone(ISlide sourceSlide)
         {
-            var source = sourceSlide as Slide ?? throw new ArgumentNullException(nameof(sourceSlide));
+            var source = (Slide)sourceSlide;
             var pres = Part.Presentation;
             string relId = NewRelationshipId(Part);
             var part = (SlidePart)Copy(source.Part, Part, relId, true);
             var list = pres.SlideIdList;
-            if (list == null)
-            {
-                list = new SlideIdList();
-                OpenXmlElement after = (OpenXmlElement)pres.HandoutMasterIdList ?? (OpenXmlElement)pres.NotesMasterIdList
-                    ?? pres.SlideMasterIdList;
-                if (after != null) pres.InsertAfter(list, after); else pres.PrependChild(list);
-            }
             uint next = Math.Max(256u, list.Elements<SlideId>().Select(s => s.Id.Value + 1).DefaultIfEmpty(256u).Max());
             list.Append(new SlideId { Id = next, RelationshipId = relId });
             pres.Save();
             _presentation.Changed();
-            return new Slide(_presentation, part);
+            return new Slide(part);
         }
 
         private static string NewRelationshipId(OpenXmlPartContainer container)
@@ -146,16 +129,14 @@ namespace Aspose.Slides
         }
 
         /// <summary>
-        /// Copies a part under parent with the relationship id. Parts of this presentation, and parts of another
-        /// one that were copied before, are referred to instead of copied again.
+        /// Copies a part of another presentation under parent with the relationship id. Parts that were copied
+        /// before are referred to instead of copied again.
         /// </summary>
         private OpenXmlPart Copy(OpenXmlPart source, OpenXmlPartContainer parent, string relId, bool root)
         {
             if (!root)
             {
-                OpenXmlPart known = source.OpenXmlPackage == _presentation.Document ? source
-                    : _presentation.Imported.TryGetValue(source, out var copied) ? copied : null;
-                if (known != null)
+                if (_presentation.Imported.TryGetValue(source, out var known))
                 {
                     parent.CreateRelationshipToPart(known, relId);
                     return known;
@@ -174,7 +155,7 @@ namespace Aspose.Slides
             {
                 // Notes and comments belong to the source deck's lists; links to other slides are dropped.
                 if (child.OpenXmlPart is NotesSlidePart || child.OpenXmlPart is SlideCommentsPart
-                    || child.OpenXmlPart is PowerPointCommentPart || (child.OpenXmlPart is SlidePart && child.OpenXmlPart.OpenXmlPackage != _presentation.Document))
+                    || child.OpenXmlPart is PowerPointCommentPart || child.OpenXmlPart is SlidePart)
                     continue;
                 Copy(child.OpenXmlPart, part, child.RelationshipId, false);
             }
@@ -182,7 +163,7 @@ namespace Aspose.Slides
                 part.AddExternalRelationship(r.RelationshipType, r.Uri, r.Id);
             foreach (var r in source.HyperlinkRelationships)
                 part.AddHyperlinkRelationship(r.Uri, r.IsExternal, r.Id);
-            if (part is SlideMasterPart master && source.OpenXmlPackage != _presentation.Document)
+            if (part is SlideMasterPart master)
                 AddMaster(master);
             return part;
         }

@@ -81,14 +81,12 @@ namespace Aspose.Words
         public Node GetChild(NodeType nodeType, int index, bool isDeep)
         {
             var nodes = GetChildNodes(nodeType, isDeep);
-            return index >= 0 && index < nodes.Count ? nodes[index] : null;
+            return index < nodes.Count ? nodes[index] : null;
         }
 
         /// <summary>Shapes (DrawingML pictures, text boxes, group members and VML shapes) of the body, then of headers and footers.</summary>
         public NodeCollection GetChildNodes(NodeType nodeType, bool isDeep)
         {
-            if (!isDeep)
-                return new NodeCollection(new Node[0]);
             var main = Package.MainDocumentPart;
             var shapes = Drawing.Shape.Find(this, main.Document.Body, main).ToList();
             foreach (var part in main.HeaderParts.Cast<OpenXmlPart>().Concat(main.FooterParts))
@@ -121,27 +119,12 @@ namespace Aspose.Words
 
         public void Save(string fileName, SaveFormat saveFormat)
         {
-            File.WriteAllBytes(fileName, ToBytes(saveFormat));
+            File.WriteAllBytes(fileName, saveFormat == SaveFormat.Doc ? Convert("doc") : ToDocx());
         }
 
-        public void Save(Stream stream, Saving.SaveOptions saveOptions)
+        public void Save(Stream stream, Saving.PdfSaveOptions saveOptions)
         {
-            var pdf = saveOptions as Saving.PdfSaveOptions;
-            byte[] bytes = pdf != null ? Convert(pdf.SofficeTarget()) : ToBytes(saveOptions.SaveFormat);
-            long start = stream.CanSeek ? stream.Position : 0;
-            stream.Write(bytes, 0, bytes.Length);
-            stream.Flush();
-            if (stream.CanSeek) stream.Position = start;
-        }
-
-        private byte[] ToBytes(SaveFormat format)
-        {
-            switch (format)
-            {
-                case SaveFormat.Docx: return ToDocx();
-                case SaveFormat.Doc: return Convert("doc");
-                default: return Convert("pdf");
-            }
+            ExternalTools.WriteAndRewind(stream, Convert(saveOptions.SofficeTarget()));
         }
 
         internal void Changed() { pageCount = -1; }
@@ -170,22 +153,7 @@ namespace Aspose.Words
         }
 
         /// <summary>Converts the document with soffice to the given target ("pdf", "doc", ...) and returns the bytes.</summary>
-        internal byte[] Convert(string target)
-        {
-            string dir = ExternalTools.NewTempDir();
-            try
-            {
-                string input = Path.Combine(dir, "document.docx");
-                File.WriteAllBytes(input, ToDocx());
-                string outDir = Path.Combine(dir, "out");
-                Directory.CreateDirectory(outDir);
-                return File.ReadAllBytes(ExternalTools.Soffice(input, target, outDir));
-            }
-            finally
-            {
-                try { Directory.Delete(dir, true); } catch { }
-            }
-        }
+        internal byte[] Convert(string target) => ExternalTools.Soffice(ToDocx(), "document.docx", target);
 
         private static WordprocessingDocument Load(byte[] bytes, string ext)
         {
@@ -207,19 +175,7 @@ namespace Aspose.Words
                 throw new InvalidDataException("Unsupported file format.");
             if (string.IsNullOrEmpty(ext))
                 ext = ole ? ".doc" : rtf ? ".rtf" : zip ? ".odt" : ".txt";
-            string dir = ExternalTools.NewTempDir();
-            try
-            {
-                string input = Path.Combine(dir, "source" + ext.ToLowerInvariant());
-                File.WriteAllBytes(input, bytes);
-                string outDir = Path.Combine(dir, "out");
-                Directory.CreateDirectory(outDir);
-                return OpenPackage(File.ReadAllBytes(ExternalTools.Soffice(input, "docx", outDir)));
-            }
-            finally
-            {
-                try { Directory.Delete(dir, true); } catch { }
-            }
+            return OpenPackage(ExternalTools.Soffice(bytes, "source" + ext.ToLowerInvariant(), "docx"));
         }
 
         private static WordprocessingDocument OpenPackage(byte[] bytes)
@@ -344,10 +300,9 @@ namespace Aspose.Words
 
         public string Name
         {
-            get => Fonts(false)?.Ascii?.Value;
             set
             {
-                var fonts = Fonts(true);
+                var fonts = Fonts();
                 fonts.Ascii = fonts.HighAnsi = fonts.EastAsia = fonts.ComplexScript = value;
                 fonts.AsciiTheme = null;
                 fonts.HighAnsiTheme = null;
@@ -357,16 +312,12 @@ namespace Aspose.Words
             }
         }
 
-        private Wp.RunFonts Fonts(bool create)
+        private Wp.RunFonts Fonts()
         {
             var main = doc.Package.MainDocumentPart;
-            var part = main.StyleDefinitionsPart;
-            if (part == null && !create) return null;
-            part = part ?? main.AddNewPart<StyleDefinitionsPart>();
+            var part = main.StyleDefinitionsPart ?? main.AddNewPart<StyleDefinitionsPart>();
             if (part.Styles == null) part.Styles = new Wp.Styles();
             var styles = part.Styles;
-            if (!create)
-                return styles.DocDefaults?.RunPropertiesDefault?.RunPropertiesBaseStyle?.RunFonts;
             var defaults = styles.DocDefaults ?? styles.PrependChild(new Wp.DocDefaults());
             var rPrDefault = defaults.RunPropertiesDefault ?? (defaults.RunPropertiesDefault = new Wp.RunPropertiesDefault());
             var rPr = rPrDefault.RunPropertiesBaseStyle ?? (rPrDefault.RunPropertiesBaseStyle = new Wp.RunPropertiesBaseStyle());

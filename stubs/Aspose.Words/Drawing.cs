@@ -105,8 +105,6 @@ namespace Aspose.Words.Drawing
         /// <summary>Floating DrawingML shapes go behind the text (wp:anchor behindDoc); VML shapes get a negative z-index.</summary>
         public bool BehindText
         {
-            get => drawing != null ? GetAttr(drawing.FirstChild, "behindDoc") is string b && (b == "1" || b == "true")
-                : StyleValue("z-index") is string z && z.StartsWith("-");
             set
             {
                 if (drawing != null)
@@ -206,17 +204,17 @@ namespace Aspose.Words.Drawing
 
         private static long ParseLong(string s) => long.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out long v) ? v : 0;
 
-        internal static string GetAttr(OpenXmlElement e, string localName, string ns = "")
+        private static string GetAttr(OpenXmlElement e, string localName)
         {
             if (e == null) return null;
-            var a = e.GetAttributes().FirstOrDefault(x => x.LocalName == localName && x.NamespaceUri == ns);
+            var a = e.GetAttributes().FirstOrDefault(x => x.LocalName == localName && x.NamespaceUri == "");
             return a.LocalName == null ? null : a.Value;
         }
 
-        internal static void SetAttr(OpenXmlElement e, string localName, string value, string ns = "", string prefix = "")
+        private static void SetAttr(OpenXmlElement e, string localName, string value)
         {
             if (e != null)
-                e.SetAttribute(new OpenXmlAttribute(prefix, localName, ns, value));
+                e.SetAttribute(new OpenXmlAttribute("", localName, "", value));
         }
     }
 

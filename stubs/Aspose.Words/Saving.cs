@@ -14,14 +14,9 @@ namespace Aspose.Words.Saving
 
     public enum PdfTextCompression { None }
 
-    public abstract class SaveOptions
+    public class PdfSaveOptions
     {
-        public virtual SaveFormat SaveFormat { get; set; }
-    }
-
-    public class PdfSaveOptions : SaveOptions
-    {
-        public override SaveFormat SaveFormat { get; set; } = SaveFormat.Pdf;
+        public SaveFormat SaveFormat { get; set; } = SaveFormat.Pdf;
         public int JpegQuality { get; set; } = 95;
         public PdfCompliance Compliance { get; set; } = PdfCompliance.Pdf17;
         /// <summary>No soffice equivalent: kept, not used.</summary>

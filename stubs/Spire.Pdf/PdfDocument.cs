@@ -16,8 +16,6 @@ namespace Spire.Pdf
 
     public class PdfDocument
     {
-        private readonly Aspose.Pdf.Document document;
-
         public PdfDocument() : this(new Aspose.Pdf.Document()) { }
 
         public PdfDocument(string fileName) : this(new Aspose.Pdf.Document(fileName)) { }
@@ -26,7 +24,6 @@ namespace Spire.Pdf
 
         private PdfDocument(Aspose.Pdf.Document document)
         {
-            this.document = document;
             Pages = new PdfPageCollection();
             foreach (var page in document.Pages)
                 Pages.List.Add(new PdfPageBase(page));
@@ -39,12 +36,7 @@ namespace Spire.Pdf
             using (var result = new Aspose.Pdf.Document())
             {
                 foreach (var page in Pages.List)
-                {
-                    if (page.Source != null)
-                        result.Pages.Add(page.Source);
-                    else
-                        result.Pages.Add().SetPageSize(page.Size.Width, page.Size.Height);
-                }
+                    result.Pages.Add(page.Source);
                 if (format == FileFormat.XLSX)
                     result.Save(fileName, new Aspose.Pdf.ExcelSaveOptions());
                 else
@@ -113,9 +105,6 @@ namespace Spire.Pdf.Graphics
     {
         public PdfMargins(float margin)
         {
-            All = margin;
         }
-
-        public float All { get; }
     }
 }

@@ -43,7 +43,7 @@ namespace ValdeLia.Utility.General
                 Directory.CreateDirectory(folder);
             string path;
             do
-                path = Path.Combine(folder, DateTime.Now.ToString("yyyyMMddHHmmssfff") + "_" + GetRandomString(Math.Min(randomLength, 16)) + ext);
+                path = Path.Combine(folder, GetTimeStamp() + "_" + GetRandomString(Math.Min(randomLength, 16)) + ext);
             while (File.Exists(path) || Directory.Exists(path));
             return path;
         }

@@ -125,13 +125,11 @@ namespace ValdeLia.Utility.General
             return result;
         }
 
-        /// <summary>The pictures one after another, top to bottom or left to right, on a background colour.</summary>
+        /// <summary>The pictures one below the other, spacing pixels apart, on a background colour.</summary>
         public static Image CombineImages(this IList<Image> images, Color background, Orientation orientation, int spacing = 0)
         {
-            bool vertical = orientation == Orientation.Vertical;
-            int gaps = spacing * Math.Max(0, images.Count - 1);
-            int width = vertical ? images.Max(i => i.Width) : images.Sum(i => i.Width) + gaps;
-            int height = vertical ? images.Sum(i => i.Height) + gaps : images.Max(i => i.Height);
+            int width = images.Max(i => i.Width);
+            int height = images.Sum(i => i.Height) + spacing * Math.Max(0, images.Count - 1);
             var result = new Bitmap(width, height);
             using (var g = Graphics.FromImage(result))
             {
@@ -139,8 +137,8 @@ namespace ValdeLia.Utility.General
                 int offset = 0;
                 foreach (var image in images)
                 {
-                    g.DrawImage(image, vertical ? 0 : offset, vertical ? offset : 0, image.Width, image.Height);
-                    offset += (vertical ? image.Height : image.Width) + spacing;
+                    g.DrawImage(image, 0, offset, image.Width, image.Height);
+                    offset += image.Height + spacing;
                 }
             }
             return result;

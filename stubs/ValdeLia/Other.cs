@@ -12,7 +12,6 @@ namespace System.Windows.Controls
 {
     public enum Orientation
     {
-        Horizontal,
         Vertical,
     }
 }

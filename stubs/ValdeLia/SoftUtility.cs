@@ -12,7 +12,7 @@ namespace ValdeLia.Utility.SoftUtility
         public bool AllPermissions { get; set; }
 
         /// <summary>The product's ASCII name, used for its temp folders.</summary>
-        public string SoftEngName { get; set; } = "PDFConvert";
+        public string SoftEngName { get; } = "PDFConvert";
     }
 
     public static class SoftUtility
