@@ -1,7 +1,6 @@
 // Stand-in for Aspose.Pdf.Devices (page rendering devices: PNG, JPEG, BMP, GIF, EMF).
 // Backed by poppler's pdftoppm (PNG/JPEG of the crop box at the given resolution), System.Drawing for BMP and
 // GIF, and soffice (draw_pdf_import) for EMF.
-using System;
 using System.Drawing.Imaging;
 using System.IO;
 using Stubs;

@@ -91,7 +91,6 @@ namespace Aspose.Pdf
         bool encrypt;
         string userPassword, ownerPassword;
         DocumentPrivilege privilege;
-        Forms.Form form;
 
         internal readonly List<Page> PageList = new List<Page>();
 
@@ -259,7 +258,6 @@ namespace Aspose.Pdf
             _ = Work;
             dirty = true;
             importSource = null;
-            form = null;
             DeleteSnapshot();
         }
 
@@ -330,7 +328,6 @@ namespace Aspose.Pdf
             work = doc;
             dirty = false;
             importSource = null;
-            form = null;
             DeleteSnapshot();
         }
 
@@ -338,7 +335,7 @@ namespace Aspose.Pdf
 
         public PageCollection Pages { get; }
 
-        public Forms.Form Form => form ?? (form = new Forms.Form(this));
+        public Forms.Form Form => new Forms.Form(this);
 
         public DocumentFontUtilities FontUtilities => new DocumentFontUtilities(this);
 

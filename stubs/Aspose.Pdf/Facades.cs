@@ -1,7 +1,6 @@
 // Stand-in for Aspose.Pdf.Facades (PdfConverter, PdfFileEditor, PdfFileInfo, DocumentPrivilege).
 // Backed by poppler (pdftoppm for page images, pdfinfo for encryption), System.Drawing for image formats, and
 // PDFsharp for scaling page contents.
-using System;
 using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;

@@ -78,11 +78,10 @@ namespace Aspose.Pdf
             if (value.Length == 0)
                 return;
             FontConfigResolver.Install();
-            string family = TextState.Font?.FontName ?? "sans-serif";
-            string face = FontConfigResolver.Match(family, value);
+            string face = FontConfigResolver.Match(TextState.Font.FontName, value);
             var font = new XFont(face, TextState.FontSize * Zoom, XFontStyleEx.Regular, new XPdfFontOptions(PdfSharp.Pdf.PdfFontEncoding.Unicode));
             var size = gfx.MeasureString(value, font);
-            var colour = TextState.ForegroundColor?.Value ?? System.Drawing.Color.Black;
+            var colour = TextState.ForegroundColor.Value;
             int alpha = (int)Math.Round(Math.Max(0, Math.Min(1, Opacity)) * colour.A);
             var brush = new XSolidBrush(XColor.FromArgb(alpha, colour.R, colour.G, colour.B));
             var state = gfx.Save();
@@ -110,8 +109,8 @@ namespace Aspose.Pdf
             byte[] bytes = Opacity < 1 ? Pictures.WithOpacity(picture, Opacity) : picture;
             using (var image = Pictures.Load(bytes))
             {
-                double w = (Width > 0 ? Width : image.PointWidth) * Zoom;
-                double h = (Height > 0 ? Height : image.PointHeight) * Zoom;
+                double w = Width * Zoom;
+                double h = Height * Zoom;
                 var state = gfx.Save();
                 var at = Place(gfx, pageWidth, pageHeight, w, h);
                 gfx.DrawImage(image, at.X, at.Y, w, h);

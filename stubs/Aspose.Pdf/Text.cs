@@ -54,8 +54,6 @@ namespace Aspose.Pdf.Text
         /// </summary>
         public static Font FindFont(string fontName)
         {
-            if (string.IsNullOrWhiteSpace(fontName))
-                throw new ArgumentException("A font name is required.", nameof(fontName));
             string name = fontName;
             lock (Substitutions)
             {
