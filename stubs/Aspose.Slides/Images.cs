@@ -4,8 +4,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using DocumentFormat.OpenXml.Packaging;
+using Stubs;
 
 namespace Aspose.Slides
 {
@@ -78,8 +78,8 @@ namespace Aspose.Slides
         /// <summary>Replaces the picture's data everywhere it is shown; the data may be of another image format.</summary>
         public void ReplaceImage(byte[] newImageData)
         {
-            string contentType = ContentTypeOf(newImageData)
-                ?? throw new ArgumentException("The data is not a PNG, JPEG, GIF, BMP or TIFF image.", nameof(newImageData));
+            string contentType = ExternalTools.ImageContentType(newImageData)
+                ?? throw new ArgumentException("The data is not a picture.", nameof(newImageData));
             if (contentType == _part.ContentType)
             {
                 using (var ms = new MemoryStream(newImageData))
@@ -104,17 +104,6 @@ namespace Aspose.Slides
                 _part = replacement;
             }
             _presentation.Changed();
-        }
-
-        private static string ContentTypeOf(byte[] d)
-        {
-            bool Starts(params byte[] magic) => d.Length >= magic.Length && magic.Select((b, i) => d[i] == b).All(x => x);
-            if (Starts(0xFF, 0xD8, 0xFF)) return "image/jpeg";
-            if (Starts(0x89, 0x50, 0x4E, 0x47)) return "image/png";
-            if (Starts(0x47, 0x49, 0x46, 0x38)) return "image/gif";
-            if (Starts(0x42, 0x4D)) return "image/bmp";
-            if (Starts(0x49, 0x49, 0x2A, 0x00) || Starts(0x4D, 0x4D, 0x00, 0x2A)) return "image/tiff";
-            return null;
         }
     }
 }

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
+using Stubs;
 
 namespace Aspose.Words.Drawing
 {
@@ -275,7 +276,7 @@ namespace Aspose.Words.Drawing
             }
         }
 
-        public Image ToImage() => Image.FromStream(new MemoryStream(ImageBytes ?? throw new InvalidOperationException("The shape has no image.")));
+        public Image ToImage() => Image.FromStream(new MemoryStream(ImageBytes));
 
         /// <summary>Puts the picture in a new image part for this shape only; the old part goes on save if nothing else uses it.</summary>
         public void SetImage(Stream stream)
@@ -283,18 +284,8 @@ namespace Aspose.Words.Drawing
             var ms = new MemoryStream();
             stream.CopyTo(ms);
             var bytes = ms.ToArray();
-            var rel = RelAttribute() ?? throw new InvalidOperationException("The shape cannot hold an image.");
-            string contentType;
-            switch (Detect(bytes))
-            {
-                case ImageType.Jpeg: contentType = "image/jpeg"; break;
-                case ImageType.Png: contentType = "image/png"; break;
-                case ImageType.Gif: contentType = "image/gif"; break;
-                case ImageType.Bmp: contentType = "image/bmp"; break;
-                case ImageType.Emf: contentType = "image/x-emf"; break;
-                case ImageType.Wmf: contentType = "image/x-wmf"; break;
-                default: throw new ArgumentException("Unsupported image format.");
-            }
+            var rel = RelAttribute().Value;
+            string contentType = ExternalTools.ImageContentType(bytes) ?? throw new ArgumentException("Unsupported image format.");
             var part = shape.Part.AddNewPart<ImagePart>(contentType, null);
             using (var data = new MemoryStream(bytes))
                 part.FeedData(data);
@@ -310,17 +301,19 @@ namespace Aspose.Words.Drawing
             shape.Doc.Changed();
         }
 
-        internal static ImageType Detect(byte[] b)
+        private static ImageType Detect(byte[] b)
         {
             if (b == null || b.Length == 0) return ImageType.NoImage;
-            bool At(int offset, params int[] sig) => b.Length >= offset + sig.Length && sig.Select((x, i) => b[offset + i] == x).All(x => x);
-            if (At(0, 0xFF, 0xD8)) return ImageType.Jpeg;
-            if (At(0, 0x89, 'P', 'N', 'G')) return ImageType.Png;
-            if (At(0, 'G', 'I', 'F', '8')) return ImageType.Gif;
-            if (At(0, 'B', 'M')) return ImageType.Bmp;
-            if (At(0, 1, 0, 0, 0) && At(40, ' ', 'E', 'M', 'F')) return ImageType.Emf;
-            if (At(0, 0xD7, 0xCD, 0xC6, 0x9A) || At(0, 1, 0, 9, 0) || At(0, 2, 0, 9, 0)) return ImageType.Wmf;
-            return ImageType.Unknown;
+            switch (ExternalTools.ImageContentType(b))
+            {
+                case "image/jpeg": return ImageType.Jpeg;
+                case "image/png": return ImageType.Png;
+                case "image/gif": return ImageType.Gif;
+                case "image/bmp": return ImageType.Bmp;
+                case "image/x-emf": return ImageType.Emf;
+                case "image/x-wmf": return ImageType.Wmf;
+                default: return ImageType.Unknown;
+            }
         }
     }
 }
