@@ -53,28 +53,21 @@ namespace Aspose.Cells
 
         public Workbook(string file)
         {
-            using (var stream = File.OpenRead(file))
-                Book = Load(stream);
+            Book = Load(File.ReadAllBytes(file));
         }
 
         /// <summary>Reads the whole stream from its start (.xlsx, or .xls through soffice).</summary>
         public Workbook(Stream stream)
         {
-            if (stream.CanSeek)
-                stream.Position = 0;
-            Book = Load(stream);
+            Book = Load(ExternalTools.ReadAll(stream));
         }
 
-        private static XLWorkbook Load(Stream stream)
+        private static XLWorkbook Load(byte[] data)
         {
-            var data = new MemoryStream();
-            stream.CopyTo(data);
-            byte[] head = data.ToArray().Take(4).ToArray();
-            data.Position = 0;
             // An OLE compound file (D0 CF 11 E0) is an old .xls: soffice turns it into .xlsx first.
-            if (head.SequenceEqual(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }))
-                data = new MemoryStream(ExternalTools.Soffice(data.ToArray(), "book.xls", "xlsx:Calc MS Excel 2007 XML", "MS Excel 97"));
-            return new XLWorkbook(data);
+            if (data.Take(4).SequenceEqual(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }))
+                data = ExternalTools.Soffice(data, "book.xls", "xlsx:Calc MS Excel 2007 XML", "MS Excel 97");
+            return new XLWorkbook(new MemoryStream(data));
         }
 
         public WorksheetCollection Worksheets => new WorksheetCollection(this);

@@ -119,11 +119,7 @@ namespace Aspose.Pdf
         {
             openedStream = input;
             Pages = new PageCollection(this);
-            var copy = new MemoryStream();
-            if (input.CanSeek)
-                input.Position = 0;
-            input.CopyTo(copy);
-            Load(copy.ToArray(), password);
+            Load(ExternalTools.ReadAll(input), password);
         }
 
         void Load(byte[] bytes, string password)

@@ -306,11 +306,7 @@ namespace Aspose.Pdf
         /// <summary>Draws the picture at (left, top), fitted into the area, and returns the height used.</summary>
         internal double Draw(XGraphics gfx, double left, double top, double areaWidth, double areaHeight)
         {
-            if (ImageStream.CanSeek)
-                ImageStream.Position = 0;
-            var bytes = new MemoryStream();
-            ImageStream.CopyTo(bytes);
-            using (var image = Pictures.Load(bytes.ToArray()))
+            using (var image = Pictures.Load(ExternalTools.ReadAll(ImageStream)))
             {
                 double w = image.PointWidth, h = image.PointHeight;
                 double scale = Math.Min(areaWidth / w, areaHeight / h);

@@ -5,6 +5,7 @@ using System;
 using System.Drawing.Imaging;
 using System.IO;
 using PdfSharp.Drawing;
+using Stubs;
 using Stubs.AsposePdf;
 
 namespace Aspose.Pdf
@@ -97,11 +98,7 @@ namespace Aspose.Pdf
 
         public ImageStamp(Stream stream)
         {
-            if (stream.CanSeek)
-                stream.Position = 0;
-            var copy = new MemoryStream();
-            stream.CopyTo(copy);
-            picture = copy.ToArray();
+            picture = ExternalTools.ReadAll(stream);
         }
 
         internal override void Draw(XGraphics gfx, double pageWidth, double pageHeight)

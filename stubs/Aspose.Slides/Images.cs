@@ -67,11 +67,8 @@ namespace Aspose.Slides
         {
             get
             {
-                var ms = new MemoryStream();
                 using (var stream = _part.GetStream())
-                    stream.CopyTo(ms);
-                ms.Position = 0;
-                return System.Drawing.Image.FromStream(ms);
+                    return System.Drawing.Image.FromStream(new MemoryStream(ExternalTools.ReadAll(stream)));
             }
         }
 

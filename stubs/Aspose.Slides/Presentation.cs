@@ -73,11 +73,7 @@ namespace Aspose.Slides
 
         public Presentation(Stream stream)
         {
-            using (var ms = new MemoryStream())
-            {
-                stream.CopyTo(ms);
-                Open(ms.ToArray());
-            }
+            Open(ExternalTools.ReadAll(stream));
         }
 
         public SlideCollection Slides => new SlideCollection(this);

@@ -44,13 +44,7 @@ namespace Aspose.Words
 
         public Document(string fileName) { Package = Load(File.ReadAllBytes(fileName), Path.GetExtension(fileName)); }
 
-        public Document(Stream stream)
-        {
-            if (stream.CanSeek) stream.Position = 0;
-            var ms = new MemoryStream();
-            stream.CopyTo(ms);
-            Package = Load(ms.ToArray(), null);
-        }
+        public Document(Stream stream) { Package = Load(ExternalTools.ReadAll(stream), null); }
 
         internal Wp.Body Body => Package.MainDocumentPart.Document.Body;
 

@@ -255,11 +255,7 @@ namespace Aspose.Words.Drawing
                 var part = Part();
                 if (part == null) return null;
                 using (var s = part.GetStream(FileMode.Open, FileAccess.Read))
-                {
-                    var ms = new MemoryStream();
-                    s.CopyTo(ms);
-                    return ms.ToArray();
-                }
+                    return ExternalTools.ReadAll(s);
             }
         }
 
@@ -281,9 +277,7 @@ namespace Aspose.Words.Drawing
         /// <summary>Puts the picture in a new image part for this shape only; the old part goes on save if nothing else uses it.</summary>
         public void SetImage(Stream stream)
         {
-            var ms = new MemoryStream();
-            stream.CopyTo(ms);
-            var bytes = ms.ToArray();
+            var bytes = ExternalTools.ReadAll(stream);
             var rel = RelAttribute().Value;
             string contentType = ExternalTools.ImageContentType(bytes) ?? throw new ArgumentException("Unsupported image format.");
             var part = shape.Part.AddNewPart<ImagePart>(contentType, null);
