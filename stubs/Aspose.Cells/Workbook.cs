@@ -229,13 +229,11 @@ namespace Aspose.Cells
         public Drawing.PictureCollection Pictures => new Drawing.PictureCollection(Sheet);
 
         /// <summary>
-        /// Replaces this sheet's contents, formats and pictures with those of source (from any
+        /// Replaces this sheet's contents, formats and pictures with those of source (from another
         /// workbook); this sheet keeps its name and position.
         /// </summary>
         public void Copy(Worksheet source)
         {
-            if (source.Sheet == Sheet)
-                return;
             var book = (XLWorkbook)Sheet.Workbook;
             string name = Sheet.Name;
             int position = Sheet.Position;

@@ -88,10 +88,7 @@ namespace Aspose.Slides
 
         public void RemoveAt(int index)
         {
-            var ids = Ids.ToList();
-            if (index < 0 || index >= ids.Count)
-                throw new ArgumentOutOfRangeException(nameof(index));
-            var id = ids[index];
+            var id = Ids.ElementAt(index);
             id.Remove();
             Part.Presentation.Save();
             Part.DeletePart(id.RelationshipId);
