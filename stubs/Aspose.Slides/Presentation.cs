@@ -185,9 +185,9 @@ namespace Aspose.Slides
                 throw new InvalidOperationException("The presentation has no slides.");
             byte[] pdf = ExternalTools.Soffice(ToPptx(), "presentation.pptx",
                 "pdf:impress_pdf_Export:{\"ExportHiddenSlides\":{\"type\":\"boolean\",\"value\":\"true\"}}");
-            using (var doc = PdfReader.Open(new MemoryStream(pdf), PdfDocumentOpenMode.Import))
-                if (doc.PageCount != slideCount)
-                    throw new InvalidOperationException($"soffice rendered {doc.PageCount} pages for {slideCount} slides.");
+            int pages = ExternalTools.PdfPageCount(pdf);
+            if (pages != slideCount)
+                throw new InvalidOperationException($"soffice rendered {pages} pages for {slideCount} slides.");
             _pdf = pdf;
             _pdfVersion = _version;
             return pdf;

@@ -54,8 +54,7 @@ namespace Aspose.Words
             get
             {
                 if (pageCount < 0)
-                    using (var pdf = PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(Convert("pdf")), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
-                        pageCount = pdf.PageCount;
+                    pageCount = ExternalTools.PdfPageCount(Convert("pdf"));
                 return pageCount;
             }
         }
