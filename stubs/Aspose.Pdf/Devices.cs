@@ -1,7 +1,6 @@
 // Stand-in for Aspose.Pdf.Devices (page rendering devices: PNG, JPEG, BMP, GIF, EMF).
 // Backed by poppler's pdftoppm (PNG/JPEG of the crop box at the given resolution), System.Drawing for BMP and
 // GIF, and soffice (draw_pdf_import) for EMF.
-using System;
 using System.Drawing.Imaging;
 using System.IO;
 using Stubs;
@@ -25,7 +24,7 @@ namespace Aspose.Pdf.Devices
 
         protected ImageDevice(Resolution resolution)
         {
-            Resolution = resolution ?? new Resolution(150);
+            Resolution = resolution;
         }
 
         /// <summary>Writes the image of the page into a file.</summary>
@@ -65,7 +64,7 @@ namespace Aspose.Pdf.Devices
         internal string RenderPng(Page page, string dir)
         {
             string file = Path.Combine(dir, "page.png");
-            Poppler.RenderPage(page.Document.SnapshotFile, page.Number, Resolution.X, "png", 100, true, file);
+            Poppler.RenderPage(page.Document.SnapshotFile, page.Number, Resolution.X, "png", 100, file);
             return file;
         }
 
@@ -100,7 +99,7 @@ namespace Aspose.Pdf.Devices
         internal override string Render(Page page, string dir)
         {
             string file = Path.Combine(dir, "page.jpg");
-            Poppler.RenderPage(page.Document.SnapshotFile, page.Number, Resolution.X, "jpeg", quality, true, file);
+            Poppler.RenderPage(page.Document.SnapshotFile, page.Number, Resolution.X, "jpeg", quality, file);
             return file;
         }
     }

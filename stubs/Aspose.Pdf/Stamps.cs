@@ -5,6 +5,7 @@ using System;
 using System.Drawing.Imaging;
 using System.IO;
 using PdfSharp.Drawing;
+using Stubs;
 using Stubs.AsposePdf;
 
 namespace Aspose.Pdf
@@ -78,11 +79,10 @@ namespace Aspose.Pdf
             if (value.Length == 0)
                 return;
             FontConfigResolver.Install();
-            string family = TextState.Font?.FontName ?? "sans-serif";
-            string face = FontConfigResolver.Match(family, value);
+            string face = FontConfigResolver.Match(TextState.Font.FontName, value);
             var font = new XFont(face, TextState.FontSize * Zoom, XFontStyleEx.Regular, new XPdfFontOptions(PdfSharp.Pdf.PdfFontEncoding.Unicode));
             var size = gfx.MeasureString(value, font);
-            var colour = TextState.ForegroundColor?.Value ?? System.Drawing.Color.Black;
+            var colour = TextState.ForegroundColor.Value;
             int alpha = (int)Math.Round(Math.Max(0, Math.Min(1, Opacity)) * colour.A);
             var brush = new XSolidBrush(XColor.FromArgb(alpha, colour.R, colour.G, colour.B));
             var state = gfx.Save();
@@ -98,11 +98,7 @@ namespace Aspose.Pdf
 
         public ImageStamp(Stream stream)
         {
-            if (stream.CanSeek)
-                stream.Position = 0;
-            var copy = new MemoryStream();
-            stream.CopyTo(copy);
-            picture = copy.ToArray();
+            picture = ExternalTools.ReadAll(stream);
         }
 
         internal override void Draw(XGraphics gfx, double pageWidth, double pageHeight)
@@ -110,8 +106,8 @@ namespace Aspose.Pdf
             byte[] bytes = Opacity < 1 ? Pictures.WithOpacity(picture, Opacity) : picture;
             using (var image = Pictures.Load(bytes))
             {
-                double w = (Width > 0 ? Width : image.PointWidth) * Zoom;
-                double h = (Height > 0 ? Height : image.PointHeight) * Zoom;
+                double w = Width * Zoom;
+                double h = Height * Zoom;
                 var state = gfx.Save();
                 var at = Place(gfx, pageWidth, pageHeight, w, h);
                 gfx.DrawImage(image, at.X, at.Y, w, h);

@@ -16,7 +16,6 @@ namespace Aspose.Pdf.Text
     /// <summary>Named by a using alias in the callers (Pdf2Img) but not otherwise used.</summary>
     public enum FontStyle
     {
-        Regular = 0,
     }
 
     public enum FontStyles
@@ -55,8 +54,6 @@ namespace Aspose.Pdf.Text
         /// </summary>
         public static Font FindFont(string fontName)
         {
-            if (string.IsNullOrWhiteSpace(fontName))
-                throw new ArgumentException("A font name is required.", nameof(fontName));
             string name = fontName;
             lock (Substitutions)
             {
