@@ -72,8 +72,8 @@ namespace PDFConvert.Common.Tests
         public void ExcelCompressRecompressesPicturesIntoASmallerFile(string ext)
         {
             string source = PictureBook(ext);
-            string target = Path.Combine(NewFolder(), "small" + ext);
-            var item = Compress(source, target, out string err);
+            var item = Compress(new Converters.ExcelCompress(), source, out string err);
+            string target = item.FileConvertOutputPath;
             Assert.Equal("", err);
             Assert.True(new FileInfo(target).Length < new FileInfo(source).Length);
             Assert.EndsWith("KB", item.FileEstimateSize);
@@ -84,7 +84,7 @@ namespace PDFConvert.Common.Tests
         [Fact]
         public void ExcelCompressFailsWithItsOwnMessageWhenNothingShrinks()
         {
-            var item = Compress(Book(2, ".xlsx"), Path.Combine(NewFolder(), "small.xlsx"), out string err);
+            var item = Compress(new Converters.ExcelCompress(), Book(2, ".xlsx"), out string err);
             Assert.Equal("错误信息:对不起!此文件已无法再压缩", err);
             Assert.Equal(StatusType.Error, item.Status);
             Assert.Equal("--", item.FileEstimateSize);
@@ -138,17 +138,6 @@ namespace PDFConvert.Common.Tests
             string broken = Path.Combine(NewFolder(), "broken" + ext);
             File.WriteAllText(broken, "not a workbook");
             Assert.Equal(-1, FPageNum.GetFilePageCount(broken));
-        }
-
-        private static ItemInfomation Compress(string source, string target, out string err)
-        {
-            var converter = new Converters.ExcelCompress();
-            var item = Item(converter, source);
-            item.FileConvertOutputPath = target;
-            item.TotalPages = converter.GetPageCount(item);
-            err = "";
-            converter.Convert(item, ref err);
-            return item;
         }
 
         /// <summary>A workbook of the given sheets; sheet n reads "Sheet n text" in A1 and "Row r" below it.</summary>

@@ -56,8 +56,8 @@ namespace PDFConvert.Common.Tests
         [Fact]
         public void PPTCompressRecompressesThePicturesIntoASmallerFile()
         {
-            var item = Compress(photoDeck.Value, 50, out bool ok, out string err);
-            Assert.True(ok, err);
+            var item = Compress(new PPTCompress(), photoDeck.Value, out string err, i => i.OfficeOptions.PPTCompressQuality = 50);
+            Assert.Equal("", err);
             Assert.True(new FileInfo(item.FileConvertOutputPath).Length < new FileInfo(photoDeck.Value).Length / 2);
             using (var result = PresentationDocument.Open(item.FileConvertOutputPath, false))
             {
@@ -73,8 +73,8 @@ namespace PDFConvert.Common.Tests
         [Fact]
         public void PPTCompressFailsWhenTheDeckCannotShrink()
         {
-            var item = Compress(photoDeck.Value, 100, out bool ok, out string err);
-            Assert.False(ok);
+            var item = Compress(new PPTCompress(), photoDeck.Value, out string err, i => i.OfficeOptions.PPTCompressQuality = 100);
+            Assert.Equal(StatusType.Error, item.Status);
             Assert.Equal("错误信息:对不起!此文件已无法再压缩", err);
             Assert.Equal("--", item.FileEstimateSize);
         }
@@ -160,19 +160,6 @@ namespace PDFConvert.Common.Tests
             string folder = Path.GetDirectoryName(file);
             Tool("soffice", $"-env:UserInstallation=file://{folder}/profile --headless --convert-to {ext.TrimStart('.')} --outdir \"{folder}\" \"{file}\"");
             return Path.ChangeExtension(file, ext);
-        }
-
-        /// <summary>Runs PPTCompress as the window does, with the output path it chooses.</summary>
-        private static ItemInfomation Compress(string deck, int quality, out bool ok, out string err)
-        {
-            var converter = new PPTCompress();
-            var item = Item(converter, deck);
-            item.FileConvertOutputPath = Path.Combine(item.FileConvertPath, "small" + Path.GetExtension(deck));
-            item.OfficeOptions.PPTCompressQuality = quality;
-            item.TotalPages = converter.GetPageCount(item);
-            err = "";
-            ok = converter.Convert(item, ref err);
-            return item;
         }
     }
 }

@@ -116,6 +116,18 @@ namespace PDFConvert.Common.Tests
             return item;
         }
 
+        /// <summary>Runs a compress job as the window does, writing "small" and the source's extension; returns the item.</summary>
+        public static ItemInfomation Compress(AbstractConvert converter, string source, out string err, Action<ItemInfomation> setUp = null)
+        {
+            var item = Item(converter, source);
+            item.FileConvertOutputPath = Path.Combine(item.FileConvertPath, "small" + Path.GetExtension(source));
+            setUp?.Invoke(item);
+            item.TotalPages = converter.GetPageCount(item);
+            err = "";
+            converter.Convert(item, ref err);
+            return item;
+        }
+
         public static int PageCount(string pdf)
         {
             string info = Tool("pdfinfo", $"\"{pdf}\"");

@@ -76,9 +76,9 @@ namespace PDFConvert.Common.Tests
         public void WordCompressResamplesLargePictures()
         {
             string source = PictureDocx();
-            var item = Compress(source, out string err);
+            var item = Compress(new WordCompress(), source, out string err);
             Assert.Equal("", err);
-            string output = Path.Combine(item.FileConvertPath, Path.GetFileName(source));
+            string output = item.FileConvertOutputPath;
             Assert.True(new FileInfo(output).Length * 10 < new FileInfo(source).Length);
             using (var word = WordprocessingDocument.Open(output, false))
                 Assert.Equal("image/jpeg", word.MainDocumentPart.ImageParts.Single().ContentType);
@@ -88,7 +88,7 @@ namespace PDFConvert.Common.Tests
         [Fact]
         public void WordCompressFailsWithItsOwnMessageWhenNothingShrinks()
         {
-            var item = Compress(docx.Value, out string err);
+            var item = Compress(new WordCompress(), docx.Value, out string err);
             Assert.Equal("错误信息:对不起!此文件已无法再压缩", err);
             Assert.Equal(StatusType.Error, item.Status);
             Assert.Equal("--", item.FileEstimateSize);
@@ -139,16 +139,6 @@ namespace PDFConvert.Common.Tests
             var converter = ConvertFactory.CreateConvert(ConvertFormat.Word2Pdf);
             Assert.Equal(7, converter.GetPageCount(new ItemInfomation { SourceFilePath = docx.Value }));
             Assert.Equal(7, FPageNum.GetFilePageCount(doc.Value));
-        }
-
-        private static ItemInfomation Compress(string source, out string err)
-        {
-            var converter = new WordCompress();
-            var item = Item(converter, source);
-            item.TotalPages = converter.GetPageCount(item);
-            err = "";
-            converter.Convert(item, ref err);
-            return item;
         }
 
         /// <summary>A .docx with a large noisy PNG shown 3 inches wide, made by soffice from HTML.</summary>
