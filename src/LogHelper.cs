@@ -7,7 +7,8 @@ using PDFConvert.Common.Models;
 namespace PDFConvert.Common
 {
     /// <summary>
-    /// The logging methods in this build write nothing and report success.
+    /// WriteLog appends a time-stamped line to a daily log file in the temp folder; WritePlayLog and
+    /// LoadExceptLog write nothing and report success.
     /// </summary>
     public class LogHelper
     {
@@ -34,12 +35,25 @@ namespace PDFConvert.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void WriteLog(string msg, bool isload = false)
         {
-            return;
+            WriteLog(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + msg + Environment.NewLine, Path.Combine(tempPath, DateTime.Now.ToString("yyyyMMdd") + ".log"), true, encoder);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool WriteLog(string msg, string filePath, bool IsAppend, Encoding code)
         {
-            return true;
+            try
+            {
+                lock (m_LockObject)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+                    using (var writer = new StreamWriter(filePath, IsAppend, code))
+                        writer.Write(msg);
+                }
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
         }
     }
 }

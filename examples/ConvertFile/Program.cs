@@ -1,6 +1,7 @@
 // Runs one conversion of the library as the converter's window does:
 // ConvertFile <converter> <output folder> <input file>... [options] [Name=Value]...
 using PDFConvert.Common;
+using PDFConvert.Common.BllConvert;
 using PDFConvert.Common.Converters;
 using PDFConvert.Common.Enums;
 using PDFConvert.Common.Models;
@@ -78,7 +79,17 @@ namespace ConvertFile
             {
                 stamp.TextStampValue = stampText ?? "";
                 if (stampImage != null)
-                    stamp.ImageStampValue = new Bitmap(stampImage);
+                {
+                    try
+                    {
+                        stamp.ImageStampValue = new Bitmap(stampImage);
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine($"{stampImage}: {ex.Message}");
+                        return 1;
+                    }
+                }
             }
 
             string outputFolder = Path.GetFullPath(files[1]);
@@ -88,7 +99,6 @@ namespace ConvertFile
                 SourceFilePath = Path.GetFullPath(file),
                 FileConvertPath = outputFolder,
                 FileIndex = index,
-                PageRangeSave = pages,
                 Password = password,
                 OwnPassword = newPassword,
                 Converter = converter,
@@ -101,7 +111,7 @@ namespace ConvertFile
 
             foreach (var setting in settings)
             {
-                object[] targets = new object[] { SystemInfos.Singleton, converter }.Concat(items).ToArray();
+                object[] targets = new object[] { SystemInfos.Singleton, converter }.Concat(items).Concat(items.Select(i => i.OfficeOptions)).ToArray();
                 var target = targets.FirstOrDefault(t => t.GetType().GetProperty(setting[0]) != null);
                 // The trial limits are not settings of the example.
                 if (target == null || TrialSettings.Contains(setting[0]))
@@ -109,7 +119,8 @@ namespace ConvertFile
                     Console.WriteLine($"unknown setting: {setting[0]}");
                     return 2;
                 }
-                foreach (var t in target is ItemInfomation ? items : new[] { target })
+                var all = target is ItemInfomation ? items : target is OfficeDocumentOptions ? items.Select(i => i.OfficeOptions).ToArray<object>() : new[] { target };
+                foreach (var t in all)
                 {
                     var property = t.GetType().GetProperty(setting[0]);
                     property.SetValue(t, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(setting[1]));
@@ -119,11 +130,39 @@ namespace ConvertFile
             converter.IsNeedToAddStamp = !SoftUtility.SoftInfo.AllPermissions;
             foreach (var item in items)
             {
-                item.TotalPages = converter.GetPageCount(item);
+                try
+                {
+                    item.TotalPages = converter.GetPageCount(item);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine($"{Path.GetFileName(item.SourceFilePath)}: {ex.Message}");
+                    return 1;
+                }
                 Console.WriteLine($"{Path.GetFileName(item.SourceFilePath)}: {item.TotalPages} pages");
             }
 
             string err = "";
+            // A typed range is checked and cleaned as the window does, against each file whose
+            // page count is known.
+            if (pages != null)
+            {
+                if (!FPageNum.VerifyNumber(pages, true))
+                {
+                    Console.WriteLine($"--pages {pages}: not page numbers");
+                    return 1;
+                }
+                pages = FPageNum.StrRemoveTrim(pages);
+                foreach (var item in items)
+                {
+                    if (item.TotalPages > 0 && !FPageNum.VerifyValidate(Path.GetFileName(item.SourceFilePath), pages, item.TotalPages, ref err))
+                    {
+                        Console.WriteLine(err);
+                        return 1;
+                    }
+                    item.PageRangeSave = pages;
+                }
+            }
             // PdfMerge and PdfExtract work on the whole list, as the window hands it to them.
             bool isListJob = items.Length > 1 || converter is PdfMerge || converter is PdfExtract;
             bool result = isListJob ? converter.Convert(items, ref err) : converter.Convert(items[0], ref err);

@@ -39,7 +39,7 @@ namespace PDFConvert.Common.Models
         /// <summary>
         /// 页面范围，如 1-3,5
         /// </summary>
-        public string PageRangeSave { get; set; }
+        public string PageRangeSave { get; set; } = "";
 
         /// <summary>
         /// 打开密码

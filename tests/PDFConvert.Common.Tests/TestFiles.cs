@@ -94,13 +94,15 @@ namespace PDFConvert.Common.Tests
 
         public static ItemInfomation Item(AbstractConvert converter, string source, string outputFolder = null, string pages = null)
         {
-            return new ItemInfomation
+            var item = new ItemInfomation
             {
                 SourceFilePath = source,
                 FileConvertPath = outputFolder ?? NewFolder(),
-                PageRangeSave = pages,
                 Converter = converter,
             };
+            if (pages != null)
+                item.PageRangeSave = pages;
+            return item;
         }
 
         /// <summary>Runs a job as the window does and asserts that it succeeded; returns the item.</summary>
