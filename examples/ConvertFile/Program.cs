@@ -119,8 +119,8 @@ namespace ConvertFile
                     Console.WriteLine($"unknown setting: {setting[0]}");
                     return 2;
                 }
-                var all = target is ItemInfomation ? items : target is OfficeDocumentOptions ? items.Select(i => i.OfficeOptions).ToArray<object>() : new[] { target };
-                foreach (var t in all)
+                // An item's setting, or its Office option, is given to every item.
+                foreach (var t in targets.Where(o => o.GetType() == target.GetType()))
                 {
                     var property = t.GetType().GetProperty(setting[0]);
                     property.SetValue(t, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(setting[1]));
