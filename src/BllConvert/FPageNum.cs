@@ -29,13 +29,13 @@ namespace PDFConvert.Common.BllConvert
                 {
                     if (ranges[i].Contains("-"))
                     {
-                        // An entry like "-5" leaves one part, so ktmp[1] throws. The catch then
-                        // returns the pages gathered so far.
+                        // An entry like "-5" leaves one part, which is then both bounds, so it
+                        // gives page 5.
                         var ktmp = ranges[i].Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
                         // If a bound does not parse, TryParse gives 0, so "a-3" expands to
                         // 0,1,2,3.
                         int.TryParse(ktmp[0], out var begin);
-                        int.TryParse(ktmp[1], out var end);
+                        int.TryParse(ktmp[ktmp.Length - 1], out var end);
                         if (begin > end)
                         {
                             var tmp = begin;
@@ -146,8 +146,8 @@ namespace PDFConvert.Common.BllConvert
 
         /// <summary>
         /// Merges a comma list in one pass. j holds the end of the previous entry, and when the
-        /// next entry starts at j or j+1 the current tail is extended. This assumes the input is
-        /// sorted by start page.
+        /// next entry starts at or before j+1 the current tail is extended. This assumes the input
+        /// is sorted by start page.
         /// </summary>
         private static string StrPageMerge(string mergeStr)
         {
@@ -213,13 +213,21 @@ namespace PDFConvert.Common.BllConvert
 
                 if (i > 0)
                 {
+                    // An entry that starts inside the previous one is taken as starting at its
+                    // end, and one wholly inside it keeps that end; for example "1-5,3-7" gives
+                    // "1-7".
+                    if (iStrAsteriskNumFront < j)
+                    {
+                        iStrAsteriskNumFront = j;
+                        iStAsteriskNum = Math.Max(iStAsteriskNum, j);
+                    }
                     if (j != iStrAsteriskNumFront)
                     {
                         if (j == iStrAsteriskNumFront - 1)
                         {
-                            // Replace takes out every "-j" in the text, not only the last one. For
-                            // example "1-3,3" followed by 4 gives "1,3-4".
-                            strNew = strNew.Replace("-" + j, "") + "-" + iStAsteriskNum;
+                            // Only the "-j" that ends the text is taken out; for example "1-3"
+                            // followed by 4 gives "1-4".
+                            strNew = Regex.Replace(strNew, "-" + j + "$", "") + "-" + iStAsteriskNum;
                         }
                         else
                         {
@@ -230,7 +238,7 @@ namespace PDFConvert.Common.BllConvert
                     {
                         if (iStAsteriskNum > iStrAsteriskNumFront)
                         {
-                            strNew = strNew.Replace("-" + j, "") + "-" + iStAsteriskNum;
+                            strNew = Regex.Replace(strNew, "-" + j + "$", "") + "-" + iStAsteriskNum;
                         }
                     }
                 }
@@ -323,20 +331,20 @@ namespace PDFConvert.Common.BllConvert
         }
 
         /// <summary>
-        /// Orders entries by their start page, so "3-5" sorts as 3. An entry that does not parse
-        /// throws.
+        /// Orders entries by their start page, so "3-5" sorts as 3, and groups by their first
+        /// entry, so "3,5" sorts as 3. An entry that does not parse throws.
         /// </summary>
         public class MyReverserClass : IComparer
         {
             int IComparer.Compare(object x, object y)
             {
-                if (x.ToString().Contains("-"))
+                if (x.ToString().Contains("-") || x.ToString().Contains(","))
                 {
-                    x = x.ToString().Split('-')[0];
+                    x = x.ToString().Split('-', ',')[0];
                 }
-                if (y.ToString().Contains("-"))
+                if (y.ToString().Contains("-") || y.ToString().Contains(","))
                 {
-                    y = y.ToString().Split('-')[0];
+                    y = y.ToString().Split('-', ',')[0];
                 }
                 var xx = Convert.ToInt32(x);
                 var yy = Convert.ToInt32(y);
@@ -550,9 +558,9 @@ namespace PDFConvert.Common.BllConvert
                 }
                 catch 
                 {
-                    // A number too large for int counts as 0 here, so it is not reported as out of
-                    // range.
-                    iNO = 0;
+                    // A number too large for int counts as int.MaxValue here, so it is reported as
+                    // out of range.
+                    iNO = int.MaxValue;
                 }
                 if (iNO > pageCount || iNO > 32768)
                 {
@@ -596,11 +604,13 @@ namespace PDFConvert.Common.BllConvert
             if (pageRange.Contains(",") || pageRange.Contains(";"))
             {
                 IComparer r = new MyReverserClass();
-                var array = pageRange.Split(';');
+                // Entries left empty by the cleaning, such as a stray letter or a lone zero, are
+                // dropped here, as the comparer cannot order them.
+                var array = pageRange.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 for (var i = 0; i < array.Length; i++)
                 {
                     var a = array[i];
-                    var tmp = a.Split(',');
+                    var tmp = a.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     Array.Sort(tmp, r);
                     array[i] = string.Join(",", tmp);
                 }

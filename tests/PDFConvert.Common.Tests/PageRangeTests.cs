@@ -10,7 +10,7 @@ namespace PDFConvert.Common.Tests
         [InlineData("1,3-5", new[] { 1, 3, 4, 5 })]
         [InlineData("5-3，7", new[] { 3, 4, 5, 7 })]
         [InlineData("2;2，x", new[] { 2, 2 })]
-        [InlineData("1,-5,9", new[] { 1 })]
+        [InlineData("1,-5,9", new[] { 1, 5, 9 })]
         [InlineData("", new int[0])]
         public void GetPageExpandsRanges(string range, int[] pages)
         {
@@ -21,6 +21,7 @@ namespace PDFConvert.Common.Tests
         [InlineData("３－５，，1", "1,3-5")]
         [InlineData(" 07 , 2--4 ", "2-4,7")]
         [InlineData("4;2", "2;4")]
+        [InlineData("3,x,0,1", "1,3")]
         public void StrRemoveTrimCleansAndSorts(string text, string expected)
         {
             Assert.Equal(expected, FPageNum.StrRemoveTrim(text));
