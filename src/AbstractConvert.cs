@@ -119,6 +119,7 @@ namespace PDFConvert.Common
             {
                 err = ex.Message;
                 itemInfo.Error = ex;
+                LogHelper.WriteLog(ex.ToString(), false);
                 // Only for PDF converters: the source is reopened to look for signature fields,
                 // which turns a generic failure into the more specific "file may not be edited"
                 // message.
@@ -137,7 +138,6 @@ namespace PDFConvert.Common
                                 {
                                     err = "文件不允许被编辑";
                                     itemInfo.Error = new Exception(err);
-                                    LogHelper.WriteLog(ex.ToString(), false);
                                 }
                             }
                         }
@@ -149,14 +149,12 @@ namespace PDFConvert.Common
                         // reported instead.
                         err = ex.Message;
                         itemInfo.Error = ex;
-                        LogHelper.WriteLog(ex.ToString(), false);
                     }
                 }
                 else
                 {
                     err = ex.Message;
                     itemInfo.Error = ex;
-                    LogHelper.WriteLog(ex.ToString(), false);
                 }
                 // Set on every failure path, so the caller sees Error status.
                 itemInfo.Status = StatusType.Error;
@@ -202,6 +200,7 @@ namespace PDFConvert.Common
                 // exception.
                 foreach (ItemInfomation itemInfo in itemInfos)
                 {
+                    itemInfo.Error = ex;
                     if (itemInfo.Converter is PDFBase)
                     {
                         try
@@ -269,7 +268,7 @@ namespace PDFConvert.Common
                 // For "_PDF分割" there is no extension, so h is empty and beforeLastChar keeps the
                 // whole suffix while ext becomes empty.
                 string h = System.IO.Path.GetExtension(ext);
-                beforeLastChar = ext.Replace(h, "");
+                beforeLastChar = ext.Substring(0, ext.Length - h.Length);
                 ext = h;
             }
 
@@ -495,15 +494,11 @@ namespace PDFConvert.Common
                 case ConvertFormat.PdfCompress:
                 case ConvertFormat.PdfDecode:
                 case ConvertFormat.PdfGetImg:
-                    // Commas act as delimiters, but IndexOf still matches substrings. For example
-                    // ".doc" is found inside ",.docx," and "" matches every list; ".tif" passes
-                    // only because it is a prefix of ".tiff".
+                    // Commas close off every extension, so only a whole extension matches.
                     allowFormat = ",.pdf,";
                     break;
                 case ConvertFormat.PdfMerge:
-                    // This list has no trailing comma, so it is the one entry whose last extension
-                    // is not closed off by a delimiter.
-                    allowFormat = ",.pdf,.bmp,.tiff,.gif,.jpg,.jpeg,.png";
+                    allowFormat = ",.pdf,.bmp,.tif,.tiff,.gif,.jpg,.jpeg,.png,";
                     break;
                 case ConvertFormat.Word2Pdf:
                 case ConvertFormat.Word2Excel:
@@ -522,7 +517,7 @@ namespace PDFConvert.Common
                     allowFormat = ",.xls,.xlsx,";
                     break;
                 case ConvertFormat.Img2Pdf:
-                    allowFormat = ",.bmp,.tiff,.gif,.jpg,.jpeg,.png,";
+                    allowFormat = ",.bmp,.tif,.tiff,.gif,.jpg,.jpeg,.png,";
                     break;
                 case ConvertFormat.PPT2Pdf:
                 case ConvertFormat.PPT2Word:
@@ -554,7 +549,7 @@ namespace PDFConvert.Common
             }
             // A match depends on the list chosen for the format; formats not listed were already
             // rejected by the default case.
-            return allowFormat.IndexOf(ext) >= 0;
+            return allowFormat.IndexOf("," + ext + ",") >= 0;
         }
 
         /// <summary>
@@ -654,8 +649,7 @@ namespace PDFConvert.Common
         /// <returns></returns>
         public string GetFileFormat(ConvertFormat format)
         {
-            // Lists extensions separated by "、" for display. Unlike CheckFileExt, it includes
-            // ".tif" for image formats.
+            // Lists extensions separated by "、" for display.
             string formats = "";
             switch (format)
             {

@@ -37,10 +37,9 @@ namespace PDFConvert.Common
             }
             string infoRes = sRemoteStr.Substring(sRemoteStr.IndexOf(sStr));
             // Skips the key plus iStr delimiter characters (quote, colon, quote for strings;
-            // quote, colon for others), and the length stops one character before the first '}' in
-            // the remainder. Throws if sStr is absent, because IndexOf returns -1 and Substring
-            // rejects it.
-            infoRes = infoRes.Substring(sStr.Length + iStr, infoRes.IndexOf('}') - (sStr.Length + iStr) - 1);
+            // quote, colon for others), and the length stops at the first '}' in the remainder.
+            // Throws if sStr is absent, because IndexOf returns -1 and Substring rejects it.
+            infoRes = infoRes.Substring(sStr.Length + iStr, infoRes.IndexOf('}') - (sStr.Length + iStr));
             int iIndex;
             if (sKeywordType == "string")
             {
@@ -50,9 +49,8 @@ namespace PDFConvert.Common
             {
                 iIndex = infoRes.IndexOf(',');
             }
-            // A cut position of 0 is not applied, so an empty leading value leaves the whole
-            // remainder in place.
-            if (iIndex > 0)
+            // A cut position of 0 is an empty value.
+            if (iIndex >= 0)
             {
                 infoRes = infoRes.Substring(0, iIndex);
             }
@@ -106,6 +104,7 @@ namespace PDFConvert.Common
             // Sends a ping to the machine's own address. The adapter address is read only when the
             // reply succeeds; otherwise an empty string is returned.
             PingReply pingReply = ping.Send(destinationIp, timeout, buffer, pingOptions);
+            ping.Dispose();
             string macAddress = string.Empty;
             if (pingReply.Status == IPStatus.Success)
             {

@@ -1,7 +1,9 @@
 using PDFConvert.Common.Converters;
 using PDFConvert.Common.Enums;
 using PDFConvert.Common.Models;
+using System;
 using System.IO;
+using System.Text;
 using ValdeLia.Utility.SoftUtility;
 using Xunit;
 
@@ -62,6 +64,8 @@ namespace PDFConvert.Common.Tests
 
             SystemInfos.Singleton.CurrentConverter = ConvertFormat.PdfCompress;
             Assert.Equal(Path.Combine(folder, "report_压缩.pdf"), probe.PathOf(item));
+            SystemInfos.Singleton.CurrentConverter = ConvertFormat.PdfSplit;
+            Assert.Equal(Path.Combine(folder, "report_PDF分割"), probe.PathOf(item));
 
             item.FileConvertOutputPath = "/out/given.txt";
             Assert.Equal("/out/given.txt", probe.PathOf(item));
@@ -99,6 +103,28 @@ namespace PDFConvert.Common.Tests
             {
                 SoftUtility.SoftInfo.AllPermissions = false;
             }
+        }
+
+        [Fact]
+        public void AFailedPdfJobReportsAndLogsItsError()
+        {
+            var converter = ConvertFactory.CreateConvert(ConvertFormat.Pdf2Img);
+            SystemInfos.Singleton.ImagesOutputFormat = "X" + Guid.NewGuid().ToString("N");
+            var item = TestFiles.Item(converter, TestFiles.TextPdf);
+            item.TotalPages = 7;
+            string err = "";
+            Assert.False(converter.Convert(item, ref err));
+            Assert.Equal(item.Error.Message, err);
+            string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), SystemInfos.Singleton.TempDirName, DateTime.Now.ToString("yyyyMMdd") + ".log");
+            Assert.Contains(item.Error.ToString(), File.ReadAllText(log, Encoding.Unicode));
+        }
+
+        [Theory]
+        [InlineData("{\"msg\":\"ok\",\"count\":15}", "count", "int", "15")]
+        [InlineData("{\"msg\":\"\",\"code\":200}", "msg", "string", "")]
+        public void RemoteInfoSplitReadsOneField(string reply, string key, string type, string value)
+        {
+            Assert.Equal(value, Utility.remoteInfoSplit(reply, key, type));
         }
 
         [Fact]
