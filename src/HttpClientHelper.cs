@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -138,14 +139,14 @@ namespace PDFConvert.Common
 
                 string paramStr = string.Empty;
                 // Pairs are joined in dictionary enumeration order, for example {a:1, b:2} becomes
-                // "a=1&b=2". Keys and values are not URL-encoded, so an '&' or '=' inside a value
-                // changes how the body splits.
+                // "a=1&b=2". Keys and values are URL-encoded, so an '&' or '=' inside a value
+                // stays in it.
                 foreach (var p in postData)
                 {
                     // The first pair gets no leading '&'; an empty dictionary posts an empty body.
                     paramStr = paramStr == string.Empty ?
-                         string.Concat(p.Key, "=", p.Value) :
-                         string.Concat(paramStr, "&", p.Key, "=", p.Value);
+                         string.Concat(WebUtility.UrlEncode(p.Key), "=", WebUtility.UrlEncode(p.Value)) :
+                         string.Concat(paramStr, "&", WebUtility.UrlEncode(p.Key), "=", WebUtility.UrlEncode(p.Value));
                 }
                 StringContent postHttpContent = new StringContent(paramStr, Encoding.UTF8, "application/x-www-form-urlencoded");
 
