@@ -317,19 +317,26 @@ namespace PDFConvert.Common.Dialogs
         public void ChangeCurrentBitmap()
         {
             // Runs on a worker thread. CurrentBitmap and IsLoaded are set from there, and the page
-            // number is read only when the task runs.
+            // number is read only when the task runs. The tasks render one at a time, as they share
+            // Pdf and Device.
             Task.Factory.StartNew(() =>
             {
                 int index = GeneralUtility.ToInt(CurrentPage);
                 if (index > 0 && index <= PagesTotal)
                 {
-                    var pages = Pdf.Pages[index];
-
-                    using (MemoryStream ms = new MemoryStream())
+                    lock (Device)
                     {
-                        Device.Process(pages, ms);
-                        BitmapImage img = ImagesUtility.ToBitmapImage(new System.Drawing.Bitmap(ms));
-                        CurrentBitmap = img;
+                        var pages = Pdf.Pages[index];
+
+                        using (MemoryStream ms = new MemoryStream())
+                        {
+                            Device.Process(pages, ms);
+                            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(ms))
+                            {
+                                BitmapImage img = ImagesUtility.ToBitmapImage(bitmap);
+                                CurrentBitmap = img;
+                            }
+                        }
                     }
                 }
                 // Set even when the index is out of range, so the loading state always ends.
@@ -403,7 +410,8 @@ namespace PDFConvert.Common.Dialogs
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
-            if (m_bDisposed)
+            // Pdf is null when the constructor stopped early, so there is nothing to save.
+            if (m_bDisposed || Pdf == null)
             {
                 return;
             }
