@@ -13,10 +13,12 @@ namespace PDFConvert.Common.Converters
     {
         public override int GetPageCount(ItemInfomation itemInfo)
         {
-            var ppt = new Presentation(itemInfo.SourceFilePath, new LoadOptions(LoadFormat.Auto) { DefaultRegularFont = "Microsoft YaHei UI", DefaultAsianFont = "Microsoft YaHei UI" });
-            int count = ppt.Slides.Count;
-            itemInfo.FileEstimateSize = "--";
-            return count;
+            using (var ppt = new Presentation(itemInfo.SourceFilePath, new LoadOptions(LoadFormat.Auto) { DefaultRegularFont = "Microsoft YaHei UI", DefaultAsianFont = "Microsoft YaHei UI" }))
+            {
+                int count = ppt.Slides.Count;
+                itemInfo.FileEstimateSize = "--";
+                return count;
+            }
         }
 
         /// <summary>
@@ -49,11 +51,15 @@ namespace PDFConvert.Common.Converters
                     var img = imgs[i];
                     var system_img = img.SystemImage;
                     MemoryStream os = new MemoryStream();
-                    GetPicThumbnail(system_img, os, itemInfo.OfficeOptions.PPTCompressQuality);
-                    byte[] imageBytes = os.ToArray();
-                    img.ReplaceImage(imageBytes);
+                    // A picture that cannot be encoded keeps its own data.
+                    if (GetPicThumbnail(system_img, os, itemInfo.OfficeOptions.PPTCompressQuality))
+                    {
+                        byte[] imageBytes = os.ToArray();
+                        img.ReplaceImage(imageBytes);
+                    }
                     itemInfo.PersentValue++;
                     os.Dispose();
+                    system_img.Dispose();
                 }
             }
         }
@@ -145,14 +151,18 @@ namespace PDFConvert.Common.Converters
         protected override void Convert(ItemInfomation itemInfo)
         {
             string saveFilePath = GetFilePath(itemInfo);
-            var ppt = new Presentation(itemInfo.SourceFilePath, new LoadOptions(LoadFormat.Auto) { DefaultRegularFont = "Microsoft YaHei UI", DefaultAsianFont = "Microsoft YaHei UI" });
-            InitPageList(itemInfo, true, false);
-            Compress(ppt, itemInfo);
-            // The output format follows the global IsOutNewDocument setting rather than the source
-            // extension.
-            ppt.Save(saveFilePath, SystemInfos.Singleton.IsOutNewDocument ? Aspose.Slides.Export.SaveFormat.Pptx : Aspose.Slides.Export.SaveFormat.Ppt);
-            // Forces the progress bar to full even when images were skipped or the loop returned
-            // early.
+            using (var ppt = new Presentation(itemInfo.SourceFilePath, new LoadOptions(LoadFormat.Auto) { DefaultRegularFont = "Microsoft YaHei UI", DefaultAsianFont = "Microsoft YaHei UI" }))
+            {
+                InitPageList(itemInfo, true, false);
+                Compress(ppt, itemInfo);
+                // Stop and delete end the job with nothing saved.
+                if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
+                    return;
+                // The output format follows the global IsOutNewDocument setting rather than the source
+                // extension.
+                ppt.Save(saveFilePath, SystemInfos.Singleton.IsOutNewDocument ? Aspose.Slides.Export.SaveFormat.Pptx : Aspose.Slides.Export.SaveFormat.Ppt);
+            }
+            // Forces the progress bar to full even when a deck has no images.
             itemInfo.PersentValue = itemInfo.MaxConvertPages;
             //获取压缩文件的大小
             FileInfo fi = new FileInfo(saveFilePath);
@@ -168,9 +178,20 @@ namespace PDFConvert.Common.Converters
 
         protected override void Convert(ItemInfomation[] itemInfos)
         {
+            // A file that fails is marked as failed on its own, and the files after it are still
+            // compressed.
             foreach (var item in itemInfos)
             {
-                Convert(item);
+                try
+                {
+                    Convert(item);
+                }
+                catch (Exception ex)
+                {
+                    item.Error = ex;
+                    item.Status = StatusType.Error;
+                    LogHelper.WriteLog(ex.ToString(), false);
+                }
             }
         }
     }

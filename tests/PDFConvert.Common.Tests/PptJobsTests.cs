@@ -79,6 +79,16 @@ namespace PDFConvert.Common.Tests
             Assert.Equal("--", item.FileEstimateSize);
         }
 
+        [Fact]
+        public void PPTCompressStoppedBeforeItsPicturesSavesNothing()
+        {
+            // The non-member handler runs once the job has started, when a user's stop can come.
+            var item = Compress(new PPTCompress(), photoDeck.Value, out string err, i => SystemInfos.Singleton.ActionForNonmemberAchieve = c => { i.Status = StatusType.Stop; return true; });
+            Assert.Equal(StatusType.Stop, item.Status);
+            Assert.Equal(0, item.PersentValue);
+            Assert.False(File.Exists(item.FileConvertOutputPath));
+        }
+
         [Theory]
         [InlineData(true, ".pptx")]
         [InlineData(false, ".ppt")]
