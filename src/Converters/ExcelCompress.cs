@@ -17,9 +17,11 @@ namespace PDFConvert.Common.Converters
     {
         public override int GetPageCount(ItemInfomation itemInfo)
         {
-            Workbook wb = new Workbook(itemInfo.SourceFilePath);
-            itemInfo.FileEstimateSize = "--";
-            return wb.Worksheets.Count;
+            using (Workbook wb = new Workbook(itemInfo.SourceFilePath))
+            {
+                itemInfo.FileEstimateSize = "--";
+                return wb.Worksheets.Count;
+            }
         }
 
         /// <summary>
@@ -65,10 +67,14 @@ namespace PDFConvert.Common.Converters
                             MemoryStream ms = new MemoryStream(s.Data);
                             System.Drawing.Image img = new Bitmap(ms);
                             MemoryStream os = new MemoryStream();
-                            GetPicThumbnail(img, os, itemInfo.OfficeOptions.ExcelCompressQuality);
-                            byte[] imageBytes = os.ToArray();
-                            s.Data = imageBytes;
+                            // A picture that cannot be encoded keeps its own data.
+                            if (GetPicThumbnail(img, os, itemInfo.OfficeOptions.ExcelCompressQuality))
+                            {
+                                byte[] imageBytes = os.ToArray();
+                                s.Data = imageBytes;
+                            }
                             os.Dispose();
+                            img.Dispose();
                             ms.Dispose();
                             itemInfo.PersentValue++;
                         }
@@ -121,8 +127,8 @@ namespace PDFConvert.Common.Converters
                 return true;
             }catch
             { 
-                // On failure the output stream may stay empty, and the caller still writes those
-                // bytes back as the picture data.
+                // On failure the output stream may stay empty, so the caller keeps the picture's
+                // own data.
                 return false;
             }
             finally
@@ -134,11 +140,16 @@ namespace PDFConvert.Common.Converters
         protected override void Convert(ItemInfomation itemInfo)
         {
             string saveFilePath = GetFilePath(itemInfo);
-            Workbook wb = new Workbook(itemInfo.SourceFilePath);
-            InitPageList(itemInfo, true, false);
-            Compress(wb, itemInfo);
-            // SaveFormat.Auto picks the format from the extension of the target path.
-            wb.Save(saveFilePath, SaveFormat.Auto);
+            using (Workbook wb = new Workbook(itemInfo.SourceFilePath))
+            {
+                InitPageList(itemInfo, true, false);
+                Compress(wb, itemInfo);
+                // Stop and delete end the job with nothing saved.
+                if (itemInfo.Status == Enums.StatusType.Delete || itemInfo.Status == Enums.StatusType.Stop)
+                    return;
+                // SaveFormat.Auto picks the format from the extension of the target path.
+                wb.Save(saveFilePath, SaveFormat.Auto);
+            }
             itemInfo.PersentValue = itemInfo.MaxConvertPages;
             //获取压缩文件的大小
             FileInfo fi = new FileInfo(saveFilePath);
@@ -156,9 +167,20 @@ namespace PDFConvert.Common.Converters
 
         protected override void Convert(ItemInfomation[] itemInfos)
         {
+            // A file that fails is marked as failed on its own, and the files after it are still
+            // compressed.
             foreach (var item in itemInfos)
             {
-                Convert(item);
+                try
+                {
+                    Convert(item);
+                }
+                catch (Exception ex)
+                {
+                    item.Error = ex;
+                    item.Status = Enums.StatusType.Error;
+                    LogHelper.WriteLog(ex.ToString(), false);
+                }
             }
         }
     }

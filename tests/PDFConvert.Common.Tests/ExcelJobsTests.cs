@@ -90,6 +90,22 @@ namespace PDFConvert.Common.Tests
             Assert.Equal("--", item.FileEstimateSize);
         }
 
+        [Fact]
+        public void ExcelCompressOfSeveralFilesGoesOnPastOneThatCannotShrink()
+        {
+            var converter = new Converters.ExcelCompress();
+            var items = new[] { Book(2, ".xlsx"), PictureBook(".xlsx") }.Select(f => Item(converter, f)).ToArray();
+            foreach (var item in items)
+            {
+                item.FileConvertOutputPath = Path.Combine(item.FileConvertPath, "small.xlsx");
+                item.TotalPages = converter.GetPageCount(item);
+            }
+            string err = "";
+            converter.Convert(items, ref err);
+            Assert.Equal(new[] { StatusType.Error, StatusType.Start }, items.Select(i => i.Status).ToArray());
+            Assert.True(new FileInfo(items[1].FileConvertOutputPath).Length < new FileInfo(items[1].SourceFilePath).Length);
+        }
+
         [Theory]
         [InlineData(false, true)]
         [InlineData(false, false)]
