@@ -120,20 +120,23 @@ namespace PDFConvert.Common.Converters
         {
             Aspose.Pdf.Document resultDocument = new Aspose.Pdf.Document();
 
-            Aspose.Slides.Presentation FilePPt = new Aspose.Slides.Presentation(itemInfo.SourceFilePath, new Aspose.Slides.LoadOptions() { DefaultRegularFont = "Microsoft YaHei UI", DefaultAsianFont = "Microsoft YaHei UI" });
-            // A paused or stopped item returns an empty document without exporting any slides.
-            if (itemInfo.Status == StatusType.Pause) return resultDocument;
-            if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop) return resultDocument;
+            using (Aspose.Slides.Presentation FilePPt = new Aspose.Slides.Presentation(itemInfo.SourceFilePath, new Aspose.Slides.LoadOptions() { DefaultRegularFont = "Microsoft YaHei UI", DefaultAsianFont = "Microsoft YaHei UI" }))
+            {
+                // A paused or stopped item returns an empty document without exporting any slides.
+                if (itemInfo.Status == StatusType.Pause) return resultDocument;
+                if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop) return resultDocument;
 
-            try
-            {
-                var stream = new MemoryStream();
-                FilePPt.Save((Stream)stream, Aspose.Slides.Export.SaveFormat.Pdf);
-                resultDocument.Pages.Add(new Aspose.Pdf.Document(stream).Pages);
-            }
-            catch
-            {
-                resultDocument.Pages.Add(new Aspose.Pdf.Document().Pages.Add());
+                try
+                {
+                    var stream = new MemoryStream();
+                    FilePPt.Save((Stream)stream, Aspose.Slides.Export.SaveFormat.Pdf);
+                    resultDocument.Pages.Add(new Aspose.Pdf.Document(stream).Pages);
+                }
+                catch
+                {
+                    // A presentation that cannot be exported fails the job.
+                    throw;
+                }
             }
             return resultDocument;
         }
@@ -222,6 +225,7 @@ namespace PDFConvert.Common.Converters
                     memoryStream.Flush();
                 }
             }
+            workbook.Dispose();
             return resultDocument;
         }
     }
