@@ -31,7 +31,7 @@ namespace PDFConvert.Common.Converters
             //将选择页之外的全部设置为不可见
             for (int i = 0; i < itemInfo.Pagelist.Count; i++)
             {
-                excel.Worksheets[i].IsVisible = true;
+                excel.Worksheets[itemInfo.Pagelist[i] - 1].IsVisible = true;
             }
             if (itemInfo.Pagelist[0] > 1)
             {
@@ -54,6 +54,7 @@ namespace PDFConvert.Common.Converters
                 {
                     pdf.FreeMemory();
                     pdf.Dispose();
+                    excel.Dispose();
                     return;
                 }
                 else if (itemInfo.Status == StatusType.Pause)
@@ -111,6 +112,7 @@ namespace PDFConvert.Common.Converters
             itemInfo.PersentValue = itemInfo.MaxConvertPages;
             pdf.FreeMemory();
             pdf.Dispose();
+            excel.Dispose();
             itemInfo.PersentValue = itemInfo.MaxConvertPages;
             itemInfo.FileConvertPath = sFilePath;
         }

@@ -75,9 +75,11 @@ namespace PDFConvert.Common.Converters
                 {
                     pdfDoc.FreeMemory();
                     pdfDoc.Dispose();
+                    ppt.Dispose();
                     return;
                 }
             }
+            ppt.Dispose();
 
             itemInfo.FileConvertPath = saveFilePath;
             AddStamp(pdfDoc, null);

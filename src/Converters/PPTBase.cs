@@ -19,8 +19,10 @@ namespace PDFConvert.Common.Converters
                 DefaultRegularFont = "Microsoft YaHei UI",
                 DefaultAsianFont = "Microsoft YaHei UI"
             };
-            var ppt = new Presentation(itemInfo.SourceFilePath, loadOptions);
-            return ppt.Slides.Count;
+            using (var ppt = new Presentation(itemInfo.SourceFilePath, loadOptions))
+            {
+                return ppt.Slides.Count;
+            }
         }
 
         /// <summary>
