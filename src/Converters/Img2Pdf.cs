@@ -232,22 +232,26 @@ namespace PDFConvert.Common.Converters
                     }
                 }
                 var newDocument = new Aspose.Pdf.Document();
+                var parts = new List<Aspose.Pdf.Document>();
                 foreach (var item in pdfList)
                 {
                     if (!File.Exists(item)) continue;
 
                     var docment = new Aspose.Pdf.Document(item);
+                    parts.Add(docment);
                     if (docment.Pages.Count > 0)
                     {
                         newDocument.Pages.Add(docment.Pages);
                     }
                 }
-                // The folder is removed only after every part has been opened and its pages added.
-                if (Directory.Exists(fileFolder))
-                    Directory.Delete(fileFolder, true);
                 newDocument.Save(savePath);
                 newDocument.FreeMemory();
                 newDocument.Dispose();
+                // The parts are closed and their folder removed only after the merged PDF is
+                // saved, as its pages may still refer to them.
+                parts.ForEach(x => x.Dispose());
+                if (Directory.Exists(fileFolder))
+                    Directory.Delete(fileFolder, true);
             }
             finally
             {
@@ -271,6 +275,7 @@ namespace PDFConvert.Common.Converters
             {
                 graph.DrawImage(clsFromImage, 0, 0, _w, _h);
             }
+            clsFromImage.Dispose();
             clsToBitmap.Save(tempImageJpgPath, ImageFormat.Jpeg);
             clsToBitmap.Dispose();
             return tempImageJpgPath;
@@ -320,8 +325,10 @@ namespace PDFConvert.Common.Converters
                         if (itemInfo.Status == StatusType.Pause)
                         {
                             // Pause polls every 50 ms by retrying the same index, so the loop
-                            // stays on this item until its status changes.
+                            // stays on this item until its status changes. The finally below
+                            // still advances progress, so each poll takes that step back.
                             i--;
+                            itemInfo.PersentValue--;
                             System.Threading.Thread.Sleep(50);
                             continue;
                         }
@@ -363,25 +370,31 @@ namespace PDFConvert.Common.Converters
                     }
                 }
                 var newDocument = new Aspose.Pdf.Document();
+                var parts = new List<Aspose.Pdf.Document>();
                 foreach (var item in pdfList)
                 {
                     if (!File.Exists(item)) continue;
                     var docment = new Aspose.Pdf.Document(item);
+                    parts.Add(docment);
                     if (docment.Pages.Count > 0)
                     {
                         newDocument.Pages.Add(docment.Pages);
                     }
 
                 }
-                if (Directory.Exists(fileFolder))
-                    Directory.Delete(fileFolder, true);
                 newDocument.Save(tempPath);
                 newDocument.FreeMemory();
                 newDocument.Dispose();
+                // The parts are closed and their folder removed only after the merged PDF is
+                // saved, as its pages may still refer to them.
+                parts.ForEach(x => x.Dispose());
+                if (Directory.Exists(fileFolder))
+                    Directory.Delete(fileFolder, true);
             }
             catch (Exception)
             {
-                return;
+                // A failed merge writes no PDF, so it fails every item.
+                throw;
             }
             finally
             {
