@@ -270,7 +270,7 @@ namespace PDFConvert.Common.Converters
                         item.Dispose();
                     }
                     // For PNG the combined image is saved to a temp file, compressed into place,
-                    // and the temp copy moved in instead if compression throws.
+                    // and the temp copy moved in instead if compression throws or writes nothing.
                     if (type == ImageFormat.Png && SystemInfos.Singleton.ImagesQuality != 0)
                     {
                         string tempfilepath = Path.GetTempFileName();
@@ -282,6 +282,8 @@ namespace PDFConvert.Common.Converters
                             {
                                 File.Delete(tempfilepath);
                             }
+                            else if (File.Exists(tempfilepath))
+                                File.Move(tempfilepath, combinefilepath);
                         }
                         catch
                         {
@@ -291,15 +293,16 @@ namespace PDFConvert.Common.Converters
                     }
                     else
                         image.Save(combinefilepath, type);
+                    image.Dispose();
                     itemInfo.FileConvertPath = combinefilepath;
                     images.Clear();
                 }
                 else if (Directory.GetFiles(tempfolderName).Length > 0)
                 {
-                    // Scratch files are moved one by one when the output folder exists and is
-                    // empty, without overwriting; otherwise the folder is moved, which fails if
-                    // the target already exists.
-                    if (Directory.Exists(folderName) && Directory.GetFiles(folderName).Length == 0)
+                    // Scratch files are moved one by one when the output folder exists, even when
+                    // pages that fell back to writing directly are already there, without
+                    // overwriting; otherwise the folder is moved.
+                    if (Directory.Exists(folderName))
                     {
                         foreach (string file in Directory.GetFiles(tempfolderName))
                         {
