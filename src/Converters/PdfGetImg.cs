@@ -80,7 +80,7 @@ namespace PDFConvert.Common.Converters
                         var realFilePath = Path.Combine(outputFolder, fileName + "_" + i + "_" + j);
 
                         // The format setting must match a PicFormat member name in upper case, or
-                        // Enum.Parse throws and the image is skipped by the catch below.
+                        // Enum.Parse throws and the item fails.
                         switch (Enum.Parse(typeof(PicFormat), format.Substring(1).ToUpper(), false))
                         {
                             case PicFormat.BMP:
@@ -140,8 +140,8 @@ namespace PDFConvert.Common.Converters
                         {
                             if (isCombineImages)
                             {
-                                var tmpFilePath = Path.Combine(outputFolder,
-                                    tmpPath + fileName + "_" + i + "_" + j);
+                                var tmpFilePath = Path.Combine(tmpPath,
+                                    fileName + "_" + i + "_" + j);
                                 bmp.Save(tmpFilePath, tmpFormat);
 
                                 tmpImages.Add(ImagesUtility.From(tmpFilePath));
@@ -158,10 +158,13 @@ namespace PDFConvert.Common.Converters
                                 itemInfo.FileConvertPath = outputFile;
                             }
                         }
+                        bmp.Dispose();
+                        stream.Dispose();
 
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
 
                 }
