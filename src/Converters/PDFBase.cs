@@ -253,17 +253,18 @@ namespace PDFConvert.Common.Converters
                 // status is Delete or Stop.
                 await GetAllImageAsync(itemInfo, temp, Enums.PicFormat.PNG, 100, (x) => fileList.Add(x), num).ContinueWith(task =>
                 {
+                    // A failed rendering is rethrown here, so no partial PDF is built.
+                    task.GetAwaiter().GetResult();
                     Img2Pdf img2Pdf = new Img2Pdf();
                     img2Pdf.Img2PDFNest(fileList.ToArray(), outputPath, () => GetImagePdfAsyncTaskCancel.Token.IsCancellationRequested || itemInfo.Status == Enums.StatusType.Delete || itemInfo.Status == Enums.StatusType.Stop, false);
                 }, GetImagePdfAsyncTaskCancel.Token).ConfigureAwait(false);
                 Directory.Delete(temp, true);
                 return outputPath;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                // Errors come back as the exception text instead of the output path, so callers
-                // cannot rely on the return value being a path.
-                return ex.ToString();
+                // Errors are rethrown, so the returned value is always the output path.
+                throw;
             }
             finally
             {
@@ -342,9 +343,9 @@ namespace PDFConvert.Common.Converters
             catch (Exception ex)
             {
                 LogHelper.WriteLog(Path.GetFileName(itemInfo.SourceFilePath) + ex.ToString(), false);
-                // On failure, the lowercased exception message is returned in place of the last
+                // Failures are rethrown after logging, so the returned value is always the last
                 // file path, which is empty when no page was rendered.
-                return ex.Message.ToLower();
+                throw;
             }
             finally
             {

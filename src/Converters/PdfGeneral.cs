@@ -32,7 +32,8 @@ namespace PDFConvert.Common.Converters
         public async Task<string> GetImagePDFAsync(ItemInfomation itemInfo, string outputPath, Document pdf = null)
         {
             // Works on a copy of the item. When a document is passed, it is saved to a temp file
-            // and used as the source, with the page limits set to its page count.
+            // and used as the source, with the page limits set to its page count; the temp file
+            // is deleted afterwards.
             ItemInfomation tmpItemInfo = GeneralUtility.Copy(itemInfo);
             if (pdf != null)
             {
@@ -41,7 +42,10 @@ namespace PDFConvert.Common.Converters
                 tmpItemInfo.SourceFilePath = tmpFile;
                 tmpItemInfo.MaxConvertPages = tmpItemInfo.TotalPages = pdf.Pages.Count;
             }
-            return await base.GetImagePDFAsync(tmpItemInfo, outputPath, -1);
+            string result = await base.GetImagePDFAsync(tmpItemInfo, outputPath, -1);
+            if (pdf != null)
+                File.Delete(tmpItemInfo.SourceFilePath);
+            return result;
         }
 
         /// <summary>
@@ -50,7 +54,7 @@ namespace PDFConvert.Common.Converters
         public async Task<string> GetAllImageAsync(ItemInfomation itemInfo, string outputPath, Enums.PicFormat picFormat, int quality = 100, Action<string> action = null, Document pdf = null)
         {
             // Works on a copy of the item. A document that is passed in replaces the item's source
-            // file through a temp file, and all of its pages are rendered.
+            // file through a temp file, deleted afterwards, and all of its pages are rendered.
             ItemInfomation tmpItemInfo = GeneralUtility.Copy(itemInfo);
             if (pdf != null)
             {
@@ -59,7 +63,10 @@ namespace PDFConvert.Common.Converters
                 tmpItemInfo.SourceFilePath = tmpFile;
                 tmpItemInfo.MaxConvertPages = tmpItemInfo.TotalPages = pdf.Pages.Count;
             }
-            return await base.GetAllImageAsync(tmpItemInfo, outputPath, picFormat, quality, action, -1);
+            string result = await base.GetAllImageAsync(tmpItemInfo, outputPath, picFormat, quality, action, -1);
+            if (pdf != null)
+                File.Delete(tmpItemInfo.SourceFilePath);
+            return result;
         }
     }
 }
