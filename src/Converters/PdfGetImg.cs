@@ -164,6 +164,7 @@ namespace PDFConvert.Common.Converters
                     }
                     catch (Exception)
                     {
+                        // A picture that can't be saved fails the item, not just that picture.
                         throw;
                     }
 
