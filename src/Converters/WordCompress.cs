@@ -172,6 +172,9 @@ namespace PDFConvert.Common.Converters
             // The last argument differs from the Excel and PPT converters, which pass false here.
             InitPageList(itemInfo, true, true);
             Compress(doc, itemInfo);
+            // Stop and delete end the job with nothing saved.
+            if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
+                return;
             doc.Save(saveFilePath);
             itemInfo.PersentValue = itemInfo.MaxConvertPages;
             //获取压缩文件的大小
@@ -188,9 +191,20 @@ namespace PDFConvert.Common.Converters
 
         protected override void Convert(ItemInfomation[] itemInfos)
         {
+            // A file that fails is marked as failed on its own, and the files after it are still
+            // compressed.
             foreach (var item in itemInfos)
             {
-                Convert(item);
+                try
+                {
+                    Convert(item);
+                }
+                catch (Exception ex)
+                {
+                    item.Error = ex;
+                    item.Status = StatusType.Error;
+                    LogHelper.WriteLog(ex.ToString(), false);
+                }
             }
         }
     }
