@@ -167,8 +167,8 @@ namespace PDFConvert.Common.Converters
 
         /// <summary>
         /// quality must be in 1..100, otherwise 50 is used. On each failure quality is raised by
-        /// 10, and it gives up after 90 without throwing. For example, 30 is tried as 30, 40, ...
-        /// 90.
+        /// 10, and it gives up after 100 without throwing. For example, 30 is tried as 30, 40, ...
+        /// 100.
         /// </summary>
         private void Compress(Aspose.Pdf.Document tmpPDF, OptimizationOptions optimization, int quality = 30)
         {
@@ -176,7 +176,7 @@ namespace PDFConvert.Common.Converters
             {
                 quality = 50;
             }
-            while (quality <= 90)
+            while (quality <= 100)
             {
                 try
                 {
