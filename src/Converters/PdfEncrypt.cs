@@ -69,6 +69,7 @@ namespace PDFConvert.Common.Converters
             saveDocument.Save(saveFilePath);
             saveDocument.FreeMemory();
             saveDocument.Dispose();
+            File.Delete(outPutPath1);
             pdf.FreeMemory();
             pdf.Dispose();
             itemInfo.PersentValue = itemInfo.MaxConvertPages;
