@@ -306,8 +306,6 @@ namespace PDFConvert.Common.Converters
                 stamp.TextState.FontSize = 14;
                 stamp.TextState.Font = FontRepository.FindFont("Microsoft YaHei");
                 stamp.TextState.FontStyle = FontStyles.Regular;
-                // This overrides the colour set above, so text stamps always render black.
-                stamp.TextState.ForegroundColor = Aspose.Pdf.Color.FromRgb(System.Drawing.Color.Black);
                 stamp.Zoom = this.Zoom;
                 // Angle is reversed so rotation direction matches the image path.
                 stamp.RotateAngle = 360 - this.RotateAngle;
