@@ -58,6 +58,11 @@ namespace PDFConvert.Common.Converters
                     return;
                 }
                 this.SplitPage(document, itemInfo, page.ToArray());
+                // A stop or delete ends the split, as SplitPage may have disposed the document.
+                if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
+                {
+                    return;
+                }
             }
         }
 
@@ -92,7 +97,7 @@ namespace PDFConvert.Common.Converters
                 // give 1-3, 4-6, 7.
                 start = (int)page.Last() + 1;
 
-            } while (start <= itemInfo.MaxConvertPages && matches != "");
+            } while (start <= itemInfo.MaxConvertPages && matches != "" && itemInfo.Status != StatusType.Delete && itemInfo.Status != StatusType.Stop);
 
         }
 
@@ -112,7 +117,8 @@ namespace PDFConvert.Common.Converters
                 return;
             }
 
-            var pathSaveFileFolder = itemInfo.FileConvertPath;
+            // An earlier range that ended on the last page left the result pointing at its file.
+            var pathSaveFileFolder = File.Exists(itemInfo.FileConvertPath) ? Path.GetDirectoryName(itemInfo.FileConvertPath) : itemInfo.FileConvertPath;
 
             if (!Directory.Exists(pathSaveFileFolder))
             {
