@@ -23,6 +23,7 @@ namespace PDFConvert.Common.Converters
         public override int GetPageCount(ItemInfomation itemInfo)
         {
             int pageCount = base.GetPageCount(itemInfo);
+            itemInfo.FileEstimateSize = "计算中";
             Task.Factory.StartNew(() =>
             {
                 // The trial runs on a copy, so the page list and progress of the real item are not
@@ -31,45 +32,57 @@ namespace PDFConvert.Common.Converters
                 if (!File.Exists(tmpItemInfo.SourceFilePath))
                     return;
                 string tmpPath = Path.GetTempFileName();
-                tmpItemInfo.TotalPages = pageCount;
-                tmpItemInfo.TotalPagesStr = pageCount.ToString();
-                tmpItemInfo.FileConvertPath = tmpPath;
-                Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(tmpItemInfo.SourceFilePath, tmpItemInfo.Password);
-                this.InitPageList(tmpItemInfo, true, true);
-                pdf.Decrypt();
-                FileCompressMoreThan20(pdf, tmpItemInfo, tmpPath);
-                FileInfo fileInfo = new FileInfo(tmpPath);
-                // Sizes of 1 MB or more are shown in MB and smaller sizes in KB, with two
-                // decimals. For example, 1572864 bytes shows as 1.50MB.
-                itemInfo.FileEstimateSize = (fileInfo.Length / 1024f / 1024f >= 1f ? string.Format("{0:F2}", (fileInfo.Length / 1024f / 1024f)) + "MB" : string.Format("{0:F2}", (fileInfo.Length / 1024f)) + "KB");
-                File.Delete(tmpPath);
+                try
+                {
+                    tmpItemInfo.TotalPages = pageCount;
+                    tmpItemInfo.TotalPagesStr = pageCount.ToString();
+                    tmpItemInfo.FileConvertPath = tmpPath;
+                    Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(tmpItemInfo.SourceFilePath, tmpItemInfo.Password);
+                    this.InitPageList(tmpItemInfo, true, true);
+                    pdf.Decrypt();
+                    FileCompressMoreThan20(pdf, tmpItemInfo, tmpPath);
+                    FileInfo fileInfo = new FileInfo(tmpPath);
+                    // Sizes of 1 MB or more are shown in MB and smaller sizes in KB, with two
+                    // decimals. For example, 1572864 bytes shows as 1.50MB.
+                    itemInfo.FileEstimateSize = (fileInfo.Length / 1024f / 1024f >= 1f ? string.Format("{0:F2}", (fileInfo.Length / 1024f / 1024f)) + "MB" : string.Format("{0:F2}", (fileInfo.Length / 1024f)) + "KB");
+                }
+                catch (Exception)
+                {
+                    // A trial that fails gives no estimate, as for a file that cannot be compressed.
+                    itemInfo.FileEstimateSize = "--";
+                }
+                finally
+                {
+                    File.Delete(tmpPath);
+                }
             });
-            itemInfo.FileEstimateSize = "计算中";
             return pageCount;
         }
 
         protected override void Convert(ItemInfomation itemInfo)
         {
             string saveFilePath = GetFilePath(itemInfo);
-            Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(itemInfo.SourceFilePath, itemInfo.Password);
-            Init(itemInfo, pdf);
-            this.InitPageList(itemInfo, true, true);
-            pdf.Decrypt();
-
-            int index = 0;
-            base.AddStamp(pdf, () =>
+            using (Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(itemInfo.SourceFilePath, itemInfo.Password))
             {
-                index++;
-                // The stamp callback returns true only for the first call and the call whose count
-                // equals the page count.
-                if (index == 1 || index == pdf.Pages.Count)
-                {
-                    return true;
-                }
-                return false;
-            });
+                Init(itemInfo, pdf);
+                this.InitPageList(itemInfo, true, true);
+                pdf.Decrypt();
 
-            FileCompressMoreThan20(pdf, itemInfo, saveFilePath);
+                int index = 0;
+                base.AddStamp(pdf, () =>
+                {
+                    index++;
+                    // The stamp callback returns true only for the first call and the call whose count
+                    // equals the page count.
+                    if (index == 1 || index == pdf.Pages.Count)
+                    {
+                        return true;
+                    }
+                    return false;
+                });
+
+                FileCompressMoreThan20(pdf, itemInfo, saveFilePath);
+            }
             if (File.Exists(saveFilePath))
             {
                 FileInfo compressedFile = new FileInfo(saveFilePath);
@@ -122,6 +135,11 @@ namespace PDFConvert.Common.Converters
                 // On Stop or Delete, the source is disposed and nothing is saved.
                 if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
                 {
+                    foreach (var fileName in fileNames)
+                    {
+                        fileName.FreeMemory();
+                        fileName.Dispose();
+                    }
                     pdf.FreeMemory();
                     pdf.Dispose();
                     return;
