@@ -241,10 +241,15 @@ namespace PDFConvert.Common.Converters
                     //如果要求删除或者停止，则直接退出并返回错误
                     if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
                     {
-                        // Stopping mid-batch leaves earlier batch files and this partly written
-                        // stream's file in the temp folder.
+                        // Stopping mid-batch deletes the earlier batch files and this partly
+                        // written one.
                         stream.Close();
                         stream.Dispose();
+                        xlsx.Dispose();
+                        pdf.FreeMemory();
+                        pdf.Dispose();
+                        for (int k = 1; k <= index; k++)
+                            File.Delete(Path.Combine(tempFolderPath, fileNamePrefix + k.ToString() + SystemInfos.Singleton.GetDocumentExt()));
 
                         FlushMemory();
                         return;
@@ -333,6 +338,10 @@ namespace PDFConvert.Common.Converters
                         pdf.FreeMemory();
                         pdf.Dispose();
                         file.Dispose();
+                        stream.Close();
+                        xlsx.Dispose();
+                        for (int k = index; k <= groupCount; k++)
+                            File.Delete(Path.Combine(tempFolderPath, fileNamePrefix + k.ToString() + SystemInfos.Singleton.GetDocumentExt()));
                         return;
                     }
                     //如果要求暂停，暂停等待
@@ -353,8 +362,8 @@ namespace PDFConvert.Common.Converters
                 stream.Dispose();
                 xlsx.Dispose();
 
-                // A batch file is deleted only after all its sheets are merged; a stop during
-                // merging leaves it behind.
+                // A batch file is deleted once all its sheets are merged; a stop during merging
+                // deletes it and the batches not merged yet.
                 if (File.Exists(inPath))
                 {
                     File.Delete(inPath);
