@@ -126,6 +126,7 @@ namespace PDFConvert.Common.Converters
                     // 处理内存显示问题
                     pdf.FreeMemory();
                     pdf.Dispose();
+                    Directory.Delete(sDocTempyName, true);
                     return;
                 }
                 string outFile = sDocTempyName + "\\" + itemInfo.FileIndex.ToString() + "_" + i.ToString() + ".pptx";
@@ -183,6 +184,8 @@ namespace PDFConvert.Common.Converters
                 {
                     presentation.Dispose();
                     pdf.FreeMemory();
+                    pdf.Dispose();
+                    Directory.Delete(sDocTempyName, true);
                     return;
                 }
                 var outFile = pptxFilePaths[s];
