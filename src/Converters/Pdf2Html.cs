@@ -84,10 +84,12 @@ namespace PDFConvert.Common.Converters
         /// </summary>
         protected override void Convert(ItemInfomation itemInfo)
         {
-            // The opened document is disposed inside FileToHTML on every path except an exception.
-            Document pdf = new Document(itemInfo.SourceFilePath, itemInfo.Password);
-            Init(itemInfo, pdf);
-            FileToHTML(pdf, itemInfo);
+            // The opened document is disposed inside FileToHTML, and here too if an exception ends it.
+            using (Document pdf = new Document(itemInfo.SourceFilePath, itemInfo.Password))
+            {
+                Init(itemInfo, pdf);
+                FileToHTML(pdf, itemInfo);
+            }
         }
 
         /// <summary>

@@ -61,9 +61,11 @@ namespace PDFConvert.Common.Converters
 
         protected override void Convert(ItemInfomation itemInfo)
         {
-            var doc = new Aspose.Pdf.Document(itemInfo.SourceFilePath, itemInfo.Password);
-            Init(itemInfo, doc);
-            FileToTXT(doc, itemInfo);
+            using (var doc = new Aspose.Pdf.Document(itemInfo.SourceFilePath, itemInfo.Password))
+            {
+                Init(itemInfo, doc);
+                FileToTXT(doc, itemInfo);
+            }
         }
         protected override void Convert(ItemInfomation[] itemInfos)
         {
