@@ -77,8 +77,9 @@ namespace PDFConvert.Common.Converters
                 }
                 else if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
                 {
-                    // Unlike the other exits, this one leaves the scratch document undisposed; the
-                    // caller then sees the stop status and cleans up.
+                    // The caller then sees the stop status and cleans up.
+                    a_doc.FreeMemory();
+                    a_doc.Dispose();
                     return docxFilePaths;
                 }
 
@@ -119,6 +120,8 @@ namespace PDFConvert.Common.Converters
                     docxFilePaths.Add(outFile);
                 }
             }
+            a_doc.FreeMemory();
+            a_doc.Dispose();
             return docxFilePaths;
         }
 
@@ -175,8 +178,8 @@ namespace PDFConvert.Common.Converters
                                 {
                                     double pageHeight = pageSetup.PageHeight - pageSetup.TopMargin - pageSetup.BottomMargin;
                                     double pageWidth = pageSetup.PageWidth - pageSetup.LeftMargin - pageSetup.RightMargin;
-                                    double imageHeight = Aspose.Words.ConvertUtil.PixelToPoint(a_doc.Pages[1].MediaBox.Height);
-                                    double imageWidth = Aspose.Words.ConvertUtil.PixelToPoint(a_doc.Pages[1].MediaBox.Width);
+                                    double imageHeight = a_doc.Pages[1].MediaBox.Height;
+                                    double imageWidth = a_doc.Pages[1].MediaBox.Width;
                                     // An image that fits inside the margins keeps its size;
                                     // otherwise it is scaled by the smaller of the two ratios. For
                                     // example, a usable area of 450x700 and an image of 900x1000
@@ -273,7 +276,14 @@ namespace PDFConvert.Common.Converters
                 }
                 else if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
                 {
-                    // This exit leaves the temporary folder in place.
+                    try
+                    {
+                        Directory.Delete(sDocTempyName, true);
+                    }
+                    catch
+                    {
+
+                    }
                     return;
                 }
                 var outFile = docxFilePaths[f];

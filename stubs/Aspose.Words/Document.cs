@@ -349,8 +349,5 @@ namespace Aspose.Words
     public static class ConvertUtil
     {
         public static double PointToInch(double points) => points / 72.0;
-
-        /// <summary>Pixels at 96 dpi to points.</summary>
-        public static double PixelToPoint(double pixels) => pixels * 72.0 / 96.0;
     }
 }
