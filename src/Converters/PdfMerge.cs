@@ -46,6 +46,7 @@ namespace PDFConvert.Common.Converters
         public bool Merge(ItemInfomation[] itemInfoList, string path = "")
         {
             var tmpImg = new List<string>();
+            var sources = new List<Aspose.Pdf.Document>();
             var filename = GetFilePath(itemInfoList[0]);
             // With an explicit path, a stale file at the default name is removed first.
             if (path != "")
@@ -112,9 +113,12 @@ namespace PDFConvert.Common.Converters
                             Directory.Delete(tmpImgFilePath, true);
                         }
 
+                        pdf2.FreeMemory();
+                        pdf2.Dispose();
                         pdf2 = new Aspose.Pdf.Document(tmpPdfFile, itemInfo.Password);
                         tmpImg.Add(tmpPdfFile);
                     }
+                    sources.Add(pdf2);
 
 
                     for (int j = 0; j < itemInfo.Pagelist.Count; j++)
@@ -183,6 +187,12 @@ namespace PDFConvert.Common.Converters
             pdf.Save(filename);
             pdf.FreeMemory();
             pdf.Dispose();
+            // The sources are disposed only now, as the merged pages may refer to them until it is saved.
+            foreach (var source in sources)
+            {
+                source.FreeMemory();
+                source.Dispose();
+            }
             try
             {
                 // Temp files are deleted only after the merged file is saved, as pages may still
