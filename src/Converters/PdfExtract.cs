@@ -44,6 +44,11 @@ namespace PDFConvert.Common.Converters
                         foreach (int page in itemInfo.Pagelist)
                         {
                             pdfSplit.SplitPage(pdf, itemInfo, new int[] { page });
+                            // A stop or delete ends the item, as SplitPage may have disposed the document.
+                            if (itemInfo.Status == Enums.StatusType.Delete || itemInfo.Status == Enums.StatusType.Stop)
+                            {
+                                break;
+                            }
                         }
                         pdf.FreeMemory();
                         pdf.Dispose();
