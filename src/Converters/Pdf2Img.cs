@@ -174,12 +174,14 @@ namespace PDFConvert.Common.Converters
                                             PngQuant.PngCompress(filePath, newPngPath, quality, false);
                                             // The compressed file replaces the original only when
                                             // it exists and is non-empty; otherwise the
-                                            // uncompressed render is kept.
+                                            // uncompressed render is kept and the empty file deleted.
                                             if (File.Exists(newPngPath) && File.Exists(filePath) && new FileInfo(newPngPath).Length > 0)
                                             {
                                                 File.Delete(filePath);
                                                 File.Move(newPngPath, filePath);
                                             }
+                                            else
+                                                File.Delete(newPngPath);
                                         }
                                         else
                                             pngDevice.Process(page, pageImagePath);

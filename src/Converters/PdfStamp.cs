@@ -297,6 +297,9 @@ namespace PDFConvert.Common.Converters
                 }
                 catch (Exception)
                 {
+                    // A stamp that can't be made fails the job, rather than leaving no stamp or
+                    // the last one.
+                    throw;
                 }
             }
             else if (this.TextStampValue != "")
