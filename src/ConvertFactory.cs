@@ -22,8 +22,7 @@ namespace PDFConvert.Common
                 // Relies on each ConvertFormat member name matching a class in
                 // PDFConvert.Common.Converters; CreateInstance returns null when no type of that
                 // name exists.
-                object objObject = Assembly.GetExecutingAssembly().CreateInstance(string.Format("PDFConvert.Common.Converters.{0}", format));
-                return (AbstractConvert)objObject;
+                return (AbstractConvert)Assembly.GetExecutingAssembly().CreateInstance(string.Format("PDFConvert.Common.Converters.{0}", format));
             }
             catch (Exception)
             {
