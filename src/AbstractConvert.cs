@@ -179,16 +179,16 @@ namespace PDFConvert.Common
             {
                 // All items are marked as started together, since a merge converts them as one
                 // unit.
-                foreach (ItemInfomation iteminfo in itemInfos)
-                    iteminfo.Status = StatusType.Start;
+                foreach (ItemInfomation itemInfo in itemInfos)
+                    itemInfo.Status = StatusType.Start;
                 if (PermissionCheck())
                     Convert(itemInfos);
                 else
                 {
-                    foreach (ItemInfomation iteminfo in itemInfos)
+                    foreach (ItemInfomation itemInfo in itemInfos)
                     {
-                        iteminfo.Status = StatusType.Ready;
-                        iteminfo.PersentValue = 0;
+                        itemInfo.Status = StatusType.Ready;
+                        itemInfo.PersentValue = 0;
                     }
                     return false;
                 }
@@ -259,24 +259,24 @@ namespace PDFConvert.Common
             string path = itemInfo.FileConvertPath;
             string fileName = System.IO.Path.GetFileNameWithoutExtension(itemInfo.SourceFilePath);
             string ext = GetFileOutputFormat(SystemInfos.Singleton.CurrentConverter);
-            string beforeLastChar = string.Empty;
+            string nameSuffix = string.Empty;
             // Format suffixes such as "_压缩.pdf" do not start with a dot; they are split into a
-            // name suffix and an extension. Example: "_压缩.pdf" gives beforeLastChar "_压缩" and ext
+            // name suffix and an extension. Example: "_压缩.pdf" gives nameSuffix "_压缩" and ext
             // ".pdf".
             if (!ext.StartsWith("."))
             {
-                // For "_PDF分割" there is no extension, so h is empty and beforeLastChar keeps the
+                // For "_PDF分割" there is no extension, so suffixExt is empty and nameSuffix keeps the
                 // whole suffix while ext becomes empty.
-                string h = System.IO.Path.GetExtension(ext);
-                beforeLastChar = ext.Substring(0, ext.Length - h.Length);
-                ext = h;
+                string suffixExt = System.IO.Path.GetExtension(ext);
+                nameSuffix = ext.Substring(0, ext.Length - suffixExt.Length);
+                ext = suffixExt;
             }
 
             // GetUniquePath receives the folder with a trailing backslash, so the name is appended
             // directly after it.
             if (!path.EndsWith(@"\"))
                 path += @"\";
-            return path.GetUniquePath(fileName, ext, beforeLastChar, 1, true);
+            return path.GetUniquePath(fileName, ext, nameSuffix, 1, true);
         }
 
         /// <summary>
