@@ -82,11 +82,10 @@ namespace PDFConvert.Common
             for (; i <= upperBound; i++)
             {
                 tempIpAddress = ipEntryObj.AddressList[i].ToString();
-                double test = 0;
                 // Stops at the first address whose digits remain after removing the dots, so IPv4
                 // addresses are chosen over IPv6 ones, which contain colons. If none qualifies,
                 // the last address in the list is used.
-                if (double.TryParse(tempIpAddress.Replace(".", ""),out test))
+                if (double.TryParse(tempIpAddress.Replace(".", ""), out _))
                 {
                     break;
                 }
@@ -128,23 +127,18 @@ namespace PDFConvert.Common
             {
                 ManagementClass mc = new ManagementClass("Win32_Processor");
                 ManagementObjectCollection moc = mc.GetInstances();
-                string info = "";
                 foreach (ManagementObject mo in moc)
                 {
                     // If several processors are present, the last one's ID is returned. A null
                     // ProcessorId throws, and the catch turns that into "unknown".
                     cpuId = mo.Properties["ProcessorId"].Value.ToString();
-                    if (info == "")
-                    {
-                        info = cpuId.ToString();
-                    }
                 }
             }
             catch
             {
                 return "unknown";
             }
-            return cpuId.ToString();
+            return cpuId;
         }
 
         /// <summary>
@@ -180,18 +174,18 @@ namespace PDFConvert.Common
         public static string DeUnicode(string s)
         {
             System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex(@"\\u([0-9a-fA-F]{4})", System.Text.RegularExpressions.RegexOptions.Compiled);
-            System.Text.RegularExpressions.MatchEvaluator MatchHandl = m =>
+            System.Text.RegularExpressions.MatchEvaluator matchHandler = m =>
             {
                 short s1;
                 // Values of 8000 hex and above do not fit in a short and fail to parse, so those
                 // escapes stay as literal text.
                 if (short.TryParse(m.Groups[1].Value, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out s1))
                 {
-                    return ((char)s1).ToString() ?? "";
+                    return ((char)s1).ToString();
                 }
                 return m.Value;
             };
-            return reg.Replace(s, MatchHandl);
+            return reg.Replace(s, matchHandler);
         }
 
 
@@ -309,8 +303,8 @@ namespace PDFConvert.Common
             // metacharacters in it still act as regex syntax. The replacement runs only when the
             // match count equals the number of replacements; otherwise the input comes back
             // unchanged.
-            int iRegMatchCout = Regex.Matches(sOld, sRegex).Count;
-            if (iRep != iRegMatchCout)
+            int iRegMatchCount = Regex.Matches(sOld, sRegex).Count;
+            if (iRep != iRegMatchCount)
             {
                 return sOld;
             }
