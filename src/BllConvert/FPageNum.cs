@@ -31,11 +31,11 @@ namespace PDFConvert.Common.BllConvert
                     {
                         // An entry like "-5" leaves one part, which is then both bounds, so it
                         // gives page 5.
-                        var ktmp = ranges[i].Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
+                        var bounds = ranges[i].Split(new[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
                         // If a bound does not parse, TryParse gives 0, so "a-3" expands to
                         // 0,1,2,3.
-                        int.TryParse(ktmp[0], out var begin);
-                        int.TryParse(ktmp[ktmp.Length - 1], out var end);
+                        int.TryParse(bounds[0], out var begin);
+                        int.TryParse(bounds[bounds.Length - 1], out var end);
                         if (begin > end)
                         {
                             var tmp = begin;
@@ -152,63 +152,63 @@ namespace PDFConvert.Common.BllConvert
         private static string StrPageMerge(string mergeStr)
         {
             var strNew = string.Empty;
-            int iStAsteriskNum = 0, 
-                iStrAsteriskNumFront = 0, 
+            int rangeEnd = 0, 
+                rangeStart = 0, 
                 j = 0;
 
             var tmps = mergeStr.Split(',');
             for (var i = 0; i < tmps.Length; i++)
             {
-                if (iStAsteriskNum > 0)
+                if (rangeEnd > 0)
                 {
-                    j = iStAsteriskNum;
+                    j = rangeEnd;
                 }
 
                 string strRangeNum;
                 if (tmps[i].Contains("-"))
                 {
-                    var iRangeStr = tmps[i].Split('-');
+                    var rangeBounds = tmps[i].Split('-');
                     try
                     {
-                        iStrAsteriskNumFront = Convert.ToInt32(iRangeStr[0]);
+                        rangeStart = Convert.ToInt32(rangeBounds[0]);
                     }
                     catch 
                     {
-                        iStrAsteriskNumFront = 0;
+                        rangeStart = 0;
                     }
                     try
                     {
-                        iStAsteriskNum = Convert.ToInt32(iRangeStr[iRangeStr.Length - 1].ToString());
+                        rangeEnd = Convert.ToInt32(rangeBounds[rangeBounds.Length - 1]);
                     }
                     catch 
                     {
-                        iStAsteriskNum = 0;
+                        rangeEnd = 0;
                     }
 
                     // A range whose start is not below its end becomes its end page alone; for
                     // example "5-3" gives "5".
-                    if (iStrAsteriskNumFront < iStAsteriskNum)
+                    if (rangeStart < rangeEnd)
                     {
-                        strRangeNum = iStrAsteriskNumFront + "-" + iStAsteriskNum;
+                        strRangeNum = rangeStart + "-" + rangeEnd;
                     }
                     else
                     {
-                        strRangeNum = iStAsteriskNum.ToString();
+                        strRangeNum = rangeEnd.ToString();
                     }
                 }
                 else
                 {
                     try
                     {
-                        iStAsteriskNum = Convert.ToInt32(tmps[i]);
-                        iStrAsteriskNumFront = iStAsteriskNum;
+                        rangeEnd = Convert.ToInt32(tmps[i]);
+                        rangeStart = rangeEnd;
                     }
                     catch
                     {
-                        iStAsteriskNum = 0;
-                        iStrAsteriskNumFront = 0;
+                        rangeEnd = 0;
+                        rangeStart = 0;
                     }
-                    strRangeNum = iStAsteriskNum.ToString();
+                    strRangeNum = rangeEnd.ToString();
                 }
 
                 if (i > 0)
@@ -216,18 +216,18 @@ namespace PDFConvert.Common.BllConvert
                     // An entry that starts inside the previous one is taken as starting at its
                     // end, and one wholly inside it keeps that end; for example "1-5,3-7" gives
                     // "1-7".
-                    if (iStrAsteriskNumFront < j)
+                    if (rangeStart < j)
                     {
-                        iStrAsteriskNumFront = j;
-                        iStAsteriskNum = Math.Max(iStAsteriskNum, j);
+                        rangeStart = j;
+                        rangeEnd = Math.Max(rangeEnd, j);
                     }
-                    if (j != iStrAsteriskNumFront)
+                    if (j != rangeStart)
                     {
-                        if (j == iStrAsteriskNumFront - 1)
+                        if (j == rangeStart - 1)
                         {
                             // Only the "-j" that ends the text is taken out; for example "1-3"
                             // followed by 4 gives "1-4".
-                            strNew = Regex.Replace(strNew, "-" + j + "$", "") + "-" + iStAsteriskNum;
+                            strNew = Regex.Replace(strNew, "-" + j + "$", "") + "-" + rangeEnd;
                         }
                         else
                         {
@@ -236,9 +236,9 @@ namespace PDFConvert.Common.BllConvert
                     }
                     else
                     {
-                        if (iStAsteriskNum > iStrAsteriskNumFront)
+                        if (rangeEnd > rangeStart)
                         {
-                            strNew = Regex.Replace(strNew, "-" + j + "$", "") + "-" + iStAsteriskNum;
+                            strNew = Regex.Replace(strNew, "-" + j + "$", "") + "-" + rangeEnd;
                         }
                     }
                 }
@@ -541,20 +541,20 @@ namespace PDFConvert.Common.BllConvert
         /// <returns></returns>
         public static bool VerifyValidate(string accessibleName, string enterNumber, int pageCount, ref string err)
         {
-            var matches1 = Regex.Matches(enterNumber, @"(\d+)");
+            var matches = Regex.Matches(enterNumber, @"(\d+)");
             var outPager = string.Empty;
             var iNO = 0;
-            if (matches1.Count <= 0)
+            if (matches.Count <= 0)
             {
                 err = "所输入的数字" + enterNumber + "大于99999,目前不支持这么大的数字" + Environment.NewLine + accessibleName;
                 return false;
             }
 
-            for (var i = 0; i < matches1.Count; i++)
+            for (var i = 0; i < matches.Count; i++)
             {
                 try
                 {
-                    iNO = Convert.ToInt32(matches1[i].Value);
+                    iNO = Convert.ToInt32(matches[i].Value);
                 }
                 catch 
                 {
@@ -567,13 +567,13 @@ namespace PDFConvert.Common.BllConvert
                     outPager = outPager + ", " + iNO;
                 }
 
-                if (i + 1 < matches1.Count)
+                if (i + 1 < matches.Count)
                 {
                     try
                     {
                         // The order check only compares neighbours, so "5;1" fails even across
                         // semicolon groups.
-                        if (Convert.ToInt32(matches1[i + 1].Value) < Convert.ToInt32(matches1[i].Value))
+                        if (Convert.ToInt32(matches[i + 1].Value) < Convert.ToInt32(matches[i].Value))
                         {
                             err = "所输入的数字必须是从小到大排列的，请重新输入！" + Environment.NewLine + accessibleName;
                             return false;
@@ -603,21 +603,20 @@ namespace PDFConvert.Common.BllConvert
         {
             if (pageRange.Contains(",") || pageRange.Contains(";"))
             {
-                IComparer r = new MyReverserClass();
+                IComparer comparer = new MyReverserClass();
                 // Entries left empty by the cleaning, such as a stray letter or a lone zero, are
                 // dropped here, as the comparer cannot order them.
                 var array = pageRange.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 for (var i = 0; i < array.Length; i++)
                 {
-                    var a = array[i];
-                    var tmp = a.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                    Array.Sort(tmp, r);
-                    array[i] = string.Join(",", tmp);
+                    var entries = array[i].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    Array.Sort(entries, comparer);
+                    array[i] = string.Join(",", entries);
                 }
 
                 try
                 {
-                    Array.Sort(array, r);
+                    Array.Sort(array, comparer);
                 }
                 catch 
                 {
