@@ -15,7 +15,7 @@ namespace PDFConvert.Common
         /// <summary>
         /// UTF-16 encoding, for log files written through the private overload.
         /// </summary>
-        private static Encoding encoder = Encoding.Unicode;
+        private static Encoding encoding = Encoding.Unicode;
         private static object m_LockObject = new object();
         /// <summary>
         /// Evaluated when the type first initializes, so SystemInfos.Singleton must be ready before
@@ -35,17 +35,17 @@ namespace PDFConvert.Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void WriteLog(string msg, bool isload = false)
         {
-            WriteLog(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + msg + Environment.NewLine, Path.Combine(tempPath, DateTime.Now.ToString("yyyyMMdd") + ".log"), true, encoder);
+            WriteLog(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + msg + Environment.NewLine, Path.Combine(tempPath, DateTime.Now.ToString("yyyyMMdd") + ".log"), true, encoding);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool WriteLog(string msg, string filePath, bool IsAppend, Encoding code)
+        private static bool WriteLog(string msg, string filePath, bool isAppend, Encoding encoding)
         {
             try
             {
                 lock (m_LockObject)
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(filePath));
-                    using (var writer = new StreamWriter(filePath, IsAppend, code))
+                    using (var writer = new StreamWriter(filePath, isAppend, encoding))
                         writer.Write(msg);
                 }
                 return true;
