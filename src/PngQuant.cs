@@ -19,11 +19,10 @@ namespace PDFConvert.Common
             if (File.Exists(outPath)) File.Delete(outPath);
 
             // Unless isRealQuality is set, the minimum quality is five below the target. Example:
-            // 80 gives "80-75"... precisely, the range 75-80; quality of 5 or less gives a
-            // single-value range.
+            // 80 gives the range 75-80; quality of 5 or less gives a single-value range.
             int qualityMin = quality - 5 > 0 && !isRealQuality ? quality - 5 : quality;
-            string comm = $"-o {outPath.PathAddQuotes()} --quality {qualityMin}-{quality} {filePath.PathAddQuotes()}";
-            var process = ProcessHelper.Start(SoftName, comm);
+            string arguments = $"-o {outPath.PathAddQuotes()} --quality {qualityMin}-{quality} {filePath.PathAddQuotes()}";
+            var process = ProcessHelper.Start(SoftName, arguments);
 
             // Blocks until pngquant exits; a null process is returned unchanged when the start
             // fails.
