@@ -27,7 +27,7 @@ namespace PDFConvert.Common.Models
         public CompressionLevelEnum WordCompressionLevel { get; set; } = CompressionLevelEnum.StandardCompression;
 
         /// <summary>
-        /// JPEG quality for Excel pictures; values outside 1 to 100 are replaced with 50 where the
+        /// JPEG quality for Word pictures; values outside 1 to 100 are replaced with 50 where the
         /// image is encoded.
         /// </summary>
         public int WordCompressQuality
