@@ -135,13 +135,13 @@ namespace PDFConvert.Common.Converters
                 var width = (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getMaxWidth(x) : getMaxHeight(x);
                 return maxWidth / GeneralUtility.ToDouble(width, 2);
             }).ToList();
-            var ratioList2 = pdf.Pages.Select(x => (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getMaxHeight(x) : getMaxWidth(x)).ToList();
+            var heightList = pdf.Pages.Select(x => (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getMaxHeight(x) : getMaxWidth(x)).ToList();
             Aspose.Pdf.Facades.PdfFileEditor pdfFileEditor = new Aspose.Pdf.Facades.PdfFileEditor();
             for (int i = 1; i <= pdf.Pages.Count; i++)
             {
-                // Page numbers in Aspose are 1-based, while the ratio lists are 0-based, hence i -
+                // Page numbers in Aspose are 1-based, while the two lists are 0-based, hence i -
                 // 1.
-                pdfFileEditor.ResizeContents(pdf, new[] { i }, PdfFileEditor.ContentsResizeParameters.PageResize(maxWidth, ratioList2[i - 1] * ratioList[i - 1]));
+                pdfFileEditor.ResizeContents(pdf, new[] { i }, PdfFileEditor.ContentsResizeParameters.PageResize(maxWidth, heightList[i - 1] * ratioList[i - 1]));
             }
         }
 
