@@ -125,17 +125,17 @@ namespace PDFConvert.Common.Converters
         /// </summary>
         public void UniformPageWidth(Aspose.Pdf.Document pdf)
         {
-            Func<Aspose.Pdf.Page, double> getMaxWidth = (x) => x.MediaBox.Width;
-            Func<Aspose.Pdf.Page, double> getMaxHeight = (x) => x.MediaBox.Height;
+            Func<Aspose.Pdf.Page, double> getWidth = (x) => x.MediaBox.Width;
+            Func<Aspose.Pdf.Page, double> getHeight = (x) => x.MediaBox.Height;
             // Example: widths 600 and 400 give maxWidth 600. The 400-wide page gets a ratio of
             // 1.5, and its height is multiplied by 1.5 so that the aspect ratio is kept.
-            var maxWidth = pdf.Pages.Max(x => (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getMaxWidth(x) : getMaxHeight(x));
+            var maxWidth = pdf.Pages.Max(x => (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getWidth(x) : getHeight(x));
             var ratioList = pdf.Pages.Select(x =>
             {
-                var width = (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getMaxWidth(x) : getMaxHeight(x);
+                var width = (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getWidth(x) : getHeight(x);
                 return maxWidth / GeneralUtility.ToDouble(width, 2);
             }).ToList();
-            var heightList = pdf.Pages.Select(x => (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getMaxHeight(x) : getMaxWidth(x)).ToList();
+            var heightList = pdf.Pages.Select(x => (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getHeight(x) : getWidth(x)).ToList();
             Aspose.Pdf.Facades.PdfFileEditor pdfFileEditor = new Aspose.Pdf.Facades.PdfFileEditor();
             for (int i = 1; i <= pdf.Pages.Count; i++)
             {
