@@ -292,7 +292,7 @@ namespace PDFConvert.Common.Converters
                 pdfConverter.DoConvert();
                 // CoordinateType is set after DoConvert.
                 pdfConverter.CoordinateType = Aspose.Pdf.PageCoordinateType.CropBox;
-                int num2 = 0;
+                int pageNumber = 0;
                 string ext = ".png";
                 string lastFilePath = "";
                 ImageFormat imageFormat = ImageFormat.Png;
@@ -325,13 +325,13 @@ namespace PDFConvert.Common.Converters
                     {
                         // Rendering stops at MaxConvertPages, or after num pages when num is not
                         // -1.
-                        if ((itemInfo.MaxConvertPages <= num2) || (num != -1 && num <= num2))
+                        if ((itemInfo.MaxConvertPages <= pageNumber) || (num != -1 && num <= pageNumber))
                         {
                             break;
                         }
                         // Files are named with the 1-based page counter padded to five digits, for
                         // example 00001.png, so that they sort in page order.
-                        string fileName = Path.Combine(outputPath, string.Format("{0:D5}", ++num2) + ext);
+                        string fileName = Path.Combine(outputPath, string.Format("{0:D5}", ++pageNumber) + ext);
                         pdfConverter.GetNextImage(fileName, imageFormat, quality);
                         lastFilePath = fileName;
                         action?.Invoke(lastFilePath);
