@@ -284,7 +284,7 @@ namespace PDFConvert.Common.Converters
                 GetAllImageAsyncTaskCancel = new CancellationTokenSource();
                 itemInfo.TotalPages = GetPageCount(itemInfo);
                 Aspose.Pdf.Facades.PdfConverter pdfConverter = new Aspose.Pdf.Facades.PdfConverter();
-                if ((IsEncrypted(itemInfo)))
+                if (IsEncrypted(itemInfo))
                 {
                     pdfConverter.Password = itemInfo.Password;
                 }
@@ -402,7 +402,7 @@ namespace PDFConvert.Common.Converters
                     Directory.CreateDirectory(outputPath);
                 while (pdfConverter.HasNextImage())
                 {
-                    if ((stopFunc != null && stopFunc()))
+                    if (stopFunc != null && stopFunc())
                     {
                         break;
                     }
