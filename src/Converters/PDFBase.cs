@@ -156,10 +156,10 @@ namespace PDFConvert.Common.Converters
             // that save also throws.
             try
             {
-                Aspose.Pdf.Document p = new Aspose.Pdf.Document();
-                p.Pages.Add(pdf.Pages);
-                UniformPageWidth(p);
-                p.Save(memoryStream);
+                Aspose.Pdf.Document copy = new Aspose.Pdf.Document();
+                copy.Pages.Add(pdf.Pages);
+                UniformPageWidth(copy);
+                copy.Save(memoryStream);
             }
             catch (Exception)
             {
@@ -206,10 +206,10 @@ namespace PDFConvert.Common.Converters
             // the stream instead.
             try
             {
-                Aspose.Pdf.Document p = new Aspose.Pdf.Document();
-                p.Pages.Add(pdf.Pages);
-                ChangeRotation(p, rotate, pagesIndex, pageFinishedCallBack);
-                p.Save(memoryStream);
+                Aspose.Pdf.Document copy = new Aspose.Pdf.Document();
+                copy.Pages.Add(pdf.Pages);
+                ChangeRotation(copy, rotate, pagesIndex, pageFinishedCallBack);
+                copy.Save(memoryStream);
             }
             catch (Exception)
             {
