@@ -29,10 +29,10 @@ namespace PDFConvert.Common.Converters
     {
         internal void FileToImg(Document pdf, ItemInfomation itemInfo)
         {
-            //Step 1: 设置转换图片的分辨率为96
+            //设置转换图片的分辨率为96
             Resolution resolution = new Resolution(96);
 
-            //Steo 2: 生成不同格式的图片设备
+            //生成不同格式的图片设备
             // 用于Windows环境下生成bmp图片
             BmpDevice bmpDevice = new BmpDevice(resolution);
             // 用于Windows Vista环境下生成emf图片
