@@ -167,7 +167,7 @@ namespace PDFConvert.Common.Converters
                                             pngDevice.Process(page, filePath);
                                             images.Add(filePath.From());
                                         }
-                                        else if (SystemInfos.Singleton.ImagesQuality != 0)
+                                        else if (SystemInfos.Singleton.ImagesQuality != ImagesQualityEnum.OriginalImage)
                                         {
                                             pngDevice.Process(page, filePath);
                                             string newPngPath = Path.GetTempFileName();
@@ -273,7 +273,7 @@ namespace PDFConvert.Common.Converters
                     }
                     // For PNG the combined image is saved to a temp file, compressed into place,
                     // and the temp copy moved in instead if compression throws or writes nothing.
-                    if (type == ImageFormat.Png && SystemInfos.Singleton.ImagesQuality != 0)
+                    if (type == ImageFormat.Png && SystemInfos.Singleton.ImagesQuality != ImagesQualityEnum.OriginalImage)
                     {
                         string tempfilepath = Path.GetTempFileName();
                         try
