@@ -33,7 +33,7 @@ namespace PDFConvert.Common.Converters
             // each other.
             var outputFolder = GeneralUtility.GetUniqueFolderPath(itemInfo.FileConvertPath, Path.GetFileNameWithoutExtension(itemInfo.SourceFilePath) + "_图片提取");
 
-            var format = "." + SystemInfos.Singleton.ImagesOutputFormat;
+            var ext = "." + SystemInfos.Singleton.ImagesOutputFormat;
             var isCombineImages = SystemInfos.Singleton.IsCombineImages;
 
             // 作为临时的图片集合
@@ -81,7 +81,7 @@ namespace PDFConvert.Common.Converters
 
                         // The format setting must match a PicFormat member name in upper case, or
                         // Enum.Parse throws and the item fails.
-                        switch (Enum.Parse(typeof(PicFormat), format.Substring(1).ToUpper(), false))
+                        switch (Enum.Parse(typeof(PicFormat), ext.Substring(1).ToUpper(), false))
                         {
                             case PicFormat.BMP:
                                 outputFile = realFilePath + ".bmp";
@@ -195,7 +195,7 @@ namespace PDFConvert.Common.Converters
             {
                 if (tmpImages.Count > 0)
                 {
-                    var tmpImgOutputFile = Path.Combine(outputFolder, fileName + format);
+                    var tmpImgOutputFile = Path.Combine(outputFolder, fileName + ext);
                     var image = ImagesUtility.CombineImages(tmpImages, System.Drawing.Color.White, System.Windows.Controls.Orientation.Vertical);
                     // Sources are disposed before saving the combined image so their files are no
                     // longer held open.
