@@ -215,10 +215,10 @@ namespace PDFConvert.Common.Converters
                         {
                             foreach (var file in Directory.GetFiles(tmpPath))
                             {
-                                var file2 = Path.Combine(outputFolder, Path.GetFileName(file));
-                                if (!File.Exists(file2))
+                                var newFile = Path.Combine(outputFolder, Path.GetFileName(file));
+                                if (!File.Exists(newFile))
                                 {
-                                    File.Move(file, file2);
+                                    File.Move(file, newFile);
                                 }
                             }
 
