@@ -54,7 +54,7 @@ namespace PDFConvert.Common.Converters
             // Intermediate PDF, saved and reopened before optimization; it is queued for later
             // deletion, not deleted here.
             var tempPath = GeneralUtility.GetFilePathOfTimeStamp(".pdf");
-            var cropedTemp = false;
+            var croppedTemp = false;
             try
             {
                 // Only the retry pass sets this: the image is redrawn at one third of its width
@@ -62,7 +62,7 @@ namespace PDFConvert.Common.Converters
                 if (isCropImage)
                 {
                     sourcePath = CropBoxImage(sourcePath);
-                    cropedTemp = true;
+                    croppedTemp = true;
                 }
                 // Page size is rounded up to whole units, e.g. 612.4 x 791.2 becomes 613 x 792, so
                 // the image is not clipped by a fractional page edge.
@@ -136,7 +136,7 @@ namespace PDFConvert.Common.Converters
                 FlushMemory();
                 // Only the cropped copy is deleted; when no crop happened sourcePath still names
                 // the user's original file.
-                if (cropedTemp)
+                if (croppedTemp)
                 {
                     File.Delete(sourcePath);
                 }
