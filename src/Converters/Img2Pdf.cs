@@ -237,11 +237,11 @@ namespace PDFConvert.Common.Converters
                 {
                     if (!File.Exists(item)) continue;
 
-                    var docment = new Aspose.Pdf.Document(item);
-                    parts.Add(docment);
-                    if (docment.Pages.Count > 0)
+                    var document = new Aspose.Pdf.Document(item);
+                    parts.Add(document);
+                    if (document.Pages.Count > 0)
                     {
-                        newDocument.Pages.Add(docment.Pages);
+                        newDocument.Pages.Add(document.Pages);
                     }
                 }
                 newDocument.Save(savePath);
@@ -374,11 +374,11 @@ namespace PDFConvert.Common.Converters
                 foreach (var item in pdfList)
                 {
                     if (!File.Exists(item)) continue;
-                    var docment = new Aspose.Pdf.Document(item);
-                    parts.Add(docment);
-                    if (docment.Pages.Count > 0)
+                    var document = new Aspose.Pdf.Document(item);
+                    parts.Add(document);
+                    if (document.Pages.Count > 0)
                     {
-                        newDocument.Pages.Add(docment.Pages);
+                        newDocument.Pages.Add(document.Pages);
                     }
 
                 }
