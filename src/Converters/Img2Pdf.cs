@@ -268,12 +268,12 @@ namespace PDFConvert.Common.Converters
             // Relative name, so the JPEG is written to the process's current directory.
             var tempImageJpgPath = GeneralUtility.GetTimeStamp() + "_temp.jpg";
             var clsFromImage = Image.FromFile(sourcePath);
-            float _w = (float)clsFromImage.Width / 3;
-            float _h = (float)clsFromImage.Height / 3;
-            Bitmap clsToBitmap = new Bitmap((int)_w, (int)_h);
+            float width = (float)clsFromImage.Width / 3;
+            float height = (float)clsFromImage.Height / 3;
+            Bitmap clsToBitmap = new Bitmap((int)width, (int)height);
             using (var graph = Graphics.FromImage(clsToBitmap))
             {
-                graph.DrawImage(clsFromImage, 0, 0, _w, _h);
+                graph.DrawImage(clsFromImage, 0, 0, width, height);
             }
             clsFromImage.Dispose();
             clsToBitmap.Save(tempImageJpgPath, ImageFormat.Jpeg);
