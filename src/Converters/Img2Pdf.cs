@@ -301,7 +301,6 @@ namespace PDFConvert.Common.Converters
                 var maxWidth = 0;
 
                 var firstFilePath = Path.Combine(itemInfoList[0].FileConvertPath, string.Format("{0}_图片转PDF_{1:yyyyMMdd_HHmmss}.pdf", Path.GetFileNameWithoutExtension(itemInfoList[0].SourceFilePath), DateTime.Now));
-                var tempPath = firstFilePath;
                 var length = itemInfoList.Length;
                 var fileFolder = GeneralUtility.GetFilePathOfTimeStamp("");
                 if (!Directory.Exists(fileFolder))
@@ -382,7 +381,7 @@ namespace PDFConvert.Common.Converters
                     }
 
                 }
-                newDocument.Save(tempPath);
+                newDocument.Save(firstFilePath);
                 newDocument.FreeMemory();
                 newDocument.Dispose();
                 // The parts are closed and their folder removed only after the merged PDF is
