@@ -66,9 +66,9 @@ namespace PDFConvert.Common.Converters
                 }
                 // Page size is rounded up to whole units, e.g. 612.4 x 791.2 becomes 613 x 792, so
                 // the image is not clipped by a fractional page edge.
-                var tempoSize = ValdeLia.Utility.General.ImagesUtility.NonScaledSize(sourcePath);
-                tempoSize.Width = Math.Ceiling(tempoSize.Width);
-                tempoSize.Height = Math.Ceiling(tempoSize.Height);
+                var imageSize = ValdeLia.Utility.General.ImagesUtility.NonScaledSize(sourcePath);
+                imageSize.Width = Math.Ceiling(imageSize.Width);
+                imageSize.Height = Math.Ceiling(imageSize.Height);
 
                 // The stream stays open after this point because the Aspose image reads it as its
                 // source during Save; it is closed only in finally.
@@ -83,8 +83,8 @@ namespace PDFConvert.Common.Converters
                 page.PageInfo.Margin.Top = 0;
                 page.PageInfo.Margin.Left = 0;
                 page.PageInfo.Margin.Right = 0;
-                page.SetPageSize(tempoSize.Width, tempoSize.Height);
-                page.CropBox = new Aspose.Pdf.Rectangle(0, 0, tempoSize.Width, tempoSize.Height);
+                page.SetPageSize(imageSize.Width, imageSize.Height);
+                page.CropBox = new Aspose.Pdf.Rectangle(0, 0, imageSize.Width, imageSize.Height);
                 Aspose.Pdf.Image img = new Aspose.Pdf.Image { ImageStream = fileStream };
                 page.Paragraphs.Add(img);
                 document.Save(tempPath);
@@ -202,10 +202,10 @@ namespace PDFConvert.Common.Converters
                         {
                             // The height keeps the aspect ratio at the common width, e.g. 800x600
                             // with maxWidth 1200 gives ceil(1200/800*600) = 900.
-                            var tempoSize = ValdeLia.Utility.General.ImagesUtility.NonScaledSize(sourcePath[i]);
-                            tempoSize.Width = Math.Ceiling(tempoSize.Width);
-                            tempoSize.Height = Math.Ceiling(tempoSize.Height);
-                            var resizedImg = ValdeLia.Utility.General.ImagesUtility.ToBitmap(ValdeLia.Utility.General.ImagesUtility.ResizeImage(ValdeLia.Utility.General.ImagesUtility.ToBitmapImage(ValdeLia.Utility.General.ImagesUtility.From(sourcePath[i])), maxWidth, (int)Math.Ceiling((maxWidth / tempoSize.Width) * tempoSize.Height)));
+                            var imageSize = ValdeLia.Utility.General.ImagesUtility.NonScaledSize(sourcePath[i]);
+                            imageSize.Width = Math.Ceiling(imageSize.Width);
+                            imageSize.Height = Math.Ceiling(imageSize.Height);
+                            var resizedImg = ValdeLia.Utility.General.ImagesUtility.ToBitmap(ValdeLia.Utility.General.ImagesUtility.ResizeImage(ValdeLia.Utility.General.ImagesUtility.ToBitmapImage(ValdeLia.Utility.General.ImagesUtility.From(sourcePath[i])), maxWidth, (int)Math.Ceiling((maxWidth / imageSize.Width) * imageSize.Height)));
                             var tempPath2 = GeneralUtility.GetFilePathOfTimeStamp(".png", fileFolder);
                             resizedImg.Save(tempPath2, ImageFormat.Png);
                             Globals.TempFileList.Add(tempPath2);
@@ -336,10 +336,10 @@ namespace PDFConvert.Common.Converters
                         itemInfo.MaxConvertPages = 1;
                         if (isImageUniformWidth)
                         {
-                            var tempoSize = ValdeLia.Utility.General.ImagesUtility.NonScaledSize(itemInfo.SourceFilePath);
-                            tempoSize.Width = Math.Ceiling(tempoSize.Width);
-                            tempoSize.Height = Math.Ceiling(tempoSize.Height);
-                            var resizedImg = ValdeLia.Utility.General.ImagesUtility.ToBitmap(ValdeLia.Utility.General.ImagesUtility.ResizeImage(ValdeLia.Utility.General.ImagesUtility.ToBitmapImage(ValdeLia.Utility.General.ImagesUtility.From(itemInfo.SourceFilePath)), maxWidth, (int)Math.Ceiling((maxWidth / tempoSize.Width) * tempoSize.Height)));
+                            var imageSize = ValdeLia.Utility.General.ImagesUtility.NonScaledSize(itemInfo.SourceFilePath);
+                            imageSize.Width = Math.Ceiling(imageSize.Width);
+                            imageSize.Height = Math.Ceiling(imageSize.Height);
+                            var resizedImg = ValdeLia.Utility.General.ImagesUtility.ToBitmap(ValdeLia.Utility.General.ImagesUtility.ResizeImage(ValdeLia.Utility.General.ImagesUtility.ToBitmapImage(ValdeLia.Utility.General.ImagesUtility.From(itemInfo.SourceFilePath)), maxWidth, (int)Math.Ceiling((maxWidth / imageSize.Width) * imageSize.Height)));
                             var tempPath2 = GeneralUtility.GetFilePathOfTimeStamp(".png", fileFolder);
                             resizedImg.Save(tempPath2, ImageFormat.Png);
                             Globals.TempFileList.Add(tempPath2);
