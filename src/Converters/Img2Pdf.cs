@@ -197,7 +197,7 @@ namespace PDFConvert.Common.Converters
                         {
                             return;
                         }
-                        var tempoPdf = Path.Combine(fileFolder, i.ToString() + ".pdf");
+                        var pagePdf = Path.Combine(fileFolder, i.ToString() + ".pdf");
                         if (bIsUniformSize)
                         {
                             // The height keeps the aspect ratio at the common width, e.g. 800x600
@@ -210,16 +210,16 @@ namespace PDFConvert.Common.Converters
                             resizedImg.Save(tempPath2, ImageFormat.Png);
                             Globals.TempFileList.Add(tempPath2);
                             resizedImg.Dispose();
-                            Img2PDFNest(tempPath2, tempoPdf);
+                            Img2PDFNest(tempPath2, pagePdf);
                         }
                         else
                         {
 
-                            Img2PDFNest(sourcePath[i], tempoPdf);
+                            Img2PDFNest(sourcePath[i], pagePdf);
                         }
                         // Each page's PDF is named by its index so the merged order follows the
                         // input order.
-                        pdfList.Add(tempoPdf);
+                        pdfList.Add(pagePdf);
                     }
                     catch (Exception ex)
                     {
@@ -332,7 +332,7 @@ namespace PDFConvert.Common.Converters
                             continue;
                         }
 
-                        var tempoPdf = Path.Combine(fileFolder, i.ToString() + ".pdf");
+                        var pagePdf = Path.Combine(fileFolder, i.ToString() + ".pdf");
                         itemInfo.MaxConvertPages = 1;
                         if (isImageUniformWidth)
                         {
@@ -344,13 +344,13 @@ namespace PDFConvert.Common.Converters
                             resizedImg.Save(tempPath2, ImageFormat.Png);
                             Globals.TempFileList.Add(tempPath2);
                             resizedImg.Dispose();
-                            Img2PDFNest(tempPath2, tempoPdf);
+                            Img2PDFNest(tempPath2, pagePdf);
                         }
                         else
                         {
-                            Img2PDFNest(itemInfo.SourceFilePath, tempoPdf);
+                            Img2PDFNest(itemInfo.SourceFilePath, pagePdf);
                         }
-                        pdfList.Add(tempoPdf);
+                        pdfList.Add(pagePdf);
                         itemInfo.FileConvertPath = firstFilePath;
                     }
                     catch (Exception ex)
