@@ -206,11 +206,11 @@ namespace PDFConvert.Common.Converters
                             imageSize.Width = Math.Ceiling(imageSize.Width);
                             imageSize.Height = Math.Ceiling(imageSize.Height);
                             var resizedImg = ValdeLia.Utility.General.ImagesUtility.ToBitmap(ValdeLia.Utility.General.ImagesUtility.ResizeImage(ValdeLia.Utility.General.ImagesUtility.ToBitmapImage(ValdeLia.Utility.General.ImagesUtility.From(sourcePath[i])), maxWidth, (int)Math.Ceiling((maxWidth / imageSize.Width) * imageSize.Height)));
-                            var tempPath2 = GeneralUtility.GetFilePathOfTimeStamp(".png", fileFolder);
-                            resizedImg.Save(tempPath2, ImageFormat.Png);
-                            Globals.TempFileList.Add(tempPath2);
+                            var resizedPath = GeneralUtility.GetFilePathOfTimeStamp(".png", fileFolder);
+                            resizedImg.Save(resizedPath, ImageFormat.Png);
+                            Globals.TempFileList.Add(resizedPath);
                             resizedImg.Dispose();
-                            Img2PDFNest(tempPath2, pagePdf);
+                            Img2PDFNest(resizedPath, pagePdf);
                         }
                         else
                         {
@@ -340,11 +340,11 @@ namespace PDFConvert.Common.Converters
                             imageSize.Width = Math.Ceiling(imageSize.Width);
                             imageSize.Height = Math.Ceiling(imageSize.Height);
                             var resizedImg = ValdeLia.Utility.General.ImagesUtility.ToBitmap(ValdeLia.Utility.General.ImagesUtility.ResizeImage(ValdeLia.Utility.General.ImagesUtility.ToBitmapImage(ValdeLia.Utility.General.ImagesUtility.From(itemInfo.SourceFilePath)), maxWidth, (int)Math.Ceiling((maxWidth / imageSize.Width) * imageSize.Height)));
-                            var tempPath2 = GeneralUtility.GetFilePathOfTimeStamp(".png", fileFolder);
-                            resizedImg.Save(tempPath2, ImageFormat.Png);
-                            Globals.TempFileList.Add(tempPath2);
+                            var resizedPath = GeneralUtility.GetFilePathOfTimeStamp(".png", fileFolder);
+                            resizedImg.Save(resizedPath, ImageFormat.Png);
+                            Globals.TempFileList.Add(resizedPath);
                             resizedImg.Dispose();
-                            Img2PDFNest(tempPath2, pagePdf);
+                            Img2PDFNest(resizedPath, pagePdf);
                         }
                         else
                         {
