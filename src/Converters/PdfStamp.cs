@@ -244,7 +244,7 @@ namespace PDFConvert.Common.Converters
         {
             if (this.TextStampValue != "" && this.ImageStampValue == null)
             {
-                if (this.Location == WatermarkSettingsLocation.Tiled || this.Flip != 0)
+                if (this.Location == WatermarkSettingsLocation.Tiled || this.Flip != WatermarkSettingsFlip.None)
                 {
                      var tmpFont = new System.Drawing.Font("微软雅黑", (float)Math.Round(14 * zoom, 2));
                      var tmpBrush = new SolidBrush(this.TextStampColor);
