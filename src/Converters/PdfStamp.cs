@@ -273,9 +273,9 @@ namespace PDFConvert.Common.Converters
                     if (this.Location == WatermarkSettingsLocation.Tiled)
                     {
                         // The tile covers the largest page in both width and height.
-                        var w = pdf.Pages.Max(x => x.Rect.Width);
-                        var h = pdf.Pages.Max(x => x.Rect.Height);
-                        img = ImagesUtility.GetTileImageWatermark(img, new System.Drawing.Size((int)w, (int)h));
+                        var maxWidth = pdf.Pages.Max(x => x.Rect.Width);
+                        var maxHeight = pdf.Pages.Max(x => x.Rect.Height);
+                        img = ImagesUtility.GetTileImageWatermark(img, new System.Drawing.Size((int)maxWidth, (int)maxHeight));
                     }
                     switch (this.Flip)
                     {
