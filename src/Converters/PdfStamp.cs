@@ -291,8 +291,8 @@ namespace PDFConvert.Common.Converters
                     var stream = new MemoryStream();
                     img.Save(stream, ImageFormat.Png);
                     var stamp = new ImageStamp(stream);
-                    stamp.Width = (double)img.Width;
-                    stamp.Height = (double)img.Height;
+                    stamp.Width = img.Width;
+                    stamp.Height = img.Height;
                     this.StampValue = stamp;
                 }
                 catch (Exception)
