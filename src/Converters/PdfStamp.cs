@@ -325,14 +325,14 @@ namespace PDFConvert.Common.Converters
             }
 
             var enumerator = pdf.Pages.GetEnumerator();
-            var index = 0;
+            var stampedCount = 0;
             while (enumerator.MoveNext() && AddStampCancel == false)
             {
                 if (action == null || action())
                 {
                     enumerator.Current.AddStamp(this.StampValue);
                     // Only pages accepted by the callback count toward the Pages limit.
-                    if (++index >= Pages && !isSetAll)
+                    if (++stampedCount >= Pages && !isSetAll)
                     {
                         break;
                     }
