@@ -68,25 +68,25 @@ namespace PDFConvert.Common.Converters
             {
                 try
                 {
-                    var path1 = itemInfo.IsUsedTempPath ? itemInfo.TempPath : itemInfo.SourceFilePath;
-                    var ext = Path.GetExtension(path1);
+                    var sourcePath = itemInfo.IsUsedTempPath ? itemInfo.TempPath : itemInfo.SourceFilePath;
+                    var ext = Path.GetExtension(sourcePath);
                     var isImg = this.CheckFileExt(ext, ConvertFormat.Img2Pdf);
 
                     if (isImg)
                     {
                         tmpPdfFile = GeneralUtility.GetFilePathOfTimeStamp(".pdf");
                         Img2Pdf img2Pdf = new Img2Pdf();
-                        img2Pdf.Img2PDFNest(path1, tmpPdfFile);
+                        img2Pdf.Img2PDFNest(sourcePath, tmpPdfFile);
                         // Retried with the third argument set when the first attempt produced no
                         // file.
                         if (!File.Exists(tmpPdfFile))
                         {
-                            img2Pdf.Img2PDFNest(path1, tmpPdfFile, true);
+                            img2Pdf.Img2PDFNest(sourcePath, tmpPdfFile, true);
                         }
-                        path1 = tmpPdfFile;
+                        sourcePath = tmpPdfFile;
                         tmpImg.Add(tmpPdfFile);
                     }
-                    var pdf2 = new Aspose.Pdf.Document(path1, itemInfo.Password);
+                    var pdf2 = new Aspose.Pdf.Document(sourcePath, itemInfo.Password);
 
                     InitPageList(itemInfo);
 
@@ -105,7 +105,7 @@ namespace PDFConvert.Common.Converters
                         }, false);
                         if (!File.Exists(tmpPdfFile))
                         {
-                            img2Pdf.Img2PDFNest(path1, tmpPdfFile, true);
+                            img2Pdf.Img2PDFNest(sourcePath, tmpPdfFile, true);
                         }
 
                         if (Directory.Exists(tmpImgFilePath))
