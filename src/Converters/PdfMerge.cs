@@ -45,7 +45,7 @@ namespace PDFConvert.Common.Converters
         /// <param name="path">指定绝对地址</param>
         public bool Merge(ItemInfomation[] itemInfoList, string path = "")
         {
-            var tmpImg = new List<string>();
+            var tempFiles = new List<string>();
             var sources = new List<Aspose.Pdf.Document>();
             var filename = GetFilePath(itemInfoList[0]);
             // With an explicit path, a stale file at the default name is removed first.
@@ -84,7 +84,7 @@ namespace PDFConvert.Common.Converters
                             img2Pdf.Img2PDFNest(sourcePath, tmpPdfFile, true);
                         }
                         sourcePath = tmpPdfFile;
-                        tmpImg.Add(tmpPdfFile);
+                        tempFiles.Add(tmpPdfFile);
                     }
                     var pdf2 = new Aspose.Pdf.Document(sourcePath, itemInfo.Password);
 
@@ -116,7 +116,7 @@ namespace PDFConvert.Common.Converters
                         pdf2.FreeMemory();
                         pdf2.Dispose();
                         pdf2 = new Aspose.Pdf.Document(tmpPdfFile, itemInfo.Password);
-                        tmpImg.Add(tmpPdfFile);
+                        tempFiles.Add(tmpPdfFile);
                     }
                     sources.Add(pdf2);
 
@@ -176,7 +176,7 @@ namespace PDFConvert.Common.Converters
 
                     pdf = new Aspose.Pdf.Document(tmpPdfFile);
 
-                    tmpImg.Add(tmpPdfFile);
+                    tempFiles.Add(tmpPdfFile);
                 }
 
 
@@ -197,7 +197,7 @@ namespace PDFConvert.Common.Converters
             {
                 // Temp files are deleted only after the merged file is saved, as pages may still
                 // refer to them.
-                foreach (var item in tmpImg)
+                foreach (var item in tempFiles)
                 {
                     if (File.Exists(item))
                     {
