@@ -86,7 +86,7 @@ namespace PDFConvert.Common.Converters
                         sourcePath = tmpPdfFile;
                         tempFiles.Add(tmpPdfFile);
                     }
-                    var pdf2 = new Aspose.Pdf.Document(sourcePath, itemInfo.Password);
+                    var itemPdf = new Aspose.Pdf.Document(sourcePath, itemInfo.Password);
 
                     InitPageList(itemInfo);
 
@@ -97,7 +97,7 @@ namespace PDFConvert.Common.Converters
                         tmpPdfFile = GeneralUtility.GetFilePathOfTimeStamp(".pdf");
                         var tmpImgFilePath = Path.Combine(Path.GetDirectoryName(tmpPdfFile), Path.GetFileNameWithoutExtension(tmpPdfFile));
 
-                        var imgPaths = GetAllImage(pdf2, tmpImgFilePath, PicFormat.PNG);
+                        var imgPaths = GetAllImage(itemPdf, tmpImgFilePath, PicFormat.PNG);
                         Img2Pdf img2Pdf = new Img2Pdf();
                         img2Pdf.Img2PDFNest(imgPaths.ToArray(), tmpPdfFile, () =>
                         {
@@ -113,12 +113,12 @@ namespace PDFConvert.Common.Converters
                             Directory.Delete(tmpImgFilePath, true);
                         }
 
-                        pdf2.FreeMemory();
-                        pdf2.Dispose();
-                        pdf2 = new Aspose.Pdf.Document(tmpPdfFile, itemInfo.Password);
+                        itemPdf.FreeMemory();
+                        itemPdf.Dispose();
+                        itemPdf = new Aspose.Pdf.Document(tmpPdfFile, itemInfo.Password);
                         tempFiles.Add(tmpPdfFile);
                     }
-                    sources.Add(pdf2);
+                    sources.Add(itemPdf);
 
 
                     for (int j = 0; j < itemInfo.Pagelist.Count; j++)
@@ -130,7 +130,7 @@ namespace PDFConvert.Common.Converters
                             continue;
                         }
                         // Pagelist values are 1-based page numbers of the source document.
-                        pdf.Pages.Add(pdf2.Pages[itemInfo.Pagelist[j]]);
+                        pdf.Pages.Add(itemPdf.Pages[itemInfo.Pagelist[j]]);
                         // The last page of each item does not advance progress.
                         if (j != itemInfo.Pagelist.Count - 1)
                         {
@@ -139,8 +139,8 @@ namespace PDFConvert.Common.Converters
 
                         if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
                         {
-                            pdf2.FreeMemory();
-                            pdf2.Dispose();
+                            itemPdf.FreeMemory();
+                            itemPdf.Dispose();
                             break;
                         }
                     }
