@@ -54,7 +54,7 @@ namespace PDFConvert.Common.Converters
             // Intermediate PDF, saved and reopened before optimization; it is queued for later
             // deletion, not deleted here.
             var tempPath = GeneralUtility.GetFilePathOfTimeStamp(".pdf");
-            var cropedTemp = false;
+            var croppedTemp = false;
             try
             {
                 // Only the retry pass sets this: the image is redrawn at one third of its width
@@ -62,13 +62,13 @@ namespace PDFConvert.Common.Converters
                 if (isCropImage)
                 {
                     sourcePath = CropBoxImage(sourcePath);
-                    cropedTemp = true;
+                    croppedTemp = true;
                 }
                 // Page size is rounded up to whole units, e.g. 612.4 x 791.2 becomes 613 x 792, so
                 // the image is not clipped by a fractional page edge.
-                var tempoSize = ValdeLia.Utility.General.ImagesUtility.NonScaledSize(sourcePath);
-                tempoSize.Width = Math.Ceiling(tempoSize.Width);
-                tempoSize.Height = Math.Ceiling(tempoSize.Height);
+                var imageSize = ValdeLia.Utility.General.ImagesUtility.NonScaledSize(sourcePath);
+                imageSize.Width = Math.Ceiling(imageSize.Width);
+                imageSize.Height = Math.Ceiling(imageSize.Height);
 
                 // The stream stays open after this point because the Aspose image reads it as its
                 // source during Save; it is closed only in finally.
@@ -83,8 +83,8 @@ namespace PDFConvert.Common.Converters
                 page.PageInfo.Margin.Top = 0;
                 page.PageInfo.Margin.Left = 0;
                 page.PageInfo.Margin.Right = 0;
-                page.SetPageSize(tempoSize.Width, tempoSize.Height);
-                page.CropBox = new Aspose.Pdf.Rectangle(0, 0, tempoSize.Width, tempoSize.Height);
+                page.SetPageSize(imageSize.Width, imageSize.Height);
+                page.CropBox = new Aspose.Pdf.Rectangle(0, 0, imageSize.Width, imageSize.Height);
                 Aspose.Pdf.Image img = new Aspose.Pdf.Image { ImageStream = fileStream };
                 page.Paragraphs.Add(img);
                 document.Save(tempPath);
@@ -136,7 +136,7 @@ namespace PDFConvert.Common.Converters
                 FlushMemory();
                 // Only the cropped copy is deleted; when no crop happened sourcePath still names
                 // the user's original file.
-                if (cropedTemp)
+                if (croppedTemp)
                 {
                     File.Delete(sourcePath);
                 }
@@ -197,29 +197,29 @@ namespace PDFConvert.Common.Converters
                         {
                             return;
                         }
-                        var tempoPdf = Path.Combine(fileFolder, i.ToString() + ".pdf");
+                        var pagePdf = Path.Combine(fileFolder, i.ToString() + ".pdf");
                         if (bIsUniformSize)
                         {
                             // The height keeps the aspect ratio at the common width, e.g. 800x600
                             // with maxWidth 1200 gives ceil(1200/800*600) = 900.
-                            var tempoSize = ValdeLia.Utility.General.ImagesUtility.NonScaledSize(sourcePath[i]);
-                            tempoSize.Width = Math.Ceiling(tempoSize.Width);
-                            tempoSize.Height = Math.Ceiling(tempoSize.Height);
-                            var resizedImg = ValdeLia.Utility.General.ImagesUtility.ToBitmap(ValdeLia.Utility.General.ImagesUtility.ResizeImage(ValdeLia.Utility.General.ImagesUtility.ToBitmapImage(ValdeLia.Utility.General.ImagesUtility.From(sourcePath[i])), maxWidth, (int)Math.Ceiling((maxWidth / tempoSize.Width) * tempoSize.Height)));
-                            var tempPath2 = GeneralUtility.GetFilePathOfTimeStamp(".png", fileFolder);
-                            resizedImg.Save(tempPath2, ImageFormat.Png);
-                            Globals.TempFileList.Add(tempPath2);
+                            var imageSize = ValdeLia.Utility.General.ImagesUtility.NonScaledSize(sourcePath[i]);
+                            imageSize.Width = Math.Ceiling(imageSize.Width);
+                            imageSize.Height = Math.Ceiling(imageSize.Height);
+                            var resizedImg = ValdeLia.Utility.General.ImagesUtility.ToBitmap(ValdeLia.Utility.General.ImagesUtility.ResizeImage(ValdeLia.Utility.General.ImagesUtility.ToBitmapImage(ValdeLia.Utility.General.ImagesUtility.From(sourcePath[i])), maxWidth, (int)Math.Ceiling((maxWidth / imageSize.Width) * imageSize.Height)));
+                            var resizedPath = GeneralUtility.GetFilePathOfTimeStamp(".png", fileFolder);
+                            resizedImg.Save(resizedPath, ImageFormat.Png);
+                            Globals.TempFileList.Add(resizedPath);
                             resizedImg.Dispose();
-                            Img2PDFNest(tempPath2, tempoPdf);
+                            Img2PDFNest(resizedPath, pagePdf);
                         }
                         else
                         {
 
-                            Img2PDFNest(sourcePath[i], tempoPdf);
+                            Img2PDFNest(sourcePath[i], pagePdf);
                         }
                         // Each page's PDF is named by its index so the merged order follows the
                         // input order.
-                        pdfList.Add(tempoPdf);
+                        pdfList.Add(pagePdf);
                     }
                     catch (Exception ex)
                     {
@@ -237,11 +237,11 @@ namespace PDFConvert.Common.Converters
                 {
                     if (!File.Exists(item)) continue;
 
-                    var docment = new Aspose.Pdf.Document(item);
-                    parts.Add(docment);
-                    if (docment.Pages.Count > 0)
+                    var document = new Aspose.Pdf.Document(item);
+                    parts.Add(document);
+                    if (document.Pages.Count > 0)
                     {
-                        newDocument.Pages.Add(docment.Pages);
+                        newDocument.Pages.Add(document.Pages);
                     }
                 }
                 newDocument.Save(savePath);
@@ -268,12 +268,12 @@ namespace PDFConvert.Common.Converters
             // Relative name, so the JPEG is written to the process's current directory.
             var tempImageJpgPath = GeneralUtility.GetTimeStamp() + "_temp.jpg";
             var clsFromImage = Image.FromFile(sourcePath);
-            float _w = (float)clsFromImage.Width / 3;
-            float _h = (float)clsFromImage.Height / 3;
-            Bitmap clsToBitmap = new Bitmap((int)_w, (int)_h);
+            float width = (float)clsFromImage.Width / 3;
+            float height = (float)clsFromImage.Height / 3;
+            Bitmap clsToBitmap = new Bitmap((int)width, (int)height);
             using (var graph = Graphics.FromImage(clsToBitmap))
             {
-                graph.DrawImage(clsFromImage, 0, 0, _w, _h);
+                graph.DrawImage(clsFromImage, 0, 0, width, height);
             }
             clsFromImage.Dispose();
             clsToBitmap.Save(tempImageJpgPath, ImageFormat.Jpeg);
@@ -301,7 +301,6 @@ namespace PDFConvert.Common.Converters
                 var maxWidth = 0;
 
                 var firstFilePath = Path.Combine(itemInfoList[0].FileConvertPath, string.Format("{0}_图片转PDF_{1:yyyyMMdd_HHmmss}.pdf", Path.GetFileNameWithoutExtension(itemInfoList[0].SourceFilePath), DateTime.Now));
-                var tempPath = firstFilePath;
                 var length = itemInfoList.Length;
                 var fileFolder = GeneralUtility.GetFilePathOfTimeStamp("");
                 if (!Directory.Exists(fileFolder))
@@ -333,25 +332,25 @@ namespace PDFConvert.Common.Converters
                             continue;
                         }
 
-                        var tempoPdf = Path.Combine(fileFolder, i.ToString() + ".pdf");
+                        var pagePdf = Path.Combine(fileFolder, i.ToString() + ".pdf");
                         itemInfo.MaxConvertPages = 1;
                         if (isImageUniformWidth)
                         {
-                            var tempoSize = ValdeLia.Utility.General.ImagesUtility.NonScaledSize(itemInfo.SourceFilePath);
-                            tempoSize.Width = Math.Ceiling(tempoSize.Width);
-                            tempoSize.Height = Math.Ceiling(tempoSize.Height);
-                            var resizedImg = ValdeLia.Utility.General.ImagesUtility.ToBitmap(ValdeLia.Utility.General.ImagesUtility.ResizeImage(ValdeLia.Utility.General.ImagesUtility.ToBitmapImage(ValdeLia.Utility.General.ImagesUtility.From(itemInfo.SourceFilePath)), maxWidth, (int)Math.Ceiling((maxWidth / tempoSize.Width) * tempoSize.Height)));
-                            var tempPath2 = GeneralUtility.GetFilePathOfTimeStamp(".png", fileFolder);
-                            resizedImg.Save(tempPath2, ImageFormat.Png);
-                            Globals.TempFileList.Add(tempPath2);
+                            var imageSize = ValdeLia.Utility.General.ImagesUtility.NonScaledSize(itemInfo.SourceFilePath);
+                            imageSize.Width = Math.Ceiling(imageSize.Width);
+                            imageSize.Height = Math.Ceiling(imageSize.Height);
+                            var resizedImg = ValdeLia.Utility.General.ImagesUtility.ToBitmap(ValdeLia.Utility.General.ImagesUtility.ResizeImage(ValdeLia.Utility.General.ImagesUtility.ToBitmapImage(ValdeLia.Utility.General.ImagesUtility.From(itemInfo.SourceFilePath)), maxWidth, (int)Math.Ceiling((maxWidth / imageSize.Width) * imageSize.Height)));
+                            var resizedPath = GeneralUtility.GetFilePathOfTimeStamp(".png", fileFolder);
+                            resizedImg.Save(resizedPath, ImageFormat.Png);
+                            Globals.TempFileList.Add(resizedPath);
                             resizedImg.Dispose();
-                            Img2PDFNest(tempPath2, tempoPdf);
+                            Img2PDFNest(resizedPath, pagePdf);
                         }
                         else
                         {
-                            Img2PDFNest(itemInfo.SourceFilePath, tempoPdf);
+                            Img2PDFNest(itemInfo.SourceFilePath, pagePdf);
                         }
-                        pdfList.Add(tempoPdf);
+                        pdfList.Add(pagePdf);
                         itemInfo.FileConvertPath = firstFilePath;
                     }
                     catch (Exception ex)
@@ -374,15 +373,15 @@ namespace PDFConvert.Common.Converters
                 foreach (var item in pdfList)
                 {
                     if (!File.Exists(item)) continue;
-                    var docment = new Aspose.Pdf.Document(item);
-                    parts.Add(docment);
-                    if (docment.Pages.Count > 0)
+                    var document = new Aspose.Pdf.Document(item);
+                    parts.Add(document);
+                    if (document.Pages.Count > 0)
                     {
-                        newDocument.Pages.Add(docment.Pages);
+                        newDocument.Pages.Add(document.Pages);
                     }
 
                 }
-                newDocument.Save(tempPath);
+                newDocument.Save(firstFilePath);
                 newDocument.FreeMemory();
                 newDocument.Dispose();
                 // The parts are closed and their folder removed only after the merged PDF is

@@ -125,23 +125,23 @@ namespace PDFConvert.Common.Converters
         /// </summary>
         public void UniformPageWidth(Aspose.Pdf.Document pdf)
         {
-            Func<Aspose.Pdf.Page, double> getMaxWidth = (x) => x.MediaBox.Width;
-            Func<Aspose.Pdf.Page, double> getMaxHeight = (x) => x.MediaBox.Height;
+            Func<Aspose.Pdf.Page, double> getWidth = (x) => x.MediaBox.Width;
+            Func<Aspose.Pdf.Page, double> getHeight = (x) => x.MediaBox.Height;
             // Example: widths 600 and 400 give maxWidth 600. The 400-wide page gets a ratio of
             // 1.5, and its height is multiplied by 1.5 so that the aspect ratio is kept.
-            var maxWidth = pdf.Pages.Max(x => (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getMaxWidth(x) : getMaxHeight(x));
+            var maxWidth = pdf.Pages.Max(x => (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getWidth(x) : getHeight(x));
             var ratioList = pdf.Pages.Select(x =>
             {
-                var width = (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getMaxWidth(x) : getMaxHeight(x);
+                var width = (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getWidth(x) : getHeight(x);
                 return maxWidth / GeneralUtility.ToDouble(width, 2);
             }).ToList();
-            var ratioList2 = pdf.Pages.Select(x => (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getMaxHeight(x) : getMaxWidth(x)).ToList();
+            var heightList = pdf.Pages.Select(x => (x.Rotate == Aspose.Pdf.Rotation.None) || (x.Rotate == Aspose.Pdf.Rotation.on180) ? getHeight(x) : getWidth(x)).ToList();
             Aspose.Pdf.Facades.PdfFileEditor pdfFileEditor = new Aspose.Pdf.Facades.PdfFileEditor();
             for (int i = 1; i <= pdf.Pages.Count; i++)
             {
-                // Page numbers in Aspose are 1-based, while the ratio lists are 0-based, hence i -
+                // Page numbers in Aspose are 1-based, while the two lists are 0-based, hence i -
                 // 1.
-                pdfFileEditor.ResizeContents(pdf, new[] { i }, PdfFileEditor.ContentsResizeParameters.PageResize(maxWidth, ratioList2[i - 1] * ratioList[i - 1]));
+                pdfFileEditor.ResizeContents(pdf, new[] { i }, PdfFileEditor.ContentsResizeParameters.PageResize(maxWidth, heightList[i - 1] * ratioList[i - 1]));
             }
         }
 
@@ -156,10 +156,10 @@ namespace PDFConvert.Common.Converters
             // that save also throws.
             try
             {
-                Aspose.Pdf.Document p = new Aspose.Pdf.Document();
-                p.Pages.Add(pdf.Pages);
-                UniformPageWidth(p);
-                p.Save(memoryStream);
+                Aspose.Pdf.Document copy = new Aspose.Pdf.Document();
+                copy.Pages.Add(pdf.Pages);
+                UniformPageWidth(copy);
+                copy.Save(memoryStream);
             }
             catch (Exception)
             {
@@ -206,10 +206,10 @@ namespace PDFConvert.Common.Converters
             // the stream instead.
             try
             {
-                Aspose.Pdf.Document p = new Aspose.Pdf.Document();
-                p.Pages.Add(pdf.Pages);
-                ChangeRotation(p, rotate, pagesIndex, pageFinishedCallBack);
-                p.Save(memoryStream);
+                Aspose.Pdf.Document copy = new Aspose.Pdf.Document();
+                copy.Pages.Add(pdf.Pages);
+                ChangeRotation(copy, rotate, pagesIndex, pageFinishedCallBack);
+                copy.Save(memoryStream);
             }
             catch (Exception)
             {
@@ -284,7 +284,7 @@ namespace PDFConvert.Common.Converters
                 GetAllImageAsyncTaskCancel = new CancellationTokenSource();
                 itemInfo.TotalPages = GetPageCount(itemInfo);
                 Aspose.Pdf.Facades.PdfConverter pdfConverter = new Aspose.Pdf.Facades.PdfConverter();
-                if ((IsEncrypted(itemInfo)))
+                if (IsEncrypted(itemInfo))
                 {
                     pdfConverter.Password = itemInfo.Password;
                 }
@@ -292,7 +292,7 @@ namespace PDFConvert.Common.Converters
                 pdfConverter.DoConvert();
                 // CoordinateType is set after DoConvert.
                 pdfConverter.CoordinateType = Aspose.Pdf.PageCoordinateType.CropBox;
-                int num2 = 0;
+                int pageNumber = 0;
                 string ext = ".png";
                 string lastFilePath = "";
                 ImageFormat imageFormat = ImageFormat.Png;
@@ -325,13 +325,13 @@ namespace PDFConvert.Common.Converters
                     {
                         // Rendering stops at MaxConvertPages, or after num pages when num is not
                         // -1.
-                        if ((itemInfo.MaxConvertPages <= num2) || (num != -1 && num <= num2))
+                        if ((itemInfo.MaxConvertPages <= pageNumber) || (num != -1 && num <= pageNumber))
                         {
                             break;
                         }
                         // Files are named with the 1-based page counter padded to five digits, for
                         // example 00001.png, so that they sort in page order.
-                        string fileName = Path.Combine(outputPath, string.Format("{0:D5}", ++num2) + ext);
+                        string fileName = Path.Combine(outputPath, string.Format("{0:D5}", ++pageNumber) + ext);
                         pdfConverter.GetNextImage(fileName, imageFormat, quality);
                         lastFilePath = fileName;
                         action?.Invoke(lastFilePath);
@@ -402,7 +402,7 @@ namespace PDFConvert.Common.Converters
                     Directory.CreateDirectory(outputPath);
                 while (pdfConverter.HasNextImage())
                 {
-                    if ((stopFunc != null && stopFunc()))
+                    if (stopFunc != null && stopFunc())
                     {
                         break;
                     }

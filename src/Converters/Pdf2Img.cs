@@ -29,10 +29,10 @@ namespace PDFConvert.Common.Converters
     {
         internal void FileToImg(Document pdf, ItemInfomation itemInfo)
         {
-            //Step 1: 设置转换图片的分辨率为96
+            //设置转换图片的分辨率为96
             Resolution resolution = new Resolution(96);
 
-            //Steo 2: 生成不同格式的图片设备
+            //生成不同格式的图片设备
             // 用于Windows环境下生成bmp图片
             BmpDevice bmpDevice = new BmpDevice(resolution);
             // 用于Windows Vista环境下生成emf图片
@@ -167,7 +167,7 @@ namespace PDFConvert.Common.Converters
                                             pngDevice.Process(page, filePath);
                                             images.Add(filePath.From());
                                         }
-                                        else if (SystemInfos.Singleton.ImagesQuality != 0)
+                                        else if (SystemInfos.Singleton.ImagesQuality != ImagesQualityEnum.OriginalImage)
                                         {
                                             pngDevice.Process(page, filePath);
                                             string newPngPath = Path.GetTempFileName();
@@ -273,7 +273,7 @@ namespace PDFConvert.Common.Converters
                     }
                     // For PNG the combined image is saved to a temp file, compressed into place,
                     // and the temp copy moved in instead if compression throws or writes nothing.
-                    if (type == ImageFormat.Png && SystemInfos.Singleton.ImagesQuality != 0)
+                    if (type == ImageFormat.Png && SystemInfos.Singleton.ImagesQuality != ImagesQualityEnum.OriginalImage)
                     {
                         string tempfilepath = Path.GetTempFileName();
                         try

@@ -45,7 +45,7 @@ namespace PDFConvert.Common.Converters
         /// <param name="path">指定绝对地址</param>
         public bool Merge(ItemInfomation[] itemInfoList, string path = "")
         {
-            var tmpImg = new List<string>();
+            var tempFiles = new List<string>();
             var sources = new List<Aspose.Pdf.Document>();
             var filename = GetFilePath(itemInfoList[0]);
             // With an explicit path, a stale file at the default name is removed first.
@@ -68,25 +68,25 @@ namespace PDFConvert.Common.Converters
             {
                 try
                 {
-                    var path1 = itemInfo.IsUsedTempPath ? itemInfo.TempPath : itemInfo.SourceFilePath;
-                    var ext = Path.GetExtension(path1);
+                    var sourcePath = itemInfo.IsUsedTempPath ? itemInfo.TempPath : itemInfo.SourceFilePath;
+                    var ext = Path.GetExtension(sourcePath);
                     var isImg = this.CheckFileExt(ext, ConvertFormat.Img2Pdf);
 
                     if (isImg)
                     {
                         tmpPdfFile = GeneralUtility.GetFilePathOfTimeStamp(".pdf");
                         Img2Pdf img2Pdf = new Img2Pdf();
-                        img2Pdf.Img2PDFNest(path1, tmpPdfFile);
+                        img2Pdf.Img2PDFNest(sourcePath, tmpPdfFile);
                         // Retried with the third argument set when the first attempt produced no
                         // file.
                         if (!File.Exists(tmpPdfFile))
                         {
-                            img2Pdf.Img2PDFNest(path1, tmpPdfFile, true);
+                            img2Pdf.Img2PDFNest(sourcePath, tmpPdfFile, true);
                         }
-                        path1 = tmpPdfFile;
-                        tmpImg.Add(tmpPdfFile);
+                        sourcePath = tmpPdfFile;
+                        tempFiles.Add(tmpPdfFile);
                     }
-                    var pdf2 = new Aspose.Pdf.Document(path1, itemInfo.Password);
+                    var itemPdf = new Aspose.Pdf.Document(sourcePath, itemInfo.Password);
 
                     InitPageList(itemInfo);
 
@@ -97,7 +97,7 @@ namespace PDFConvert.Common.Converters
                         tmpPdfFile = GeneralUtility.GetFilePathOfTimeStamp(".pdf");
                         var tmpImgFilePath = Path.Combine(Path.GetDirectoryName(tmpPdfFile), Path.GetFileNameWithoutExtension(tmpPdfFile));
 
-                        var imgPaths = GetAllImage(pdf2, tmpImgFilePath, PicFormat.PNG);
+                        var imgPaths = GetAllImage(itemPdf, tmpImgFilePath, PicFormat.PNG);
                         Img2Pdf img2Pdf = new Img2Pdf();
                         img2Pdf.Img2PDFNest(imgPaths.ToArray(), tmpPdfFile, () =>
                         {
@@ -105,7 +105,7 @@ namespace PDFConvert.Common.Converters
                         }, false);
                         if (!File.Exists(tmpPdfFile))
                         {
-                            img2Pdf.Img2PDFNest(path1, tmpPdfFile, true);
+                            img2Pdf.Img2PDFNest(sourcePath, tmpPdfFile, true);
                         }
 
                         if (Directory.Exists(tmpImgFilePath))
@@ -113,12 +113,12 @@ namespace PDFConvert.Common.Converters
                             Directory.Delete(tmpImgFilePath, true);
                         }
 
-                        pdf2.FreeMemory();
-                        pdf2.Dispose();
-                        pdf2 = new Aspose.Pdf.Document(tmpPdfFile, itemInfo.Password);
-                        tmpImg.Add(tmpPdfFile);
+                        itemPdf.FreeMemory();
+                        itemPdf.Dispose();
+                        itemPdf = new Aspose.Pdf.Document(tmpPdfFile, itemInfo.Password);
+                        tempFiles.Add(tmpPdfFile);
                     }
-                    sources.Add(pdf2);
+                    sources.Add(itemPdf);
 
 
                     for (int j = 0; j < itemInfo.Pagelist.Count; j++)
@@ -130,7 +130,7 @@ namespace PDFConvert.Common.Converters
                             continue;
                         }
                         // Pagelist values are 1-based page numbers of the source document.
-                        pdf.Pages.Add(pdf2.Pages[itemInfo.Pagelist[j]]);
+                        pdf.Pages.Add(itemPdf.Pages[itemInfo.Pagelist[j]]);
                         // The last page of each item does not advance progress.
                         if (j != itemInfo.Pagelist.Count - 1)
                         {
@@ -139,8 +139,8 @@ namespace PDFConvert.Common.Converters
 
                         if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
                         {
-                            pdf2.FreeMemory();
-                            pdf2.Dispose();
+                            itemPdf.FreeMemory();
+                            itemPdf.Dispose();
                             break;
                         }
                     }
@@ -176,7 +176,7 @@ namespace PDFConvert.Common.Converters
 
                     pdf = new Aspose.Pdf.Document(tmpPdfFile);
 
-                    tmpImg.Add(tmpPdfFile);
+                    tempFiles.Add(tmpPdfFile);
                 }
 
 
@@ -197,7 +197,7 @@ namespace PDFConvert.Common.Converters
             {
                 // Temp files are deleted only after the merged file is saved, as pages may still
                 // refer to them.
-                foreach (var item in tmpImg)
+                foreach (var item in tempFiles)
                 {
                     if (File.Exists(item))
                     {

@@ -244,7 +244,7 @@ namespace PDFConvert.Common.Converters
         {
             if (this.TextStampValue != "" && this.ImageStampValue == null)
             {
-                if (this.Location == WatermarkSettingsLocation.Tiled || this.Flip != 0)
+                if (this.Location == WatermarkSettingsLocation.Tiled || this.Flip != WatermarkSettingsFlip.None)
                 {
                      var tmpFont = new System.Drawing.Font("微软雅黑", (float)Math.Round(14 * zoom, 2));
                      var tmpBrush = new SolidBrush(this.TextStampColor);
@@ -273,9 +273,9 @@ namespace PDFConvert.Common.Converters
                     if (this.Location == WatermarkSettingsLocation.Tiled)
                     {
                         // The tile covers the largest page in both width and height.
-                        var w = pdf.Pages.Max(x => x.Rect.Width);
-                        var h = pdf.Pages.Max(x => x.Rect.Height);
-                        img = ImagesUtility.GetTileImageWatermark(img, new System.Drawing.Size((int)w, (int)h));
+                        var maxWidth = pdf.Pages.Max(x => x.Rect.Width);
+                        var maxHeight = pdf.Pages.Max(x => x.Rect.Height);
+                        img = ImagesUtility.GetTileImageWatermark(img, new System.Drawing.Size((int)maxWidth, (int)maxHeight));
                     }
                     switch (this.Flip)
                     {
@@ -291,8 +291,8 @@ namespace PDFConvert.Common.Converters
                     var stream = new MemoryStream();
                     img.Save(stream, ImageFormat.Png);
                     var stamp = new ImageStamp(stream);
-                    stamp.Width = (double)img.Width;
-                    stamp.Height = (double)img.Height;
+                    stamp.Width = img.Width;
+                    stamp.Height = img.Height;
                     this.StampValue = stamp;
                 }
                 catch (Exception)
@@ -325,14 +325,14 @@ namespace PDFConvert.Common.Converters
             }
 
             var enumerator = pdf.Pages.GetEnumerator();
-            var index = 0;
+            var stampedCount = 0;
             while (enumerator.MoveNext() && AddStampCancel == false)
             {
                 if (action == null || action())
                 {
                     enumerator.Current.AddStamp(this.StampValue);
                     // Only pages accepted by the callback count toward the Pages limit.
-                    if (++index >= Pages && !isSetAll)
+                    if (++stampedCount >= Pages && !isSetAll)
                     {
                         break;
                     }
