@@ -120,7 +120,7 @@ namespace PDFConvert.Common.Converters
             {
                 Directory.CreateDirectory(tmpDir);
             }
-            List<Aspose.Pdf.Document> fileNames = new List<Aspose.Pdf.Document>();
+            List<Aspose.Pdf.Document> pageDocuments = new List<Aspose.Pdf.Document>();
             // Progress has one step per page compressed, one per page merged, and a final step.
             itemInfo.MaxConvertPages = itemInfo.Pagelist.Count * 2 + 1;
             for (int i = 0; i < itemInfo.Pagelist.Count; i++)
@@ -135,31 +135,31 @@ namespace PDFConvert.Common.Converters
                 // On Stop or Delete, the source is disposed and nothing is saved.
                 if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
                 {
-                    foreach (var fileName in fileNames)
+                    foreach (var pageDocument in pageDocuments)
                     {
-                        fileName.FreeMemory();
-                        fileName.Dispose();
+                        pageDocument.FreeMemory();
+                        pageDocument.Dispose();
                     }
                     pdf.FreeMemory();
                     pdf.Dispose();
                     return;
                 }
-                int index = itemInfo.Pagelist[i];
+                int pageIndex = itemInfo.Pagelist[i];
                 Aspose.Pdf.Document tmpPdf = new Aspose.Pdf.Document();
                 // Each page is compressed on its own in a one-page document, and the pages are
                 // then merged and compressed again as a whole.
-                tmpPdf.Pages.Add(pdf.Pages[index]);
+                tmpPdf.Pages.Add(pdf.Pages[pageIndex]);
                 Compress(tmpPdf, op, itemInfo.PDFCompressQuality);
-                fileNames.Add(tmpPdf);
+                pageDocuments.Add(tmpPdf);
                 itemInfo.PersentValue++;
                 FlushMemory();
             }
             Aspose.Pdf.Document newPdf = new Aspose.Pdf.Document();
-            foreach (var fileName in fileNames)
+            foreach (var pageDocument in pageDocuments)
             {
-                newPdf.Pages.Add(fileName.Pages);
-                fileName.FreeMemory();
-                fileName.Dispose();
+                newPdf.Pages.Add(pageDocument.Pages);
+                pageDocument.FreeMemory();
+                pageDocument.Dispose();
                 itemInfo.PersentValue++;
             }
 
