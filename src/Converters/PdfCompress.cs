@@ -40,7 +40,7 @@ namespace PDFConvert.Common.Converters
                     Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(tmpItemInfo.SourceFilePath, tmpItemInfo.Password);
                     this.InitPageList(tmpItemInfo, true, true);
                     pdf.Decrypt();
-                    FileCompressMoreThan20(pdf, tmpItemInfo, tmpPath);
+                    CompressPages(pdf, tmpItemInfo, tmpPath);
                     FileInfo fileInfo = new FileInfo(tmpPath);
                     // Sizes of 1 MB or more are shown in MB and smaller sizes in KB, with two
                     // decimals. For example, 1572864 bytes shows as 1.50MB.
@@ -81,7 +81,7 @@ namespace PDFConvert.Common.Converters
                     return false;
                 });
 
-                FileCompressMoreThan20(pdf, itemInfo, saveFilePath);
+                CompressPages(pdf, itemInfo, saveFilePath);
             }
             if (File.Exists(saveFilePath))
             {
@@ -106,7 +106,7 @@ namespace PDFConvert.Common.Converters
             }
         }
 
-        private void FileCompressMoreThan20(Aspose.Pdf.Document pdf, ItemInfomation itemInfo, string savePath)
+        private void CompressPages(Aspose.Pdf.Document pdf, ItemInfomation itemInfo, string savePath)
         {
             var op = new OptimizationOptions();
             op.RemoveUnusedObjects = true;
