@@ -44,7 +44,7 @@ namespace PDFConvert.Common.Converters
                     FileInfo fileInfo = new FileInfo(tmpPath);
                     // Sizes of 1 MB or more are shown in MB and smaller sizes in KB, with two
                     // decimals. For example, 1572864 bytes shows as 1.50MB.
-                    itemInfo.FileEstimateSize = (fileInfo.Length / 1024f / 1024f >= 1f ? string.Format("{0:F2}", (fileInfo.Length / 1024f / 1024f)) + "MB" : string.Format("{0:F2}", (fileInfo.Length / 1024f)) + "KB");
+                    itemInfo.FileEstimateSize = fileInfo.Length / 1024f / 1024f >= 1f ? string.Format("{0:F2}", fileInfo.Length / 1024f / 1024f) + "MB" : string.Format("{0:F2}", fileInfo.Length / 1024f) + "KB";
                 }
                 catch (Exception)
                 {
@@ -94,7 +94,7 @@ namespace PDFConvert.Common.Converters
                     itemInfo.FileEstimateSize = "--";
                     throw new Exception("错误信息:对不起!此文件已无法再压缩");
                 }
-                itemInfo.FileEstimateSize = compressedFile.Length / 1024f / 1024f >= 1f ? string.Format("{0:F2}", (compressedFile.Length / 1024f / 1024f)) + "MB" : string.Format("{0:F2}", (compressedFile.Length / 1024f)) + "KB";
+                itemInfo.FileEstimateSize = compressedFile.Length / 1024f / 1024f >= 1f ? string.Format("{0:F2}", compressedFile.Length / 1024f / 1024f) + "MB" : string.Format("{0:F2}", compressedFile.Length / 1024f) + "KB";
             }
         }
 
