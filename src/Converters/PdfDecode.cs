@@ -23,8 +23,8 @@ namespace PDFConvert.Common.Converters
             Aspose.Pdf.Document saveDocument = new Aspose.Pdf.Document();
             for (int i = 0; i < itemInfo.Pagelist.Count; i++)
             {
-                Aspose.Pdf.Page _page = null;
-                int index = itemInfo.Pagelist[i];
+                Aspose.Pdf.Page page = null;
+                int pageIndex = itemInfo.Pagelist[i];
                 // While paused, the loop waits and retries the same page.
                 if (itemInfo.Status == StatusType.Pause)
                 {
@@ -32,10 +32,10 @@ namespace PDFConvert.Common.Converters
                     Thread.Sleep(50);
                     continue;
                 }
-                _page = pdf.Pages[index];
-                if (_page != null)
+                page = pdf.Pages[pageIndex];
+                if (page != null)
                 {
-                    saveDocument.Pages.Add(_page);
+                    saveDocument.Pages.Add(page);
                     // The last page does not advance progress, because progress is set to
                     // MaxConvertPages only after the save.
                     if (i != itemInfo.Pagelist.Count - 1)

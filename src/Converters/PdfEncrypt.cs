@@ -27,8 +27,8 @@ namespace PDFConvert.Common.Converters
 
             for (int i = 0; i < itemInfo.Pagelist.Count; i++)
             {
-                Aspose.Pdf.Page _page = null;
-                int index = itemInfo.Pagelist[i];
+                Aspose.Pdf.Page page = null;
+                int pageIndex = itemInfo.Pagelist[i];
                 // While paused, the loop waits and retries the same page.
                 if (itemInfo.Status == StatusType.Pause)
                 {
@@ -36,10 +36,10 @@ namespace PDFConvert.Common.Converters
                     Thread.Sleep(50);
                     continue;
                 }
-                _page = pdf.Pages[index];
-                if (_page != null)
+                page = pdf.Pages[pageIndex];
+                if (page != null)
                 {
-                    saveDocument.Pages.Add(_page);
+                    saveDocument.Pages.Add(page);
                     if (i != itemInfo.Pagelist.Count - 1)
                     {
                         itemInfo.PersentValue++;
