@@ -57,19 +57,19 @@ namespace PDFConvert.Common.Converters
             }
             itemInfo.FileConvertPath = saveFilePath;
             AddStamp(saveDocument, null);
-            string outPutPath1 = Path.GetTempFileName();
-            SystemInfos.Singleton.SavePDFOrImagesPDF(itemInfo, outPutPath1, saveDocument);
+            string tempPath = Path.GetTempFileName();
+            SystemInfos.Singleton.SavePDFOrImagesPDF(itemInfo, tempPath, saveDocument);
             saveDocument.FreeMemory();
             saveDocument.Dispose();
             // Encryption is applied to the reloaded saved output, so it covers whatever
             // SavePDFOrImagesPDF wrote.
-            saveDocument = new Aspose.Pdf.Document(outPutPath1);
+            saveDocument = new Aspose.Pdf.Document(tempPath);
             // OwnPassword is used as both the user password and the owner password.
             saveDocument.Encrypt(itemInfo.OwnPassword, itemInfo.OwnPassword, DocumentPrivilege.ForbidAll, Aspose.Pdf.CryptoAlgorithm.AESx128, true);
             saveDocument.Save(saveFilePath);
             saveDocument.FreeMemory();
             saveDocument.Dispose();
-            File.Delete(outPutPath1);
+            File.Delete(tempPath);
             pdf.FreeMemory();
             pdf.Dispose();
             itemInfo.PersentValue = itemInfo.MaxConvertPages;
