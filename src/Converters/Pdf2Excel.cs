@@ -63,7 +63,7 @@ namespace PDFConvert.Common.Converters
             try
             {
                 PdfDocument pdf = string.IsNullOrWhiteSpace(itemInfo.Password) ? new PdfDocument(itemInfo.SourceFilePath) : new PdfDocument(itemInfo.SourceFilePath, itemInfo.Password);
-                PdfDocument original = new PdfDocument();
+                PdfDocument result = new PdfDocument();
                 foreach (int pageIndex in itemInfo.Pagelist)
                 {
                     // Entries outside the source page count are skipped rather than failing, so an
@@ -72,12 +72,12 @@ namespace PDFConvert.Common.Converters
                     {
                         // Each wanted page is redrawn as a template onto a zero-margin page of the
                         // same size, so only the selected pages reach the XLSX output.
-                        PdfPageBase page = original.Pages.Add(pdf.Pages[pageIndex - 1].Size, new PdfMargins(0.0f));
+                        PdfPageBase page = result.Pages.Add(pdf.Pages[pageIndex - 1].Size, new PdfMargins(0.0f));
                         pdf.Pages[pageIndex - 1].CreateTemplate().Draw(page, new PointF(0, 0));
                     }
                 }
                 string filePath = GetFilePath(itemInfo);
-                original.SaveToFile($@"{filePath}", Spire.Pdf.FileFormat.XLSX);
+                result.SaveToFile($@"{filePath}", Spire.Pdf.FileFormat.XLSX);
                 itemInfo.FileConvertPath = filePath;
                 // Spire gives no per-page progress, so progress jumps straight to the maximum
                 // after the save.
