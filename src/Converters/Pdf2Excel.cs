@@ -77,7 +77,7 @@ namespace PDFConvert.Common.Converters
                     }
                 }
                 string filePath = GetFilePath(itemInfo);
-                result.SaveToFile($@"{filePath}", Spire.Pdf.FileFormat.XLSX);
+                result.SaveToFile(filePath, Spire.Pdf.FileFormat.XLSX);
                 itemInfo.FileConvertPath = filePath;
                 // Spire gives no per-page progress, so progress jumps straight to the maximum
                 // after the save.
@@ -208,7 +208,7 @@ namespace PDFConvert.Common.Converters
             //计算需要分隔多少个xlsx文件
             int groupCount = (int)Math.Ceiling(itemInfo.Pagelist.Count / 50d);
             //获取用于存储结果的临时文件夹路径
-            string tempFolderPath = Path.Combine(@Path.GetTempPath(), ValdeLia.Utility.SoftUtility.SoftUtility.SoftInfo.SoftEngName);
+            string tempFolderPath = Path.Combine(Path.GetTempPath(), ValdeLia.Utility.SoftUtility.SoftUtility.SoftInfo.SoftEngName);
             // The GUID prefix keeps batch files of concurrent or repeated conversions from
             // colliding in the shared temp folder.
             string fileNamePrefix = "temp" + Guid.NewGuid().ToString("N") + "_";
