@@ -191,11 +191,11 @@ namespace PDFConvert.Common.Converters
                                     }
                                     else
                                     {
-                                        var fWidth = pageWidth / imageWidth;
-                                        var fHeight = pageHeight / imageHeight;
-                                        var fOff = Math.Min(fWidth, fHeight);
-                                        pageHeight = imageHeight * fOff;
-                                        pageWidth = imageWidth * fOff;
+                                        var widthRatio = pageWidth / imageWidth;
+                                        var heightRatio = pageHeight / imageHeight;
+                                        var scale = Math.Min(widthRatio, heightRatio);
+                                        pageHeight = imageHeight * scale;
+                                        pageWidth = imageWidth * scale;
                                     }
                                     shape.Width = pageWidth;
                                     shape.Height = pageHeight;
