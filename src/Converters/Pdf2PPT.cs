@@ -36,7 +36,7 @@ namespace PDFConvert.Common.Converters
         List<string> ConvertByPerPage(Document pdf, PptxSaveOptions option, ItemInfomation itemInfo, int start, int end)
         {
             var pptxFilePaths = new List<string>();
-            string sDocTempyName = Path.Combine(Path.GetTempPath(), SoftUtility.SoftInfo.SoftEngName) + "\\" + itemInfo.FileIndex.ToString();
+            string tempFolderPath = Path.Combine(Path.GetTempPath(), SoftUtility.SoftInfo.SoftEngName) + "\\" + itemInfo.FileIndex.ToString();
             Document a_doc = new Document();
             for (int i = start; i < end; i++)
             {
@@ -55,7 +55,7 @@ namespace PDFConvert.Common.Converters
                     return pptxFilePaths;
                 }
 
-                string outFile = sDocTempyName + "\\" + itemInfo.FileIndex.ToString() + "_" + i.ToString() + "per.pptx";
+                string outFile = tempFolderPath + "\\" + itemInfo.FileIndex.ToString() + "_" + i.ToString() + "per.pptx";
                 var pageIndex = itemInfo.Pagelist[i];
                 // The scratch document is reused for every page, so its previous page is cleared
                 // before the next is added and each file holds exactly one page.
@@ -101,10 +101,10 @@ namespace PDFConvert.Common.Converters
             // 直接转ppt会在转换后丢失超链接信息，网上搜索有人说按页转后再合并能成功。
             // 但实际情况是，按页转后合并，超链接确实存在，但是内存会占用越来越大，直至崩溃。
             // 所以先将要转换的转成slides对象，然后转换到ppt中，内存管控还可以。转换完后再合并。
-            string sDocTempyName = Path.Combine(Path.GetTempPath(), SoftUtility.SoftInfo.SoftEngName) + "\\" + itemInfo.FileIndex.ToString();
-            if (!Directory.Exists(sDocTempyName))
+            string tempFolderPath = Path.Combine(Path.GetTempPath(), SoftUtility.SoftInfo.SoftEngName) + "\\" + itemInfo.FileIndex.ToString();
+            if (!Directory.Exists(tempFolderPath))
             {
-                Directory.CreateDirectory(sDocTempyName);
+                Directory.CreateDirectory(tempFolderPath);
             }
             // Batches hold twenty pages each, so 45 selected pages give 3 batch files (pages 0-19,
             // 20-39, 40-44); an empty page list gives 0 batches and nothing is merged.
@@ -126,10 +126,10 @@ namespace PDFConvert.Common.Converters
                     // 处理内存显示问题
                     pdf.FreeMemory();
                     pdf.Dispose();
-                    Directory.Delete(sDocTempyName, true);
+                    Directory.Delete(tempFolderPath, true);
                     return;
                 }
-                string outFile = sDocTempyName + "\\" + itemInfo.FileIndex.ToString() + "_" + i.ToString() + ".pptx";
+                string outFile = tempFolderPath + "\\" + itemInfo.FileIndex.ToString() + "_" + i.ToString() + ".pptx";
                 // The last batch stops at the list length, so with 45 pages batch 3 runs from 40
                 // up to 45, not up to 60.
                 var toPageIndex = i * 20 > itemInfo.Pagelist.Count ? itemInfo.Pagelist.Count : i * 20;
@@ -185,7 +185,7 @@ namespace PDFConvert.Common.Converters
                     presentation.Dispose();
                     pdf.FreeMemory();
                     pdf.Dispose();
-                    Directory.Delete(sDocTempyName, true);
+                    Directory.Delete(tempFolderPath, true);
                     return;
                 }
                 var outFile = pptxFilePaths[s];
@@ -222,7 +222,7 @@ namespace PDFConvert.Common.Converters
                 itemInfo.PersentValue = itemInfo.MaxConvertPages;
                 // This removes every temporary batch and per-page file for this item; the folder
                 // name depends only on the file index.
-                Directory.Delete(sDocTempyName, true);
+                Directory.Delete(tempFolderPath, true);
                 presentation.Dispose();
                 pdf.FreeMemory();
                 pdf.Dispose();

@@ -64,7 +64,7 @@ namespace PDFConvert.Common.Converters
 
         List<string> ConvertByPerPage(Aspose.Pdf.Document pdf, DocSaveOptions docXOptions, ItemInfomation itemInfo, int start, int end)
         {
-            var sDocTempyName = Path.Combine(Path.Combine(Path.GetTempPath(), SoftUtility.SoftInfo.SoftEngName), itemInfo.FileIndex.ToString());
+            var tempFolderPath = Path.Combine(Path.Combine(Path.GetTempPath(), SoftUtility.SoftInfo.SoftEngName), itemInfo.FileIndex.ToString());
             var docxFilePaths = new List<string>();
             Aspose.Pdf.Document a_doc = new Aspose.Pdf.Document();
             for (int i = start; i < end; i++)
@@ -83,7 +83,7 @@ namespace PDFConvert.Common.Converters
                     return docxFilePaths;
                 }
 
-                string outFile = sDocTempyName + "\\" + itemInfo.FileIndex.ToString() + "_" + i.ToString() + "per.docx";
+                string outFile = tempFolderPath + "\\" + itemInfo.FileIndex.ToString() + "_" + i.ToString() + "per.docx";
                 var pageIndex = itemInfo.Pagelist[i];
                 a_doc.Pages.Delete();
                 Page docPage = pdf.Pages[pageIndex];
@@ -127,10 +127,10 @@ namespace PDFConvert.Common.Converters
 
         void PdfToWord(Aspose.Pdf.Document pdf, ItemInfomation itemInfo)
         {
-            var sDocTempyName = Path.Combine(Path.Combine(Path.GetTempPath(), SoftUtility.SoftInfo.SoftEngName), itemInfo.FileIndex.ToString());
-            if (!Directory.Exists(sDocTempyName))
+            var tempFolderPath = Path.Combine(Path.Combine(Path.GetTempPath(), SoftUtility.SoftInfo.SoftEngName), itemInfo.FileIndex.ToString());
+            if (!Directory.Exists(tempFolderPath))
             {
-                Directory.CreateDirectory(sDocTempyName);
+                Directory.CreateDirectory(tempFolderPath);
             }
             // Edit mode produces flowing text; otherwise text is placed in text boxes.
             DocumentSaveOptions.Mode = SystemInfos.Singleton.IsConvertOfEditMode ? Aspose.Pdf.DocSaveOptions.RecognitionMode.Flow : Aspose.Pdf.DocSaveOptions.RecognitionMode.Textbox;
@@ -140,7 +140,7 @@ namespace PDFConvert.Common.Converters
             var docxFilePaths = new List<string>();
             for (int i = 1; i <= maxWordFile; i++)
             {
-                string outFile = sDocTempyName + "\\" + itemInfo.FileIndex.ToString() + "_" + i.ToString() + SystemInfos.Singleton.GetDocumentExt();
+                string outFile = tempFolderPath + "\\" + itemInfo.FileIndex.ToString() + "_" + i.ToString() + SystemInfos.Singleton.GetDocumentExt();
                 var toPageIndex = i * 20 > itemInfo.Pagelist.Count ? itemInfo.Pagelist.Count : i * 20;
 
                 var fmPageIndex = (i - 1) * 20;
@@ -215,7 +215,7 @@ namespace PDFConvert.Common.Converters
                             pdf.Dispose();
                             try
                             {
-                                Directory.Delete(sDocTempyName, true);
+                                Directory.Delete(tempFolderPath, true);
                             }
                             catch
                             {
@@ -242,7 +242,7 @@ namespace PDFConvert.Common.Converters
                         pdf.Dispose();
                         try
                         {
-                            Directory.Delete(sDocTempyName, true);
+                            Directory.Delete(tempFolderPath, true);
                         }
                         catch
                         {
@@ -278,7 +278,7 @@ namespace PDFConvert.Common.Converters
                 {
                     try
                     {
-                        Directory.Delete(sDocTempyName, true);
+                        Directory.Delete(tempFolderPath, true);
                     }
                     catch
                     {
@@ -299,7 +299,7 @@ namespace PDFConvert.Common.Converters
             itemInfo.PersentValue = itemInfo.MaxConvertPages;
             try
             {
-                Directory.Delete(sDocTempyName, true);
+                Directory.Delete(tempFolderPath, true);
             }
             catch
             {
@@ -311,10 +311,10 @@ namespace PDFConvert.Common.Converters
         {
             // A random folder name keeps the recognition images apart from the batch folders,
             // which are named by file index.
-            var sDocTempyName = Path.Combine(Path.Combine(Path.GetTempPath(), SoftUtility.SoftInfo.SoftEngName), GeneralUtility.GetRandomString(16));
-            if (!Directory.Exists(sDocTempyName))
+            var tempFolderPath = Path.Combine(Path.Combine(Path.GetTempPath(), SoftUtility.SoftInfo.SoftEngName), GeneralUtility.GetRandomString(16));
+            if (!Directory.Exists(tempFolderPath))
             {
-                Directory.CreateDirectory(sDocTempyName);
+                Directory.CreateDirectory(tempFolderPath);
             }
             Aspose.Words.Document a_doc = new Aspose.Words.Document();
             a_doc.RemoveAllChildren();
@@ -335,7 +335,7 @@ namespace PDFConvert.Common.Converters
                     pdf.Dispose();
                     try
                     {
-                        Directory.Delete(sDocTempyName, true);
+                        Directory.Delete(tempFolderPath, true);
                     }
                     catch
                     {
@@ -343,9 +343,9 @@ namespace PDFConvert.Common.Converters
                     }
                     return;
                 }
-                var pdfImage = Path.Combine(sDocTempyName, string.Format("{0}.png", i));
+                var pdfImage = Path.Combine(tempFolderPath, string.Format("{0}.png", i));
                 pageDevice.Process(pdf.Pages[itemInfo.Pagelist[i]], pdfImage);
-                var outFile = GeneralUtility.GetFilePathOfTimeStamp(SystemInfos.Singleton.GetDocumentExt(), sDocTempyName, 50, true);
+                var outFile = GeneralUtility.GetFilePathOfTimeStamp(SystemInfos.Singleton.GetDocumentExt(), tempFolderPath, 50, true);
                 // If recognition fails for a page, that page is left out of the output, but
                 // progress still advances.
                 if (OcrToWordUtility.WriteToWordByBaiDuAndTesseract(pdfImage, outFile))
@@ -362,7 +362,7 @@ namespace PDFConvert.Common.Converters
             itemInfo.PersentValue = itemInfo.MaxConvertPages;
             try
             {
-                Directory.Delete(sDocTempyName, true);
+                Directory.Delete(tempFolderPath, true);
             }
             catch
             {
