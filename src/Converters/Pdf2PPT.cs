@@ -152,8 +152,8 @@ namespace PDFConvert.Common.Converters
                 catch (Exception eor)
                 {
                     // 如果分批转换失败了，转换后合并不了文件会报错，所以只能逐页转再合并
-                    var t_filePaths = ConvertByPerPage(pdf, option, itemInfo, fmPageIndex, toPageIndex);
-                    pptxFilePaths.AddRange(t_filePaths.ToArray());
+                    var pageFilePaths = ConvertByPerPage(pdf, option, itemInfo, fmPageIndex, toPageIndex);
+                    pptxFilePaths.AddRange(pageFilePaths.ToArray());
                     continue;
                 }
                 finally
@@ -191,24 +191,24 @@ namespace PDFConvert.Common.Converters
                 var outFile = pptxFilePaths[s];
                 if (File.Exists(outFile))
                 {
-                    var file_pres = new Presentation(outFile);
+                    var partPresentation = new Presentation(outFile);
                     // The slide size follows each file as it is read, so the last file decides the
                     // final size, and slides are cloned without scaling.
-                    presentation.SlideSize.SetSize(file_pres.SlideSize.Size.Width, file_pres.SlideSize.Size.Height, Aspose.Slides.SlideSizeScaleType.DoNotScale);
-                    foreach (ISlide sld in file_pres.Slides)
+                    presentation.SlideSize.SetSize(partPresentation.SlideSize.Size.Width, partPresentation.SlideSize.Size.Height, Aspose.Slides.SlideSizeScaleType.DoNotScale);
+                    foreach (ISlide sld in partPresentation.Slides)
                     {
                         presentation.Slides.AddClone(sld);
                     }
 
-                    file_pres.Dispose();
+                    partPresentation.Dispose();
                 }
             }
             try
             {
-                var convert_file = GetFilePath(itemInfo);
+                var filePath = GetFilePath(itemInfo);
 
-                presentation.Save(convert_file, SystemInfos.Singleton.IsOutNewDocument ? saveFormat.Pptx : saveFormat.Ppt);
-                itemInfo.FileConvertPath = convert_file;
+                presentation.Save(filePath, SystemInfos.Singleton.IsOutNewDocument ? saveFormat.Pptx : saveFormat.Ppt);
+                itemInfo.FileConvertPath = filePath;
             }
             catch
             {
@@ -234,7 +234,7 @@ namespace PDFConvert.Common.Converters
         /// </summary>
         void SpecConvertToPPT(Document pdf, ItemInfomation itemInfo)
         {
-            var convert_file = GetFilePath(itemInfo);
+            var filePath = GetFilePath(itemInfo);
             string pptxFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".pptx");
             Document a_doc = new Document();
             foreach (var pageIndex in itemInfo.Pagelist)
@@ -246,10 +246,10 @@ namespace PDFConvert.Common.Converters
             a_doc.Dispose();
             using (var presentation = new Presentation(pptxFile))
             {
-                presentation.Save(convert_file, SystemInfos.Singleton.IsOutNewDocument ? saveFormat.Pptx : saveFormat.Ppt);
+                presentation.Save(filePath, SystemInfos.Singleton.IsOutNewDocument ? saveFormat.Pptx : saveFormat.Ppt);
             }
             File.Delete(pptxFile);
-            itemInfo.FileConvertPath = convert_file;
+            itemInfo.FileConvertPath = filePath;
         }
     }
 }
