@@ -234,8 +234,8 @@ namespace PDFConvert.Common.Converters
                     // A batch that fails is redone one page at a time, starting again from the
                     // first page of the batch, so pages already appended in the failed batch are
                     // converted again, not lost.
-                    var docFilePathOfPer = ConvertByPerPage(pdf, DocumentSaveOptions, itemInfo, fmPageIndex, toPageIndex);
-                    docxFilePaths.AddRange(docFilePathOfPer.ToArray());
+                    var pageFilePaths = ConvertByPerPage(pdf, DocumentSaveOptions, itemInfo, fmPageIndex, toPageIndex);
+                    docxFilePaths.AddRange(pageFilePaths.ToArray());
                     if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
                     {
                         pdf.FreeMemory();
@@ -289,8 +289,8 @@ namespace PDFConvert.Common.Converters
                 var outFile = docxFilePaths[f];
                 if (File.Exists(outFile))
                 {
-                    Aspose.Words.Document builder = new Aspose.Words.Document(outFile);
-                    document.AppendDocument(builder, ImportFormatMode.KeepSourceFormatting);
+                    Aspose.Words.Document partDoc = new Aspose.Words.Document(outFile);
+                    document.AppendDocument(partDoc, ImportFormatMode.KeepSourceFormatting);
                 }
             }
             var filePath = GetFilePath(itemInfo);
@@ -350,8 +350,8 @@ namespace PDFConvert.Common.Converters
                 // progress still advances.
                 if (OcrToWordUtility.WriteToWordByBaiDuAndTesseract(pdfImage, outFile))
                 {
-                    Aspose.Words.Document builder = new Aspose.Words.Document(outFile);
-                    a_doc.AppendDocument(builder, ImportFormatMode.KeepSourceFormatting);
+                    Aspose.Words.Document pageDoc = new Aspose.Words.Document(outFile);
+                    a_doc.AppendDocument(pageDoc, ImportFormatMode.KeepSourceFormatting);
                 }
                 itemInfo.PersentValue++;
             }
