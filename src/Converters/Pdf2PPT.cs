@@ -149,11 +149,11 @@ namespace PDFConvert.Common.Converters
                     pptxFilePaths.Add(outFile);
                     continue;
                 }
-                catch (Exception eor)
+                catch (Exception)
                 {
                     // 如果分批转换失败了，转换后合并不了文件会报错，所以只能逐页转再合并
                     var pageFilePaths = ConvertByPerPage(pdf, option, itemInfo, fmPageIndex, toPageIndex);
-                    pptxFilePaths.AddRange(pageFilePaths.ToArray());
+                    pptxFilePaths.AddRange(pageFilePaths);
                     continue;
                 }
                 finally

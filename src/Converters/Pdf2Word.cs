@@ -235,7 +235,7 @@ namespace PDFConvert.Common.Converters
                     // first page of the batch, so pages already appended in the failed batch are
                     // converted again, not lost.
                     var pageFilePaths = ConvertByPerPage(pdf, DocumentSaveOptions, itemInfo, fmPageIndex, toPageIndex);
-                    docxFilePaths.AddRange(pageFilePaths.ToArray());
+                    docxFilePaths.AddRange(pageFilePaths);
                     if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
                     {
                         pdf.FreeMemory();
