@@ -46,8 +46,8 @@ namespace PDFConvert.Common.Converters
         }
         protected void ConvertByCustom(Document document, ItemInfomation itemInfo, string rang)
         {
-            var pagesRangs = rang.Split(',');
-            foreach (var item in pagesRangs)
+            var pageRanges = rang.Split(',');
+            foreach (var item in pageRanges)
             {
                 var page = FPageNum.GetPage(item);
 
@@ -68,25 +68,25 @@ namespace PDFConvert.Common.Converters
 
         protected void ConvertByPage(Document document, ItemInfomation itemInfo, string rang)
         {
-            int topage;
+            int pagesPerFile;
             int start = 1;
             itemInfo.MaxConvertPages = itemInfo.TotalPages;
 
             if (rang == "")
             {
                 // An empty range means one page per file.
-                topage = 1;
+                pagesPerFile = 1;
             }
             else
             {
-                // Only the first comma-separated number counts; if it fails to parse, topage
+                // Only the first comma-separated number counts; if it fails to parse, pagesPerFile
                 // becomes 0.
-                int.TryParse(rang.Split(',')[0], out topage);
+                int.TryParse(rang.Split(',')[0], out pagesPerFile);
             }
             var matches = string.Empty;
             do
             {
-                matches = FPageNum.AnalyzeInterval(start, itemInfo.MaxConvertPages, topage);
+                matches = FPageNum.AnalyzeInterval(start, itemInfo.MaxConvertPages, pagesPerFile);
                 var page = FPageNum.GetPage(matches);
                 if (page.Count <= 0)
                 {
