@@ -126,17 +126,17 @@ namespace PDFConvert.Common.Converters
             }
 
             var fileName = Path.GetFileNameWithoutExtension(itemInfo.SourceFilePath);
-            var outPutFile = "";
+            var outputFile = "";
             // Multi-page files get a "_first-last" suffix, single pages "_page".
             if (pageList.Length > 1)
             {
 
-                outPutFile = GeneralUtility.GetUniquePath(pathSaveFileFolder, fileName, ".pdf",
+                outputFile = GeneralUtility.GetUniquePath(pathSaveFileFolder, fileName, ".pdf",
                     "_" + pageList[0].ToString() + "-" + pageList[pageList.Length - 1].ToString());
             }
             else
             {
-                outPutFile = GeneralUtility.GetUniquePath(pathSaveFileFolder, fileName, ".pdf",
+                outputFile = GeneralUtility.GetUniquePath(pathSaveFileFolder, fileName, ".pdf",
                     "_" + pageList[0].ToString());
             }
             var toPdf = new Aspose.Pdf.Document();
@@ -164,18 +164,18 @@ namespace PDFConvert.Common.Converters
             }
 
             AddStamp(toPdf);
-            toPdf.Save(outPutFile);
+            toPdf.Save(outputFile);
             toPdf.FreeMemory();
             toPdf.Dispose();
             // When the last page is written the result points at that file, otherwise at the
             // folder with a trailing backslash.
             if (document.Pages.Count == pageList.LastOrDefault())
             {
-                itemInfo.FileConvertPath = outPutFile;
+                itemInfo.FileConvertPath = outputFile;
                 return;
             }
 
-            itemInfo.FileConvertPath = Path.GetDirectoryName(outPutFile);
+            itemInfo.FileConvertPath = Path.GetDirectoryName(outputFile);
             if (itemInfo.FileConvertPath != null && !itemInfo.FileConvertPath.EndsWith(@"\"))
             {
                 itemInfo.FileConvertPath += "\\";
