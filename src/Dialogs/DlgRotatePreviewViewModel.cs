@@ -326,11 +326,11 @@ namespace PDFConvert.Common.Dialogs
                 {
                     lock (Device)
                     {
-                        var pages = Pdf.Pages[index];
+                        var page = Pdf.Pages[index];
 
                         using (MemoryStream ms = new MemoryStream())
                         {
-                            Device.Process(pages, ms);
+                            Device.Process(page, ms);
                             using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(ms))
                             {
                                 BitmapImage img = ImagesUtility.ToBitmapImage(bitmap);
@@ -359,8 +359,8 @@ namespace PDFConvert.Common.Dialogs
             int index = GeneralUtility.ToInt(CurrentPage);
             if (index > 0 && index <= PagesTotal)
             {
-                var pages = Pdf.Pages[index];
-                Rotation rotation = pages.Rotate;
+                var page = Pdf.Pages[index];
+                Rotation rotation = page.Rotate;
 
                 if (sDirection.ToLower() == "left")
                 {
@@ -382,7 +382,7 @@ namespace PDFConvert.Common.Dialogs
                     rotation = Rotation.on0;
                 }
 
-                pages.Rotate = rotation;
+                page.Rotate = rotation;
 
                 // Saves back into PdfStream so the rendered page shows the new rotation.
                 Pdf.Save();
