@@ -420,10 +420,10 @@ namespace PDFConvert.Common.Dialogs
             string sTempPath = GeneralUtility.GetFilePathOfTimeStamp(".pdf");
             try
             {
-                string sTmepDir = System.IO.Path.GetDirectoryName(sTempPath);
-                if (!string.IsNullOrWhiteSpace(sTmepDir))
+                string sTempDir = System.IO.Path.GetDirectoryName(sTempPath);
+                if (!string.IsNullOrWhiteSpace(sTempDir))
                 {
-                    System.IO.Directory.CreateDirectory(sTmepDir);
+                    System.IO.Directory.CreateDirectory(sTempDir);
                 }
 
                 Pdf.Save(sTempPath);
