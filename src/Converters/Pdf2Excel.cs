@@ -63,7 +63,7 @@ namespace PDFConvert.Common.Converters
             try
             {
                 PdfDocument pdf = string.IsNullOrWhiteSpace(itemInfo.Password) ? new PdfDocument(itemInfo.SourceFilePath) : new PdfDocument(itemInfo.SourceFilePath, itemInfo.Password);
-                PdfDocument original = new PdfDocument();
+                PdfDocument result = new PdfDocument();
                 foreach (int pageIndex in itemInfo.Pagelist)
                 {
                     // Entries outside the source page count are skipped rather than failing, so an
@@ -72,12 +72,12 @@ namespace PDFConvert.Common.Converters
                     {
                         // Each wanted page is redrawn as a template onto a zero-margin page of the
                         // same size, so only the selected pages reach the XLSX output.
-                        PdfPageBase page = original.Pages.Add(pdf.Pages[pageIndex - 1].Size, new PdfMargins(0.0f));
+                        PdfPageBase page = result.Pages.Add(pdf.Pages[pageIndex - 1].Size, new PdfMargins(0.0f));
                         pdf.Pages[pageIndex - 1].CreateTemplate().Draw(page, new PointF(0, 0));
                     }
                 }
                 string filePath = GetFilePath(itemInfo);
-                original.SaveToFile($@"{filePath}", Spire.Pdf.FileFormat.XLSX);
+                result.SaveToFile(filePath, Spire.Pdf.FileFormat.XLSX);
                 itemInfo.FileConvertPath = filePath;
                 // Spire gives no per-page progress, so progress jumps straight to the maximum
                 // after the save.
@@ -208,7 +208,7 @@ namespace PDFConvert.Common.Converters
             //计算需要分隔多少个xlsx文件
             int groupCount = (int)Math.Ceiling(itemInfo.Pagelist.Count / 50d);
             //获取用于存储结果的临时文件夹路径
-            string tempFolderPath = Path.Combine(@Path.GetTempPath(), ValdeLia.Utility.SoftUtility.SoftUtility.SoftInfo.SoftEngName);
+            string tempFolderPath = Path.Combine(Path.GetTempPath(), ValdeLia.Utility.SoftUtility.SoftUtility.SoftInfo.SoftEngName);
             // The GUID prefix keeps batch files of concurrent or repeated conversions from
             // colliding in the shared temp folder.
             string fileNamePrefix = "temp" + Guid.NewGuid().ToString("N") + "_";

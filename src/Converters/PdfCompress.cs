@@ -40,11 +40,11 @@ namespace PDFConvert.Common.Converters
                     Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(tmpItemInfo.SourceFilePath, tmpItemInfo.Password);
                     this.InitPageList(tmpItemInfo, true, true);
                     pdf.Decrypt();
-                    FileCompressMoreThan20(pdf, tmpItemInfo, tmpPath);
+                    CompressPages(pdf, tmpItemInfo, tmpPath);
                     FileInfo fileInfo = new FileInfo(tmpPath);
                     // Sizes of 1 MB or more are shown in MB and smaller sizes in KB, with two
                     // decimals. For example, 1572864 bytes shows as 1.50MB.
-                    itemInfo.FileEstimateSize = (fileInfo.Length / 1024f / 1024f >= 1f ? string.Format("{0:F2}", (fileInfo.Length / 1024f / 1024f)) + "MB" : string.Format("{0:F2}", (fileInfo.Length / 1024f)) + "KB");
+                    itemInfo.FileEstimateSize = fileInfo.Length / 1024f / 1024f >= 1f ? string.Format("{0:F2}", fileInfo.Length / 1024f / 1024f) + "MB" : string.Format("{0:F2}", fileInfo.Length / 1024f) + "KB";
                 }
                 catch (Exception)
                 {
@@ -81,7 +81,7 @@ namespace PDFConvert.Common.Converters
                     return false;
                 });
 
-                FileCompressMoreThan20(pdf, itemInfo, saveFilePath);
+                CompressPages(pdf, itemInfo, saveFilePath);
             }
             if (File.Exists(saveFilePath))
             {
@@ -94,7 +94,7 @@ namespace PDFConvert.Common.Converters
                     itemInfo.FileEstimateSize = "--";
                     throw new Exception("错误信息:对不起!此文件已无法再压缩");
                 }
-                itemInfo.FileEstimateSize = compressedFile.Length / 1024f / 1024f >= 1f ? string.Format("{0:F2}", (compressedFile.Length / 1024f / 1024f)) + "MB" : string.Format("{0:F2}", (compressedFile.Length / 1024f)) + "KB";
+                itemInfo.FileEstimateSize = compressedFile.Length / 1024f / 1024f >= 1f ? string.Format("{0:F2}", compressedFile.Length / 1024f / 1024f) + "MB" : string.Format("{0:F2}", compressedFile.Length / 1024f) + "KB";
             }
         }
 
@@ -106,7 +106,7 @@ namespace PDFConvert.Common.Converters
             }
         }
 
-        private void FileCompressMoreThan20(Aspose.Pdf.Document pdf, ItemInfomation itemInfo, string savePath)
+        private void CompressPages(Aspose.Pdf.Document pdf, ItemInfomation itemInfo, string savePath)
         {
             var op = new OptimizationOptions();
             op.RemoveUnusedObjects = true;
@@ -120,7 +120,7 @@ namespace PDFConvert.Common.Converters
             {
                 Directory.CreateDirectory(tmpDir);
             }
-            List<Aspose.Pdf.Document> fileNames = new List<Aspose.Pdf.Document>();
+            List<Aspose.Pdf.Document> pageDocuments = new List<Aspose.Pdf.Document>();
             // Progress has one step per page compressed, one per page merged, and a final step.
             itemInfo.MaxConvertPages = itemInfo.Pagelist.Count * 2 + 1;
             for (int i = 0; i < itemInfo.Pagelist.Count; i++)
@@ -135,31 +135,31 @@ namespace PDFConvert.Common.Converters
                 // On Stop or Delete, the source is disposed and nothing is saved.
                 if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
                 {
-                    foreach (var fileName in fileNames)
+                    foreach (var pageDocument in pageDocuments)
                     {
-                        fileName.FreeMemory();
-                        fileName.Dispose();
+                        pageDocument.FreeMemory();
+                        pageDocument.Dispose();
                     }
                     pdf.FreeMemory();
                     pdf.Dispose();
                     return;
                 }
-                int index = itemInfo.Pagelist[i];
+                int pageIndex = itemInfo.Pagelist[i];
                 Aspose.Pdf.Document tmpPdf = new Aspose.Pdf.Document();
                 // Each page is compressed on its own in a one-page document, and the pages are
                 // then merged and compressed again as a whole.
-                tmpPdf.Pages.Add(pdf.Pages[index]);
+                tmpPdf.Pages.Add(pdf.Pages[pageIndex]);
                 Compress(tmpPdf, op, itemInfo.PDFCompressQuality);
-                fileNames.Add(tmpPdf);
+                pageDocuments.Add(tmpPdf);
                 itemInfo.PersentValue++;
                 FlushMemory();
             }
             Aspose.Pdf.Document newPdf = new Aspose.Pdf.Document();
-            foreach (var fileName in fileNames)
+            foreach (var pageDocument in pageDocuments)
             {
-                newPdf.Pages.Add(fileName.Pages);
-                fileName.FreeMemory();
-                fileName.Dispose();
+                newPdf.Pages.Add(pageDocument.Pages);
+                pageDocument.FreeMemory();
+                pageDocument.Dispose();
                 itemInfo.PersentValue++;
             }
 

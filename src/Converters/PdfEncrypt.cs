@@ -27,8 +27,8 @@ namespace PDFConvert.Common.Converters
 
             for (int i = 0; i < itemInfo.Pagelist.Count; i++)
             {
-                Aspose.Pdf.Page _page = null;
-                int index = itemInfo.Pagelist[i];
+                Aspose.Pdf.Page page = null;
+                int pageIndex = itemInfo.Pagelist[i];
                 // While paused, the loop waits and retries the same page.
                 if (itemInfo.Status == StatusType.Pause)
                 {
@@ -36,10 +36,10 @@ namespace PDFConvert.Common.Converters
                     Thread.Sleep(50);
                     continue;
                 }
-                _page = pdf.Pages[index];
-                if (_page != null)
+                page = pdf.Pages[pageIndex];
+                if (page != null)
                 {
-                    saveDocument.Pages.Add(_page);
+                    saveDocument.Pages.Add(page);
                     if (i != itemInfo.Pagelist.Count - 1)
                     {
                         itemInfo.PersentValue++;
@@ -57,19 +57,19 @@ namespace PDFConvert.Common.Converters
             }
             itemInfo.FileConvertPath = saveFilePath;
             AddStamp(saveDocument, null);
-            string outPutPath1 = Path.GetTempFileName();
-            SystemInfos.Singleton.SavePDFOrImagesPDF(itemInfo, outPutPath1, saveDocument);
+            string tempPath = Path.GetTempFileName();
+            SystemInfos.Singleton.SavePDFOrImagesPDF(itemInfo, tempPath, saveDocument);
             saveDocument.FreeMemory();
             saveDocument.Dispose();
             // Encryption is applied to the reloaded saved output, so it covers whatever
             // SavePDFOrImagesPDF wrote.
-            saveDocument = new Aspose.Pdf.Document(outPutPath1);
+            saveDocument = new Aspose.Pdf.Document(tempPath);
             // OwnPassword is used as both the user password and the owner password.
             saveDocument.Encrypt(itemInfo.OwnPassword, itemInfo.OwnPassword, DocumentPrivilege.ForbidAll, Aspose.Pdf.CryptoAlgorithm.AESx128, true);
             saveDocument.Save(saveFilePath);
             saveDocument.FreeMemory();
             saveDocument.Dispose();
-            File.Delete(outPutPath1);
+            File.Delete(tempPath);
             pdf.FreeMemory();
             pdf.Dispose();
             itemInfo.PersentValue = itemInfo.MaxConvertPages;

@@ -46,8 +46,8 @@ namespace PDFConvert.Common.Converters
         }
         protected void ConvertByCustom(Document document, ItemInfomation itemInfo, string rang)
         {
-            var pagesRangs = rang.Split(',');
-            foreach (var item in pagesRangs)
+            var pageRanges = rang.Split(',');
+            foreach (var item in pageRanges)
             {
                 var page = FPageNum.GetPage(item);
 
@@ -68,25 +68,25 @@ namespace PDFConvert.Common.Converters
 
         protected void ConvertByPage(Document document, ItemInfomation itemInfo, string rang)
         {
-            int topage;
+            int pagesPerFile;
             int start = 1;
             itemInfo.MaxConvertPages = itemInfo.TotalPages;
 
             if (rang == "")
             {
                 // An empty range means one page per file.
-                topage = 1;
+                pagesPerFile = 1;
             }
             else
             {
-                // Only the first comma-separated number counts; if it fails to parse, topage
+                // Only the first comma-separated number counts; if it fails to parse, pagesPerFile
                 // becomes 0.
-                int.TryParse(rang.Split(',')[0], out topage);
+                int.TryParse(rang.Split(',')[0], out pagesPerFile);
             }
             var matches = string.Empty;
             do
             {
-                matches = FPageNum.AnalyzeInterval(start, itemInfo.MaxConvertPages, topage);
+                matches = FPageNum.AnalyzeInterval(start, itemInfo.MaxConvertPages, pagesPerFile);
                 var page = FPageNum.GetPage(matches);
                 if (page.Count <= 0)
                 {
@@ -126,17 +126,17 @@ namespace PDFConvert.Common.Converters
             }
 
             var fileName = Path.GetFileNameWithoutExtension(itemInfo.SourceFilePath);
-            var outPutFile = "";
+            var outputFile = "";
             // Multi-page files get a "_first-last" suffix, single pages "_page".
             if (pageList.Length > 1)
             {
 
-                outPutFile = GeneralUtility.GetUniquePath(pathSaveFileFolder, fileName, ".pdf",
+                outputFile = GeneralUtility.GetUniquePath(pathSaveFileFolder, fileName, ".pdf",
                     "_" + pageList[0].ToString() + "-" + pageList[pageList.Length - 1].ToString());
             }
             else
             {
-                outPutFile = GeneralUtility.GetUniquePath(pathSaveFileFolder, fileName, ".pdf",
+                outputFile = GeneralUtility.GetUniquePath(pathSaveFileFolder, fileName, ".pdf",
                     "_" + pageList[0].ToString());
             }
             var toPdf = new Aspose.Pdf.Document();
@@ -164,18 +164,18 @@ namespace PDFConvert.Common.Converters
             }
 
             AddStamp(toPdf);
-            toPdf.Save(outPutFile);
+            toPdf.Save(outputFile);
             toPdf.FreeMemory();
             toPdf.Dispose();
             // When the last page is written the result points at that file, otherwise at the
             // folder with a trailing backslash.
             if (document.Pages.Count == pageList.LastOrDefault())
             {
-                itemInfo.FileConvertPath = outPutFile;
+                itemInfo.FileConvertPath = outputFile;
                 return;
             }
 
-            itemInfo.FileConvertPath = Path.GetDirectoryName(outPutFile);
+            itemInfo.FileConvertPath = Path.GetDirectoryName(outputFile);
             if (itemInfo.FileConvertPath != null && !itemInfo.FileConvertPath.EndsWith(@"\"))
             {
                 itemInfo.FileConvertPath += "\\";
