@@ -21,7 +21,6 @@ namespace PDFConvert.Common.Converters
             // Only Word, Excel and PowerPoint are handled, and the extension mapping sends every
             // other extension to Word, so 0 is returned only if that mapping changes.
             AbstractConvert convert = default(AbstractConvert);
-            var extentsion = Path.GetExtension(itemInfo.SourceFilePath);
             var format = GetConvertFomart(itemInfo);
             switch (format)
             {
