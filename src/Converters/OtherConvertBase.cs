@@ -21,7 +21,7 @@ namespace PDFConvert.Common.Converters
             // Only Word, Excel and PowerPoint are handled, and the extension mapping sends every
             // other extension to Word, so 0 is returned only if that mapping changes.
             AbstractConvert convert = default(AbstractConvert);
-            var format = GetConvertFomart(itemInfo);
+            var format = GetConvertFormat(itemInfo);
             switch (format)
             {
                 case ConvertFormat.Word2Pdf:
@@ -53,7 +53,7 @@ namespace PDFConvert.Common.Converters
         /// <returns></returns>
         protected Aspose.Pdf.Document GetPDFDocument(ItemInfomation itemInfo)
         {
-            var format = GetConvertFomart(itemInfo);
+            var format = GetConvertFormat(itemInfo);
             Aspose.Pdf.Document document = null;
             switch (format)
             {
@@ -83,7 +83,7 @@ namespace PDFConvert.Common.Converters
         /// </summary>
         /// <param name="itemInfo"></param>
         /// <returns></returns>
-        private ConvertFormat GetConvertFomart(ItemInfomation itemInfo)
+        private ConvertFormat GetConvertFormat(ItemInfomation itemInfo)
         {
             var extentsion = Path.GetExtension(itemInfo.SourceFilePath);
             // Case-insensitive extension match; unknown extensions, such as txt, are opened as
