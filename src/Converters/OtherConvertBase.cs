@@ -85,10 +85,10 @@ namespace PDFConvert.Common.Converters
         /// <returns></returns>
         private ConvertFormat GetConvertFormat(ItemInfomation itemInfo)
         {
-            var extentsion = Path.GetExtension(itemInfo.SourceFilePath);
+            var extension = Path.GetExtension(itemInfo.SourceFilePath);
             // Case-insensitive extension match; unknown extensions, such as txt, are opened as
             // Word documents.
-            switch (extentsion.ToUpper().Replace(".", ""))
+            switch (extension.ToUpper().Replace(".", ""))
             {
                 case "PPT":
                 case "PPTX":
