@@ -119,7 +119,7 @@ namespace PDFConvert.Common.Converters
         {
             Aspose.Pdf.Document resultDocument = new Aspose.Pdf.Document();
 
-            using (Aspose.Slides.Presentation FilePPt = new Aspose.Slides.Presentation(itemInfo.SourceFilePath, new Aspose.Slides.LoadOptions() { DefaultRegularFont = "Microsoft YaHei UI", DefaultAsianFont = "Microsoft YaHei UI" }))
+            using (Aspose.Slides.Presentation presentation = new Aspose.Slides.Presentation(itemInfo.SourceFilePath, new Aspose.Slides.LoadOptions() { DefaultRegularFont = "Microsoft YaHei UI", DefaultAsianFont = "Microsoft YaHei UI" }))
             {
                 // A paused or stopped item returns an empty document without exporting any slides.
                 if (itemInfo.Status == StatusType.Pause) return resultDocument;
@@ -128,7 +128,7 @@ namespace PDFConvert.Common.Converters
                 try
                 {
                     var stream = new MemoryStream();
-                    FilePPt.Save((Stream)stream, Aspose.Slides.Export.SaveFormat.Pdf);
+                    presentation.Save((Stream)stream, Aspose.Slides.Export.SaveFormat.Pdf);
                     resultDocument.Pages.Add(new Aspose.Pdf.Document(stream).Pages);
                 }
                 catch
