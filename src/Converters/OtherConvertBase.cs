@@ -128,7 +128,7 @@ namespace PDFConvert.Common.Converters
                 try
                 {
                     var stream = new MemoryStream();
-                    presentation.Save((Stream)stream, Aspose.Slides.Export.SaveFormat.Pdf);
+                    presentation.Save(stream, Aspose.Slides.Export.SaveFormat.Pdf);
                     resultDocument.Pages.Add(new Aspose.Pdf.Document(stream).Pages);
                 }
                 catch
