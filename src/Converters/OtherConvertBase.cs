@@ -20,7 +20,7 @@ namespace PDFConvert.Common.Converters
         {
             // Only Word, Excel and PowerPoint are handled, and the extension mapping sends every
             // other extension to Word, so 0 is returned only if that mapping changes.
-            AbstractConvert convert = default(AbstractConvert);
+            AbstractConvert convert = null;
             var format = GetConvertFormat(itemInfo);
             switch (format)
             {
