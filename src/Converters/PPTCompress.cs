@@ -77,15 +77,15 @@ namespace PDFConvert.Common.Converters
             // Both sides are scaled by quality percent but never below a quarter of the original;
             // for example, at quality 10 a 1000 px wide image becomes 250 px and not 100 px.
             int newHeight = (int)(srcImg.Height * quality * 1.0d / 100);
-            int newMaxWidth = srcImg.Width / 4;
-            int newMaxHeight = srcImg.Height / 4;
-            if (newWidth < newMaxWidth)
+            int newMinWidth = srcImg.Width / 4;
+            int newMinHeight = srcImg.Height / 4;
+            if (newWidth < newMinWidth)
             {
-                newWidth = newMaxWidth;
+                newWidth = newMinWidth;
             }
-            if (newHeight < newMaxHeight)
+            if (newHeight < newMinHeight)
             {
-                newHeight = newMaxHeight;
+                newHeight = newMinHeight;
             }
             //压缩图片
             //从原文件复制和通过缩放修改图片的尺寸
