@@ -96,9 +96,9 @@ namespace PDFConvert.Common.Converters
             var new_dpiY = targetImg.VerticalResolution * quality / 100;
             // The resolution is capped at twice the quality and floored at 50; for example, 96 dpi
             // at quality 50 gives min(48, 100) = 48, which is raised to 50.
-            float rates = quality * 2;
-            var realDpiX = new_dpiX < rates ? new_dpiX : rates;
-            var realDpiY = new_dpiY < rates ? new_dpiY : rates;
+            float maxDpi = quality * 2;
+            var realDpiX = new_dpiX < maxDpi ? new_dpiX : maxDpi;
+            var realDpiY = new_dpiY < maxDpi ? new_dpiY : maxDpi;
             if (realDpiX < 50f)
                 realDpiX = 50f;
             if (realDpiY < 50f)
