@@ -41,10 +41,10 @@ namespace PDFConvert.Common.Converters
             itemInfo.MaxConvertPages = count;
             foreach (Worksheet sheet in doc.Worksheets)
             {
-                PictureCollection shapes = sheet.Pictures;
-                for (int i = 0; i < shapes.Count; i++)
+                PictureCollection pictures = sheet.Pictures;
+                for (int i = 0; i < pictures.Count; i++)
                 {
-                    Picture s = shapes[i];
+                    Picture picture = pictures[i];
                     // While paused, decrementing i makes the loop test the same picture again
                     // after a 50 ms sleep, so nothing is skipped.
                     if (itemInfo.Status == Enums.StatusType.Pause)
@@ -62,16 +62,16 @@ namespace PDFConvert.Common.Converters
                     {
                         // Pictures with no data are skipped and not counted, so progress can
                         // finish below the maximum until Convert sets it.
-                        if (s.Data.Length > 0)
+                        if (picture.Data.Length > 0)
                         {
-                            MemoryStream ms = new MemoryStream(s.Data);
+                            MemoryStream ms = new MemoryStream(picture.Data);
                             System.Drawing.Image img = new Bitmap(ms);
                             MemoryStream os = new MemoryStream();
                             // A picture that cannot be encoded keeps its own data.
                             if (GetPicThumbnail(img, os, itemInfo.OfficeOptions.ExcelCompressQuality))
                             {
                                 byte[] imageBytes = os.ToArray();
-                                s.Data = imageBytes;
+                                picture.Data = imageBytes;
                             }
                             os.Dispose();
                             img.Dispose();
