@@ -32,10 +32,9 @@ namespace PDFConvert.Common.Converters
         public void Compress(Workbook doc, ItemInfomation itemInfo)
         {
             itemInfo.PersentValue = 0;
-            int count = 0;
             // The total across all sheets sets the progress maximum, so progress is counted per
             // picture and not per sheet.
-            count = doc.Worksheets.Sum(x => x.Pictures.Count);
+            int count = doc.Worksheets.Sum(x => x.Pictures.Count);
             if (count == 0)
                 return;
             itemInfo.MaxConvertPages = count;
