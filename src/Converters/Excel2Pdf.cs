@@ -15,7 +15,7 @@ namespace PDFConvert.Common.Converters
             Workbook excel = new Workbook(itemInfo.SourceFilePath);
             Init(itemInfo, excel);
 
-            string sFilePath = GetFilePath(itemInfo);
+            string saveFilePath = GetFilePath(itemInfo);
             Aspose.Pdf.Document pdf = new Aspose.Pdf.Document();
             Aspose.Cells.PdfSaveOptions save = new Aspose.Cells.PdfSaveOptions(Aspose.Cells.SaveFormat.Pdf);
             // One page per sheet unless automatic pagination is on. Sheets are exported one at a
@@ -105,7 +105,7 @@ namespace PDFConvert.Common.Converters
 
             AddStamp(pdf);
 
-            Models.SystemInfos.Singleton.SavePDFOrImagesPDF(itemInfo, sFilePath, pdf);
+            Models.SystemInfos.Singleton.SavePDFOrImagesPDF(itemInfo, saveFilePath, pdf);
 
             // Progress is set to its maximum, since skipped or limited sheets never counted
             // themselves.
@@ -114,7 +114,7 @@ namespace PDFConvert.Common.Converters
             pdf.Dispose();
             excel.Dispose();
             itemInfo.PersentValue = itemInfo.MaxConvertPages;
-            itemInfo.FileConvertPath = sFilePath;
+            itemInfo.FileConvertPath = saveFilePath;
         }
 
         /// <summary>
