@@ -17,16 +17,16 @@ namespace PDFConvert.Common.Converters
 
             string saveFilePath = GetFilePath(itemInfo);
             Aspose.Pdf.Document pdf = new Aspose.Pdf.Document();
-            Aspose.Cells.PdfSaveOptions save = new Aspose.Cells.PdfSaveOptions(Aspose.Cells.SaveFormat.Pdf);
+            Aspose.Cells.PdfSaveOptions saveOptions = new Aspose.Cells.PdfSaveOptions(Aspose.Cells.SaveFormat.Pdf);
             // One page per sheet unless automatic pagination is on. Sheets are exported one at a
             // time, so each selected sheet is saved alone.
-            save.OnePagePerSheet = true;    //直接转换的方式，由于会忽略页面的限制，故需要拆分转换
-            save.OptimizationType = Aspose.Cells.Rendering.PdfOptimizationType.Standard;
-            save.AllColumnsInOnePagePerSheet = true;
+            saveOptions.OnePagePerSheet = true;    //直接转换的方式，由于会忽略页面的限制，故需要拆分转换
+            saveOptions.OptimizationType = Aspose.Cells.Rendering.PdfOptimizationType.Standard;
+            saveOptions.AllColumnsInOnePagePerSheet = true;
 
             if (Models.SystemInfos.Singleton.IsAutomaticallyPaginate)
             {
-                save.OnePagePerSheet = false;
+                saveOptions.OnePagePerSheet = false;
             }
             //将选择页之外的全部设置为不可见
             for (int i = 0; i < itemInfo.Pagelist.Count; i++)
@@ -67,7 +67,7 @@ namespace PDFConvert.Common.Converters
                 else
                 {
                     MemoryStream ms = new MemoryStream();
-                    excel.Save(ms, save);
+                    excel.Save(ms, saveOptions);
                     // Each save exports only the visible sheet, and its pages are added to the
                     // result.
                     pdf.Pages.Add(new Aspose.Pdf.Document(ms).Pages);
