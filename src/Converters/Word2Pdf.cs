@@ -37,18 +37,18 @@ namespace PDFConvert.Common.Converters
 
             // A new document starts with an empty section; removing it first keeps a blank leading
             // page out of the appended content.
-            var doc1 = new Document();
-            foreach (Node node in doc1.ChildNodes)
+            var targetDoc = new Document();
+            foreach (Node node in targetDoc.ChildNodes)
             {
                 node.Remove();
 
             }
-            doc1.AppendDocument(doc, ImportFormatMode.KeepSourceFormatting);
+            targetDoc.AppendDocument(doc, ImportFormatMode.KeepSourceFormatting);
             // Progress goes to one sixth after the append and to one third after rendering, as
             // rough steps for a single long save.
             itemInfo.PersentValue = itemInfo.MaxConvertPages * 1.0 / 6;
             var ms = new MemoryStream();
-            doc1.Save(ms, saveOptions);
+            targetDoc.Save(ms, saveOptions);
             itemInfo.PersentValue = itemInfo.MaxConvertPages * 1.0 / 3;
             var pdf = new Aspose.Pdf.Document(ms);
             // Pages are deleted from the last to the first, so removing one does not shift the
