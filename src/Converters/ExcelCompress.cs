@@ -32,19 +32,18 @@ namespace PDFConvert.Common.Converters
         public void Compress(Workbook doc, ItemInfomation itemInfo)
         {
             itemInfo.PersentValue = 0;
-            int count = 0;
             // The total across all sheets sets the progress maximum, so progress is counted per
             // picture and not per sheet.
-            count = doc.Worksheets.Sum(x => x.Pictures.Count);
+            int count = doc.Worksheets.Sum(x => x.Pictures.Count);
             if (count == 0)
                 return;
             itemInfo.MaxConvertPages = count;
             foreach (Worksheet sheet in doc.Worksheets)
             {
-                PictureCollection shapes = sheet.Pictures;
-                for (int i = 0; i < shapes.Count; i++)
+                PictureCollection pictures = sheet.Pictures;
+                for (int i = 0; i < pictures.Count; i++)
                 {
-                    Picture s = shapes[i];
+                    Picture picture = pictures[i];
                     // While paused, decrementing i makes the loop test the same picture again
                     // after a 50 ms sleep, so nothing is skipped.
                     if (itemInfo.Status == Enums.StatusType.Pause)
@@ -62,16 +61,16 @@ namespace PDFConvert.Common.Converters
                     {
                         // Pictures with no data are skipped and not counted, so progress can
                         // finish below the maximum until Convert sets it.
-                        if (s.Data.Length > 0)
+                        if (picture.Data.Length > 0)
                         {
-                            MemoryStream ms = new MemoryStream(s.Data);
+                            MemoryStream ms = new MemoryStream(picture.Data);
                             System.Drawing.Image img = new Bitmap(ms);
                             MemoryStream os = new MemoryStream();
                             // A picture that cannot be encoded keeps its own data.
                             if (GetPicThumbnail(img, os, itemInfo.OfficeOptions.ExcelCompressQuality))
                             {
                                 byte[] imageBytes = os.ToArray();
-                                s.Data = imageBytes;
+                                picture.Data = imageBytes;
                             }
                             os.Dispose();
                             img.Dispose();

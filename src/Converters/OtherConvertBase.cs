@@ -20,9 +20,8 @@ namespace PDFConvert.Common.Converters
         {
             // Only Word, Excel and PowerPoint are handled, and the extension mapping sends every
             // other extension to Word, so 0 is returned only if that mapping changes.
-            AbstractConvert convert = default(AbstractConvert);
-            var extentsion = Path.GetExtension(itemInfo.SourceFilePath);
-            var format = GetConvertFomart(itemInfo);
+            AbstractConvert convert = null;
+            var format = GetConvertFormat(itemInfo);
             switch (format)
             {
                 case ConvertFormat.Word2Pdf:
@@ -54,7 +53,7 @@ namespace PDFConvert.Common.Converters
         /// <returns></returns>
         protected Aspose.Pdf.Document GetPDFDocument(ItemInfomation itemInfo)
         {
-            var format = GetConvertFomart(itemInfo);
+            var format = GetConvertFormat(itemInfo);
             Aspose.Pdf.Document document = null;
             switch (format)
             {
@@ -84,12 +83,12 @@ namespace PDFConvert.Common.Converters
         /// </summary>
         /// <param name="itemInfo"></param>
         /// <returns></returns>
-        private ConvertFormat GetConvertFomart(ItemInfomation itemInfo)
+        private ConvertFormat GetConvertFormat(ItemInfomation itemInfo)
         {
-            var extentsion = Path.GetExtension(itemInfo.SourceFilePath);
+            var extension = Path.GetExtension(itemInfo.SourceFilePath);
             // Case-insensitive extension match; unknown extensions, such as txt, are opened as
             // Word documents.
-            switch (extentsion.ToUpper().Replace(".", ""))
+            switch (extension.ToUpper().Replace(".", ""))
             {
                 case "PPT":
                 case "PPTX":
@@ -120,7 +119,7 @@ namespace PDFConvert.Common.Converters
         {
             Aspose.Pdf.Document resultDocument = new Aspose.Pdf.Document();
 
-            using (Aspose.Slides.Presentation FilePPt = new Aspose.Slides.Presentation(itemInfo.SourceFilePath, new Aspose.Slides.LoadOptions() { DefaultRegularFont = "Microsoft YaHei UI", DefaultAsianFont = "Microsoft YaHei UI" }))
+            using (Aspose.Slides.Presentation presentation = new Aspose.Slides.Presentation(itemInfo.SourceFilePath, new Aspose.Slides.LoadOptions() { DefaultRegularFont = "Microsoft YaHei UI", DefaultAsianFont = "Microsoft YaHei UI" }))
             {
                 // A paused or stopped item returns an empty document without exporting any slides.
                 if (itemInfo.Status == StatusType.Pause) return resultDocument;
@@ -129,7 +128,7 @@ namespace PDFConvert.Common.Converters
                 try
                 {
                     var stream = new MemoryStream();
-                    FilePPt.Save((Stream)stream, Aspose.Slides.Export.SaveFormat.Pdf);
+                    presentation.Save(stream, Aspose.Slides.Export.SaveFormat.Pdf);
                     resultDocument.Pages.Add(new Aspose.Pdf.Document(stream).Pages);
                 }
                 catch
