@@ -56,7 +56,7 @@ namespace PDFConvert.Common.Converters
             List<SysImage> images = new List<SysImage>();
 
             bool combine = SystemInfos.Singleton.IsCombineImages;
-            ImageFormat type = ImageFormat.Png;
+            ImageFormat imageFormat = ImageFormat.Png;
 
             // Quality 100, 75, 50 or 25 feeds both the JPEG encoder and PngQuant; unknown settings
             // keep 100.
@@ -135,7 +135,7 @@ namespace PDFConvert.Common.Converters
                             switch (picFormat)
                             {
                                 case PicFormat.BMP:
-                                    type = ImageFormat.Bmp;
+                                    imageFormat = ImageFormat.Bmp;
                                     pageImagePath = Path.Combine(folderName, fileName + "_" + i + ".bmp");
                                     // Combining keeps every page image open in memory until the
                                     // end, so memory grows with page count.
@@ -157,7 +157,7 @@ namespace PDFConvert.Common.Converters
                                     gifDevice.Process(page, pageImagePath);
                                     break;
                                 case PicFormat.PNG:
-                                    type = ImageFormat.Png;
+                                    imageFormat = ImageFormat.Png;
                                     pageImagePath = Path.Combine(folderName, fileName + "_" + i + ".png");
                                     try
                                     {
@@ -212,7 +212,7 @@ namespace PDFConvert.Common.Converters
                                     // Setting ext to .jpg here makes the combined image name match
                                     // the JPEG encoding used for it.
                                     ext = ".jpg";
-                                    type = ImageFormat.Jpeg;
+                                    imageFormat = ImageFormat.Jpeg;
                                     pageImagePath = Path.Combine(folderName, fileName + "_" + i + ".jpg");
                                     if (combine)
                                     {
@@ -273,12 +273,12 @@ namespace PDFConvert.Common.Converters
                     }
                     // For PNG the combined image is saved to a temp file, compressed into place,
                     // and the temp copy moved in instead if compression throws or writes nothing.
-                    if (type == ImageFormat.Png && SystemInfos.Singleton.ImagesQuality != ImagesQualityEnum.OriginalImage)
+                    if (imageFormat == ImageFormat.Png && SystemInfos.Singleton.ImagesQuality != ImagesQualityEnum.OriginalImage)
                     {
                         string tempfilepath = Path.GetTempFileName();
                         try
                         {
-                            image.Save(tempfilepath, type);
+                            image.Save(tempfilepath, imageFormat);
                             PngQuant.PngCompress(tempfilepath, combinefilepath, quality, false);
                             if (File.Exists(tempfilepath) && File.Exists(combinefilepath) && new FileInfo(tempfilepath).Length > 0)
                             {
@@ -294,7 +294,7 @@ namespace PDFConvert.Common.Converters
                         }
                     }
                     else
-                        image.Save(combinefilepath, type);
+                        image.Save(combinefilepath, imageFormat);
                     image.Dispose();
                     itemInfo.FileConvertPath = combinefilepath;
                     images.Clear();
