@@ -49,15 +49,15 @@ namespace PDFConvert.Common.Converters
             var pageRanges = rang.Split(',');
             foreach (var item in pageRanges)
             {
-                var page = FPageNum.GetPage(item);
+                var pages = FPageNum.GetPage(item);
 
                 // An invalid range falls back to splitting one page per file.
-                if (page.Count <= 0)
+                if (pages.Count <= 0)
                 {
                     ConvertByPage(document, itemInfo, "");
                     return;
                 }
-                this.SplitPage(document, itemInfo, page.ToArray());
+                this.SplitPage(document, itemInfo, pages.ToArray());
                 // A stop or delete ends the split, as SplitPage may have disposed the document.
                 if (itemInfo.Status == StatusType.Delete || itemInfo.Status == StatusType.Stop)
                 {
@@ -87,15 +87,15 @@ namespace PDFConvert.Common.Converters
             do
             {
                 matches = FPageNum.AnalyzeInterval(start, itemInfo.MaxConvertPages, pagesPerFile);
-                var page = FPageNum.GetPage(matches);
-                if (page.Count <= 0)
+                var pages = FPageNum.GetPage(matches);
+                if (pages.Count <= 0)
                 {
                     throw new Exception("分割模式设置出错");
                 }
-                SplitPage(document, itemInfo, page.ToArray());
+                SplitPage(document, itemInfo, pages.ToArray());
                 // The next chunk starts after the last page written, e.g. chunks of 3 over 7 pages
                 // give 1-3, 4-6, 7.
-                start = (int)page.Last() + 1;
+                start = pages.Last() + 1;
 
             } while (start <= itemInfo.MaxConvertPages && matches != "" && itemInfo.Status != StatusType.Delete && itemInfo.Status != StatusType.Stop);
 
