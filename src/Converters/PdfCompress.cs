@@ -108,13 +108,13 @@ namespace PDFConvert.Common.Converters
 
         private void CompressPages(Aspose.Pdf.Document pdf, ItemInfomation itemInfo, string savePath)
         {
-            var op = new OptimizationOptions();
-            op.RemoveUnusedObjects = true;
-            op.RemoveUnusedStreams = true;
-            op.UnembedFonts = false;
-            op.LinkDuplcateStreams = true;
-            op.AllowReusePageContent = true;
-            op.ImageCompressionOptions.CompressImages = true;
+            var options = new OptimizationOptions();
+            options.RemoveUnusedObjects = true;
+            options.RemoveUnusedStreams = true;
+            options.UnembedFonts = false;
+            options.LinkDuplcateStreams = true;
+            options.AllowReusePageContent = true;
+            options.ImageCompressionOptions.CompressImages = true;
             string tmpDir = Path.Combine(Path.GetTempPath(), SoftUtility.SoftInfo.SoftEngName) + "\\" + itemInfo.FileIndex.ToString();
             if (!Directory.Exists(tmpDir))
             {
@@ -149,7 +149,7 @@ namespace PDFConvert.Common.Converters
                 // Each page is compressed on its own in a one-page document, and the pages are
                 // then merged and compressed again as a whole.
                 tmpPdf.Pages.Add(pdf.Pages[pageIndex]);
-                Compress(tmpPdf, op, itemInfo.PDFCompressQuality);
+                Compress(tmpPdf, options, itemInfo.PDFCompressQuality);
                 pageDocuments.Add(tmpPdf);
                 itemInfo.PersentValue++;
                 FlushMemory();
@@ -163,7 +163,7 @@ namespace PDFConvert.Common.Converters
                 itemInfo.PersentValue++;
             }
 
-            Compress(newPdf, op, itemInfo.PDFCompressQuality);
+            Compress(newPdf, options, itemInfo.PDFCompressQuality);
             newPdf.Save(savePath);
             newPdf.FreeMemory();
             newPdf.Dispose();
