@@ -11,11 +11,11 @@ namespace PDFConvert.Common.Converters
     {
         internal void FileToTXT(Aspose.Pdf.Document pdf, ItemInfomation itemInfo)
         {
-            var fileName = GetFilePath(itemInfo);
+            var filePath = GetFilePath(itemInfo);
 
             // The output file is truncated first because each page's text is appended to it
             // afterwards.
-            System.IO.File.WriteAllText(fileName, "");
+            System.IO.File.WriteAllText(filePath, "");
 
             for (int i = 0; i < itemInfo.Pagelist.Count; i++)
             {
@@ -37,7 +37,7 @@ namespace PDFConvert.Common.Converters
                 // Pages with no extracted text add nothing, so the output has no empty fragments.
                 if (!string.IsNullOrEmpty(output.ToString()))
                 {
-                    System.IO.File.AppendAllText(fileName, output.ToString());
+                    System.IO.File.AppendAllText(filePath, output.ToString());
                 }
 
                 // Stop and delete are checked after the page is written, so the page in progress
@@ -56,7 +56,7 @@ namespace PDFConvert.Common.Converters
             // The counter is set to the maximum at the end so it reads complete whatever the
             // per-page increments added up to.
             itemInfo.PersentValue = itemInfo.MaxConvertPages;
-            itemInfo.FileConvertPath = fileName;
+            itemInfo.FileConvertPath = filePath;
         }
 
         protected override void Convert(ItemInfomation itemInfo)
