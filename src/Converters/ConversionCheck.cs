@@ -1,4 +1,5 @@
 using System;
+using PDFConvert.Common.Models;
 using Aspose.Cells;
 using Aspose.Slides;
 using Aspose.Words;
@@ -53,6 +54,27 @@ namespace PDFConvert.Common.Converters
         /// Defaults to true, so conversion goes on unless the limit handler returns false.
         /// </summary>
         public override bool IsContinueWhenReturnFalse { get; set; } = true;
+
+        /// <summary>
+        /// Converts each item in turn. A file that fails is marked as failed on its own, and the
+        /// files after it are still converted.
+        /// </summary>
+        protected void ConvertEachOnItsOwn(ItemInfomation[] itemInfos)
+        {
+            foreach (var item in itemInfos)
+            {
+                try
+                {
+                    Convert(item);
+                }
+                catch (Exception ex)
+                {
+                    item.Error = ex;
+                    item.Status = Enums.StatusType.Error;
+                    LogHelper.WriteLog(ex.ToString(), false);
+                }
+            }
+        }
 
         public ConversionCheck():base()
         {

@@ -166,21 +166,7 @@ namespace PDFConvert.Common.Converters
 
         protected override void Convert(ItemInfomation[] itemInfos)
         {
-            // A file that fails is marked as failed on its own, and the files after it are still
-            // compressed.
-            foreach (var item in itemInfos)
-            {
-                try
-                {
-                    Convert(item);
-                }
-                catch (Exception ex)
-                {
-                    item.Error = ex;
-                    item.Status = Enums.StatusType.Error;
-                    LogHelper.WriteLog(ex.ToString(), false);
-                }
-            }
+            ConvertEachOnItsOwn(itemInfos);
         }
     }
 }
